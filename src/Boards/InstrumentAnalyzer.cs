@@ -139,6 +139,19 @@ namespace Keysight.Uxm.Platform.Boards
             return Instrument.Query<uint>("ANALYZ:SEQuence:OFFSets?");
         }
 
+        public SourceType GetSourceType()
+        {
+            if (!Enum.TryParse<SourceType>(Instrument.Query("ANALYZ:TYPe?"), out var uECalType))
+                throw new ArgumentException("UECal type cannot be parsed");
+
+            return uECalType;
+        }
+
+        public void SetSourceType(SourceType type)
+        {
+            Instrument.Command($"ANALYZ:TYPe {type}");
+        }
+
         public SequenceType GetSequenceType()
         {
             if (!Enum.TryParse<SequenceType>(Instrument.Query("ANALYZ:SEQuence:TYPe?"), out var sequenceType))

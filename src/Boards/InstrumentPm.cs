@@ -1,6 +1,7 @@
 using Keysight.HiSlip.Client.Instruments;
 using Keysight.Uxm.Platform.Boards.Interfaces;
 using Keysight.Uxm.Platform.Logging;
+using Keysight.Uxm.Platform.Services.Instruments;
 using System;
 using System.Diagnostics;
 

@@ -6,7 +6,7 @@ using Keysight.Uxm.Platform.Logging;
 
 namespace Keysight.Uxm.Platform.Boards
 {
-	public partial class InstrumentPpmL1_LTE : InstrumentBase, IInstrumentPpmL1
+	public partial class InstrumentPpmL1_LTE : InstrumentPpmL1_NR, IInstrumentPpmL1
 	{
 		public string Technology { get;  }
 		public InstrumentPpmL1_LTE(ISynchronizedInstrument instrument) : base(instrument)

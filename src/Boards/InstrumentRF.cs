@@ -123,7 +123,7 @@ namespace Keysight.Uxm.Platform.Boards
 			string[] res = Instrument.Query(scpi).Split(',');
 			att = Double.Parse(res[0].Trim());
 			// Any bandwidth reply other than "100" maps to 800 MHz.
-			bw = res[1].Trim() == "100" ? Bandwidth.BW_100Mhz : Bandwidth.BW_800Mhz;
+			bw = res[1].Trim() == "100" ? Bandwidth.Bw100MHz : Bandwidth.Bw800MHz;
 			// The path text is parsed case-insensitively, because setters send it upper-cased
 			// while the enum names may differ in case.
 			path = (FrequencyPath)Enum.Parse(typeof(FrequencyPath), res[2].Trim(), true);
@@ -133,7 +133,7 @@ namespace Keysight.Uxm.Platform.Boards
         {
 			// Only two bandwidths are encoded. Any Bandwidth value other than BW_100Mhz is sent as
 			// 800.
-			int dBw = bw == Bandwidth.BW_100Mhz ? 100 : 800;
+			int dBw = bw == Bandwidth.Bw100MHz ? 100 : 800;
 
 			string scpi = string.Format("INPut{0}:RFB:CONFiguration:LOWL {1},{2},{3}", connId, att, dBw, path.ToString().ToUpper());
 			Instrument.Command(scpi);

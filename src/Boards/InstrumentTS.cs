@@ -1371,6 +1371,45 @@ namespace Keysight.Uxm.Platform.Boards
             }
         }
 
+        public int[] GetInputAoADefinition(int aoaUl, out double freq)
+        {
+            return GetAoADefinition(string.Format("INST:AOA:DEF? ULAOA{0}", aoaUl), out freq);
+        }
+
+        public int[] GetOutputAoADefinition(int aoaDl, out double freq)
+        {
+            return GetAoADefinition(string.Format("INST:AOA:DEF? DLAOA{0}", aoaDl), out freq);
+        }
+
+        public double[] GetInputAoARelGains(int aoaUl)
+        {
+            var response = Instrument.Query(string.Format("INST:AOA:GAINS? ULAOA{0}", aoaUl));
+            return Array.ConvertAll(response.Substring(response.LastIndexOf('(')).Split(new[] { ',', '(', ')' }, StringSplitOptions.RemoveEmptyEntries), Utils.StringToDouble);
+        }
+
+        public double[] GetOutputAoARelGains(int aoaDl)
+        {
+            var response = Instrument.Query(string.Format("INST:AOA:GAINS? DLAOA{0}", aoaDl));
+            return Array.ConvertAll(response.Substring(response.LastIndexOf('(')).Split(new[] { ',', '(', ')' }, StringSplitOptions.RemoveEmptyEntries), Utils.StringToDouble);
+        }
+
+        /// <summary>
+        /// Reads back what DefineInputAoA and DefineOutputAoA send: "(connectors),frequency".
+        /// </summary>
+        private int[] GetAoADefinition(string query, out double freq)
+        {
+            var response = Instrument.Query(query);
+            try
+            {
+                freq = Utils.StringToDouble(response.Substring(response.LastIndexOf(')') + 1).Trim(',', ' '));
+                return Array.ConvertAll(response.Substring(response.IndexOf('('), response.LastIndexOf(')') - response.IndexOf('(')).Split(new[] { ',', '(', ')' }, StringSplitOptions.RemoveEmptyEntries), Utils.StringToInt);
+            }
+            catch (Exception e)
+            {
+                throw new FormatException(response + " is not in correct Format", e);
+            }
+        }
+
         #endregion
 
         /// <summary>

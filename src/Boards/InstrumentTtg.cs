@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Keysight.HiSlip.Client.Instruments;
 using Keysight.Uxm.Platform.Boards.Interfaces;
-using Keysight.Uxm.Platform.BoardTemplate;
 using Keysight.Uxm.Platform.Logging;
 
 // ReSharper disable once CheckNamespace

@@ -1,17 +1,17 @@
 using AutoMapper;
 using Keysight.InstrumentServices.Common;
 using Keysight.InstrumentServices.Common.Domain;
-using Keysight.Uxm.Platform.Services.InstrumentServices.Common.Application;
 using Keysight.Uxm.Platform.Services.Instruments.Model.Interface;
-using Keysight.Uxm.Platform.Services.Instruments.NRM5G.Generator;
 using Keysight.Uxm.Platform.Services.Instruments.WCF.Generators.Interfaces;
-using Keysight.Uxm.Platform.Services.Instruments.WCF.Generators.Services;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using Connector = Keysight.InstrumentServices.Common.Domain.Connector;
+using ConnectorId = Keysight.InstrumentServices.Common.Domain.ConnectorId;
+using Direction = Keysight.InstrumentServices.Common.Domain.Direction;
 
 namespace Keysight.Uxm.Platform.Services.Instruments
 {

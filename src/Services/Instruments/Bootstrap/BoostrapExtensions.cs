@@ -142,6 +142,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap
             // registered in LoadServices.
             WcfUtils.CreateUnityWcfServiceEvents(container, typeof(IPlatformServicesNotifications), typeof(IPlatformServicesNotificationsManager), ipAddress, wcfPort).Open();
             WcfUtils.CreateUnityWcfServices(container, typeof(ISystemControl), typeof(Keysight.Uxm.Platform.Services.Instruments.Model.Implementation.SystemControl), ipAddress, wcfPort).Open();
+            WcfUtils.CreateUnityWcfServices(container, typeof(IComponentsInformation), typeof(Keysight.Uxm.Platform.Services.Instruments.Model.Implementation.ComponentsInformation), ipAddress, wcfPort).Open();
 
             // Start status reporting handlers
             var statusReporterManager = container.Resolve<StatusReporterManager>();
@@ -186,8 +187,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap
             {
                 Logger.Debug("Starting hislipPS SCPI service");
                 // ScpiServer is a container singleton, so these overrides only take effect on this
-                // first resolve. The calibration and alignment handlers are registered but are not
-                // passed in this list.
+                // first resolve.
                 container.Resolve<ScpiServer>(
                     new ParameterOverride("deviceName", "hislipPS"),
                     new ParameterOverride("handlers", new IScpiTreeBuilder[]
@@ -205,6 +205,8 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap
                         container.Resolve<IScpiTreeBuilder>("PMHandler"),
                         container.Resolve<IScpiTreeBuilder>("TTGHandler"),
                         container.Resolve<IScpiTreeBuilder>("SyncHandler"),
+                        container.Resolve<IScpiTreeBuilder>("CalibrationHandler"),
+                        container.Resolve<IScpiTreeBuilder>("AlignmentHandler"),
                     }),
                     new ParameterOverride("serverPort", AppSettings.GetInt("SCPI_Port")),
                     new ParameterOverride("socketPort", AppSettings.GetInt("SocketPort")),
@@ -330,8 +332,13 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap
             // this needs IPlatformServicesNotificationsManager to have a concrete registration
             // elsewhere.
             container.RegisterType<IPlatformServicesNotifications, IPlatformServicesNotificationsManager>(new ContainerControlledLifetimeManager());
+            container.RegisterType<IPlatformServicesNotificationsManager, PlatformServicesNotificationsManager>(new ContainerControlledLifetimeManager());
 
             container.RegisterType<ISystemControl, SystemControl>(new ContainerControlledLifetimeManager());
+
+            // One status manager: the start hands it to the status observers and the status host
+            // serves it.
+            container.RegisterSingleton<StatusReporterManager>();
 
             container.RegisterType<IUECalSource, UECalSource>(new ContainerControlledLifetimeManager(),
                 new Interceptor<InterfaceInterceptor>(),

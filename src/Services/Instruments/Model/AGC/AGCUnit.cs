@@ -10,6 +10,7 @@ using Keysight.Uxm.Platform.Services.Instruments.Model.Interface;
 using Keysight.Uxm.Platform.Services.Instruments.WCF.Signals;
 using Keysight.Uxm.Platform.Services.Instruments.WCF.Signals.Interfaces;
 using ConnectorId = Keysight.Uxm.Platform.Services.Instruments.Model.Interface.ConnectorId;
+using Connector = Keysight.InstrumentServices.Common.Domain.Connector;
 
 namespace Keysight.Uxm.Platform.Services.Instruments.Model.AGC
 {

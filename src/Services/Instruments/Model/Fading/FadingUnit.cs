@@ -1,7 +1,5 @@
 namespace Keysight.Uxm.Platform.Services.Instruments.Model.Fading
 {
-    using CIUDriver.Fading.SupportClasses;
-    using CIUDriver.Fading.SupportClasses.EmChannelData.EmChannel;
     using Keysight.Uxm.Platform.Boards.Interfaces;
     using Keysight.Uxm.Platform.Services.Instruments.Model.Interface;
     using System;

@@ -53,13 +53,13 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Fading
                     {
                         // Parse stream
                         // Channel Groups
-                        if (TryParseLine(new Regex(@"Channel Group (\d)"), line, out var groupIndexArray))
+                        if (TryParseLine(new Regex(@"Channel Group (\d)"), line, out int[] groupIndexArray))
                         {
                             ChannelGroupIndex = groupIndexArray[0] + 1; // +1 to modififcate the id (UXM5G Shared Folder), but to the channel group id will be the index of the StreamReader parse
 
                             var cell = definedCells.Where(x => Utils.GetUXMCompensatedIndex(Utils.GetInternalIndex(x.Id), 8) == ChannelGroupIndex).Single();
                             data.ChannelGroups[ChannelGroupIndex] = new ChannelGroupData(ChannelGroupIndex) { L1Streams = cell.Streams.Select(x => (int)x.Id).ToList() };
-                            if (TryParseLine(new Regex(@"^Channels = ([0-9 _ ,]*$)"), reader.ReadLine(), out var channels))
+                            if (TryParseLine(new Regex(@"^Channels = ([0-9 _ ,]*$)"), reader.ReadLine(), out int[] channels))
                             {
                                 foreach (int channel in channels)
                                     data.ChannelGroups[ChannelGroupIndex].Channels.Add(new ChannelData(channel));
@@ -67,23 +67,23 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Fading
                         }
 
                         // Channels
-                        if (TryParseLine(new Regex(@"Channel (\d+)"), line, out var indexArray))
+                        if (TryParseLine(new Regex(@"Channel (\d+)"), line, out int[] indexArray))
                             ChannelIndex = indexArray[0];
 
                         // Inputs
-                        if (TryParseLine(new Regex(@"Input = (\d+)"), line, out var inputArray))
+                        if (TryParseLine(new Regex(@"Input = (\d+)"), line, out int[] inputArray))
                             data.GetChannelGroup(ChannelIndex).Channels.Where(x => x.Id == ChannelIndex).First().InputStream = inputArray[0] - 1; // -1 to modificate Id -> index for internal platform use only.
 
                         // Outpus
-                        if (TryParseLine(new Regex(@"Output = (\d+)"), line, out var outputArray))
+                        if (TryParseLine(new Regex(@"Output = (\d+)"), line, out int[] outputArray))
                             data.GetChannelGroup(ChannelIndex).Channels.Where(x => x.Id == ChannelIndex).First().OutputStream = outputArray[0] - 1; // -1 to modificate Id -> index for internal platform use only.
 
                         // Rate
-                        if (TryParseLine(new Regex(@"CirUpdateRate = (\d+.\d+)"), line, out var DopplerFrequency))
+                        if (TryParseLine(new Regex(@"CirUpdateRate = (\d+.\d+)"), line, out double[] DopplerFrequency))
                             data.GetChannel(ChannelIndex).DopplerFrequency = DopplerFrequency[0];
 
                         // Profiles
-                        if (TryParseLine(new Regex(@"CirControlFile = (.+)"), line, out var profilePath))
+                        if (TryParseLine(new Regex(@"CirControlFile = (.+)"), line, out string profilePath))
                             data.GetChannel(ChannelIndex).ProfilePath = Path.GetFileName(profilePath);
                     }
                 }

@@ -10,6 +10,7 @@ using Keysight.Uxm.Platform.Services.Instruments.Model.DAQ;
 using Keysight.Uxm.Platform.Services.Instruments.Model.Interface;
 using Keysight.Uxm.Platform.Logging;
 using static Keysight.InstrumentServices.Common.AppSettings;
+using ConnectorId = Keysight.Uxm.Platform.Services.Instruments.Model.Interface.ConnectorId;
 
 namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
 {

@@ -1,7 +1,6 @@
 using Keysight.InstrumentServices.Abstractions;
 using Keysight.Uxm.Platform.Messages.Instruments.ExternalCompensation;
 using Keysight.Uxm.Platform.Messages.Instruments.Tests;
-using Keysight.Uxm.Platform.Services.Instruments.Adapter;
 using Keysight.Uxm.Platform.Services.Instruments.Dispatcher;
 using Keysight.Uxm.Platform.Services.Instruments.Model.Interface;
 using System.ServiceModel;

@@ -9,7 +9,8 @@ using System.Linq;
 using System.IO;
 using System.ServiceModel;
 using Keysight.InstrumentServices.Common;
-using Unity.Attributes;
+using Unity;
+using SequenceStatus = Keysight.InstrumentServices.Common.Domain.SequenceStatus;
 
 namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
 {

@@ -9,7 +9,9 @@ using System.Linq;
 using System.IO;
 using System.ServiceModel;
 using Keysight.InstrumentServices.Common;
-using Unity.Attributes;
+using Unity;
+using SequenceStatus = Keysight.InstrumentServices.Common.Domain.SequenceStatus;
+using SourceType = Keysight.Uxm.Platform.Boards.Interfaces.SourceType;
 
 namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
 {

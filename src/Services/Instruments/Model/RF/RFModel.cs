@@ -10,6 +10,8 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.RF
     using Keysight.InstrumentServices.Common.Domain;
     using Keysight.Uxm.Platform.Logging;
     using Interface;
+    using ConnectorId = Keysight.InstrumentServices.Common.Domain.ConnectorId;
+    using Direction = Keysight.InstrumentServices.Common.Domain.Direction;
 
     public class RFUnit
     {

@@ -14,6 +14,8 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.TS
     using Keysight.Uxm.Platform.Services.Instruments.WCF.Generators.Interfaces;
     using Keysight.Uxm.Platform.Services.Instruments.WCF.Signals;
     using Keysight.Uxm.Platform.Services.Instruments.WCF.Signals.Interfaces;
+    using Direction = Keysight.InstrumentServices.Common.Domain.Direction;
+    using Trigger = Keysight.InstrumentServices.Common.Domain.Trigger;
 
     /// <summary>
     /// Cell

@@ -11,6 +11,7 @@ using Keysight.Uxm.Platform.Services.Instruments.Model.RF;
 using Keysight.Uxm.Platform.Services.Instruments.WCF.Generators.Interfaces;
 using Keysight.Uxm.Platform.Services.Instruments.Model.Interface;
 using Keysight.Uxm.Platform.Services.Instruments.Model.TTG;
+using Trigger = Keysight.InstrumentServices.Common.Domain.Trigger;
 
 namespace Keysight.Uxm.Platform.Services.Instruments.Model.TS
 {

@@ -15,6 +15,8 @@ using System.Collections.Generic;
 using System.Linq;
 using Keysight.Uxm.Platform.Logging;
 using Trigger = Keysight.InstrumentServices.Common.Domain.Trigger;
+using Connector = Keysight.InstrumentServices.Common.Domain.Connector;
+using ConnectorId = Keysight.InstrumentServices.Common.Domain.ConnectorId;
 
 namespace Keysight.Uxm.Platform.Services.Instruments.Model.TS
 {

@@ -9,6 +9,8 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.TS
 
     using Keysight.Uxm.Platform.Services.Instruments.WCF.Signals;
     using Keysight.Uxm.Platform.Services.Instruments.WCF.Signals.Interfaces;
+    using Connector = Keysight.InstrumentServices.Common.Domain.Connector;
+    using ConnectorId = Keysight.InstrumentServices.Common.Domain.ConnectorId;
 
 
     /// <summary>

@@ -13,6 +13,8 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.TS
     using Uxm.Platform.Services.Instruments.WCF.Generators.Interfaces;
     using Uxm.Platform.Services.Instruments.WCF.Signals;
     using Uxm.Platform.Services.Instruments.WCF.Signals.Interfaces;
+    using ConnectorId = Keysight.InstrumentServices.Common.Domain.ConnectorId;
+    using Trigger = Keysight.InstrumentServices.Common.Domain.Trigger;
 
     /// <summary>
     /// The Cell within the traffic simulator of a <see cref="BaseStation"/>. This cell is considered to be an uplink

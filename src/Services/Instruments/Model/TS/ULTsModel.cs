@@ -15,6 +15,7 @@ using Keysight.InstrumentServices.Abstractions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using ConnectorId = Keysight.InstrumentServices.Common.Domain.ConnectorId;
 
 namespace Keysight.Uxm.Platform.Services.Instruments.Model.TS
 {

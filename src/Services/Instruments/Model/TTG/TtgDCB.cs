@@ -8,10 +8,11 @@ using Keysight.Uxm.Platform.Boards;
 using Keysight.Uxm.Platform.Boards.Interfaces;
 using Keysight.Uxm.Platform.Instruments.HiSlipInstrument;
 using Keysight.Uxm.Platform.Logging;
-using Keysight.Uxm.Platform.RAL;
 using Keysight.Uxm.Platform.Services.Instruments.Model.Interface;
 using System.Dynamic;
 using Keysight.Uxm.Platform.Instruments;
+using ConnectorId = Keysight.InstrumentServices.Common.Domain.ConnectorId;
+using Trigger = Keysight.Uxm.Platform.Services.Instruments.Model.Interface.Trigger;
 
 namespace Keysight.Uxm.Platform.Services.Instruments.Model.TTG
 {

@@ -12,6 +12,8 @@ namespace Keysight.Uxm.Platform.Services.Instruments.SCPI.Implementation
     using System.Collections.Generic;
     using System.Diagnostics;
     using Keysight.Uxm.Platform.Logging;
+    using TriggerSource = Keysight.Uxm.Platform.Boards.Interfaces.TrigSource;
+    using AwgWorkingMode = Keysight.Uxm.Platform.Services.Instruments.Model.Interface.AwgMode;
 
     /// <summary>
     /// AWG subsystem SCPI commands implementation

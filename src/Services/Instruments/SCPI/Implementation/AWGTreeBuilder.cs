@@ -7,6 +7,8 @@ using Keysight.InstrumentServices.Common.ScpiService;
 using Keysight.Ccl.Api.UI.UIAdapters;
 using UICommandPriority = Keysight.Ccl.Api.UI.CommandPriority;
 using Keysight.Uxm.Platform.Services.Instruments.Interfaces.SCPI;
+using TriggerSource = Keysight.Uxm.Platform.Boards.Interfaces.TrigSource;
+using AwgWorkingMode = Keysight.Uxm.Platform.Services.Instruments.Model.Interface.AwgMode;
 
 namespace Keysight.Uxm.Platform.Services.Instruments.SCPI.Implementation
 {

@@ -2,7 +2,6 @@ namespace Keysight.Uxm.Platform.Services.Instruments.SCPI.Implementation
 {
     using Keysight.Uxm.Platform.Services.Instruments.Interfaces.SCPI;
     using Keysight.Uxm.Platform.Services.Instruments.Model.DAQ;
-    using Keysight.Uxm.Platform.Services.Instruments.Utils.Helpers;
     using System;
 
     /// <summary>

@@ -19,7 +19,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.SCPI.Implementation
     /// <summary>
     /// TS subSystem.
     /// </summary>
-    public class TSSubSystem : ITSSubsystem
+    public partial class TSSubSystem : ITSSubsystem
     {
         /// <summary>
         /// The logger.

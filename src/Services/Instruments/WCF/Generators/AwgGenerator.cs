@@ -9,6 +9,7 @@ using Keysight.Uxm.Platform.Services.Instruments.Model.Interface;
 using Keysight.Uxm.Platform.Services.Instruments.WCF.Generators.Interfaces;
 using Keysight.Uxm.Platform.Services.Instruments.WCF.Signals;
 using AwgMode = Keysight.Uxm.Platform.Services.Instruments.Model.Interface.AwgMode;
+using ConnectorId = Keysight.InstrumentServices.Common.Domain.ConnectorId;
 
 namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
 {
@@ -91,6 +92,14 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
         public void Reset()
         {
             Instrument.Reset();
+        }
+
+        /// <summary>
+        /// The AWG board reports no frequency offset range.
+        /// </summary>
+        public override Range<double> GetFrequencyRange(int channel)
+        {
+            throw new NotSupportedException("The AWG board reports no frequency offset range.");
         }
 
         public override Range<double> GetPowerRange(int channel)

@@ -13,6 +13,7 @@ using Keysight.Uxm.Platform.Services.Instruments.WCF.Generators.Interfaces;
 using Keysight.Uxm.Platform.Services.Instruments.WCF.Signals;
 using Keysight.InstrumentServices.Common;
 using Keysight.InstrumentServices.Common.Domain;
+using ConnectorId = Keysight.Uxm.Platform.Services.Instruments.Model.Interface.ConnectorId;
 
 namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
 {

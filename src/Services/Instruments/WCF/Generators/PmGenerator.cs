@@ -9,6 +9,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
     using System.Linq;
     using Uxm.Platform.Logging;
     using WCF.Signals;
+    using ConnectorId = Keysight.InstrumentServices.Common.Domain.ConnectorId;
 
     /// <summary>
     /// Power Meter Generator

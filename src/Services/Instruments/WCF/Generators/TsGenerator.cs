@@ -13,6 +13,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
     using Keysight.Uxm.Platform.Services.Instruments.SCPI.Common;
     using Keysight.Uxm.Platform.Services.Instruments.WCF.Generators.Interfaces;
     using Keysight.Uxm.Platform.Services.Instruments.WCF.Signals;
+    using Direction = Keysight.InstrumentServices.Common.Domain.Direction;
 
     /// <summary>
     /// Manages Keysight Transmitter/Receiver (TS) modules
@@ -710,6 +711,12 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
         {
             var uxmIndex = Utils.GetUXMCompensatedIndex(cellId, UxMValues.MAX_CELL);
             this.Instrument.SetCorrelation(uxmIndex, correlation);
+        }
+
+        public void SetFrequencyOffsetTimer(int cellId, double frequency, TimeBasedCounter timeCounters)
+        {
+            // The TS board has no timed frequency offset command.
+            throw new NotSupportedException("The TS board has no timed frequency offset.");
         }
 
         /// <summary>

@@ -14,6 +14,7 @@ using Keysight.Uxm.Platform.Services.Instruments.Model.Interface;
 using Keysight.Uxm.Platform.Services.Instruments.WCF.Generators.Interfaces;
 using Domain = Keysight.InstrumentServices.Common.Domain;
 using SequenceStatus = Keysight.Uxm.Platform.Boards.Interfaces.SequenceStatus;
+using ConnectorId = Keysight.InstrumentServices.Common.Domain.ConnectorId;
 
 namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
 {
@@ -302,6 +303,14 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
         }
 
         public event EventHandler BoardDisconnected;
+
+        // A UE calibration sequence has no channel ranges and no signal-pool configuration: it is
+        // configured through SetSequenceConfiguration.
+        public Range<double> GetFrequencyRange(int channel) => throw new NotSupportedException("A UE calibration sequence has no channel frequency range.");
+
+        public Range<double> GetPowerRange(int channel) => throw new NotSupportedException("A UE calibration sequence has no channel power range.");
+
+        public void SetConfiguration(Signal signal) => throw new NotSupportedException("A UE calibration sequence is configured with SetSequenceConfiguration.");
 
         /// <inheritdoc/>
         public IEnumerable<double> FetchPower(uint timeout, uint initStep = 0, uint lastStep = 0)

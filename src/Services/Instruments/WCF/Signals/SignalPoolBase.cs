@@ -4,18 +4,17 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Signals
     using System.Collections.Generic;
     using System.Diagnostics;
     using System.Linq;
-    using Common;
-    using Common.Domain;
-    using Configurations;
     using Logging;
     using Model.Interface;
     using Model.RF;
-    using Utils;
     using Keysight.InstrumentServices.Abstractions;
     using Keysight.InstrumentServices.Common.Domain;
     using Keysight.Uxm.Platform.Services.Instruments.WCF.Generators.Interfaces;
     using Keysight.Uxm.Platform.Services.Instruments.WCF.Signals.Interfaces;
     using Keysight.Uxm.Platform.Logging;
+    using Connector = Keysight.InstrumentServices.Common.Domain.Connector;
+    using ConnectorId = Keysight.InstrumentServices.Common.Domain.ConnectorId;
+    using Direction = Keysight.InstrumentServices.Common.Domain.Direction;
 
     /// <summary>
     /// This abstract class is used to perform common operations on generic signal lists.

@@ -5,6 +5,7 @@ using Keysight.Uxm.Platform.Services.Instruments.Model.RF;
 using System.Numerics;
 using Keysight.Uxm.Platform.Services.Instruments.WCF.Generators.Interfaces;
 using Unity;
+using ConnectorId = Keysight.InstrumentServices.Common.Domain.ConnectorId;
 
 namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Signals
 {

@@ -5,6 +5,8 @@ using System.Collections.Generic;
 using System.Linq;
 using Keysight.Uxm.Platform.Services.Instruments.WCF.Generators.Interfaces;
 using Keysight.InstrumentServices.Abstractions;
+using Connector = Keysight.InstrumentServices.Common.Domain.Connector;
+using ConnectorId = Keysight.InstrumentServices.Common.Domain.ConnectorId;
 
 namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Signals
 {

@@ -3,6 +3,7 @@ using Keysight.Uxm.Platform.Services.Instruments.Model.Interface;
 using Keysight.Uxm.Platform.Services.Instruments.WCF.Signals;
 using System;
 using System.Collections.Generic;
+using Direction = Keysight.InstrumentServices.Common.Domain.Direction;
 
 namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators.Interfaces
 {

@@ -3,6 +3,8 @@ using Keysight.Uxm.Platform.Boards.Interfaces;
 using Keysight.Uxm.Platform.Services.Instruments.Model.Interface;
 using System.Collections.Generic;
 using ConnectorId = Keysight.InstrumentServices.Common.Domain.ConnectorId;
+using Direction = Keysight.InstrumentServices.Common.Domain.Direction;
+using SequenceStatus = Keysight.InstrumentServices.Common.Domain.SequenceStatus;
 
 namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators.Interfaces
 {

@@ -1,0 +1,124 @@
+using D = Keysight.InstrumentServices.Common.Domain.Direction;
+
+namespace Keysight.Uxm.Platform.Services.Instruments.Model.Interface
+{
+    /// <summary>
+    /// Direction as clients give it. Each member has the value of the domain Direction of the
+    /// same meaning, since the services cast one onto the other.
+    /// </summary>
+    public enum Direction
+    {
+        Out = D.Out,
+        Output = D.Out,
+        In = D.In,
+        Both = D.Both,
+        Transmit = D.TX,
+        Receive = D.RX,
+        DownlinkEdge = D.Downlink,
+        UplinkEdge = D.Uplink,
+    }
+
+    /// <summary>
+    /// Direction of a compensation port.
+    /// </summary>
+    public enum PortDirection
+    {
+        Input,
+        Output,
+        Both,
+        Uplink,
+        Downlink,
+    }
+
+    public enum AwgMode
+    {
+        OFF,
+        AwgStandard,
+        ArbWFM,
+    }
+
+    public enum PlayMode
+    {
+        Continuous,
+        CIQPlayOnly,
+    }
+
+    /// <summary>
+    /// AWG sampling frequencies; the value is the frequency in kHz.
+    /// </summary>
+    public enum SamplingFrequency
+    {
+        Fs_30_72M = 30720,
+        Fs_61_44M = 61440,
+        Fs_122_88M = 122880,
+        Fs_245_76M = 245760,
+        Fs_491_52M = 491520,
+    }
+
+    /// <summary>
+    /// DAQ capture sampling rates.
+    /// </summary>
+    public enum SamplingRate
+    {
+        Rate122880k,
+        _1228800HZ,
+    }
+
+    public enum FormatTechnology
+    {
+        None,
+        Lte,
+        Nr,
+    }
+
+    public enum RadioHeadMode
+    {
+        Standby,
+        Normal,
+        Calibration,
+    }
+
+    public enum ModemTestMode
+    {
+        Off,
+        On,
+    }
+
+    public enum FirmwareUpdateState
+    {
+        Idle,
+        Updating,
+        Done,
+        Failed,
+    }
+
+    public enum EmulationState
+    {
+        Stopped,
+        Running,
+        Paused,
+    }
+
+    public enum SequenceType
+    {
+        Periodic,
+        Stepped,
+    }
+
+    public enum TriggerInputSource
+    {
+        Sync,
+        Threshold,
+        Measure,
+    }
+
+    /// <summary>
+    /// Acquisition sampling frequency of the UE calibration analyzer; the value is in kHz.
+    /// </summary>
+    public enum ServiceSamplingFrequency
+    {
+        Fs_30_72M = 30720,
+        Fs_61_44M = 61440,
+        Fs_122_88M = 122880,
+    }
+}

@@ -1,0 +1,70 @@
+using System;
+using System.Collections.Generic;
+using System.ServiceModel;
+using Keysight.Uxm.Platform.Services.Instruments.Model.Interface.Faults;
+
+namespace Keysight.Uxm.Platform.Services.Instruments.Model.Interface
+{
+    /// <summary>
+    /// WCF contract served by Cw; one operation per public method it writes for this service.
+    /// </summary>
+    [ServiceContract(CallbackContract = typeof(IPlatformServiceEvents))]
+    public interface ICw
+    {
+        [OperationContract]
+        [FaultContract(typeof(PlatformSvcFault)), FaultContract(typeof(BoardExecutionFault)), FaultContract(typeof(BoardCommunicationFault)), FaultContract(typeof(LicenseFeatureNotFoundFault))]
+        void SetMapping(ChannelId channel, ConnectorId connectorId);
+
+        [OperationContract]
+        [FaultContract(typeof(PlatformSvcFault)), FaultContract(typeof(BoardExecutionFault)), FaultContract(typeof(BoardCommunicationFault)), FaultContract(typeof(LicenseFeatureNotFoundFault))]
+        ConnectorId GetMapping(ChannelId channel);
+
+        [OperationContract]
+        [FaultContract(typeof(PlatformSvcFault)), FaultContract(typeof(BoardExecutionFault)), FaultContract(typeof(BoardCommunicationFault)), FaultContract(typeof(LicenseFeatureNotFoundFault))]
+        void SwitchOn(IEnumerable<ChannelId> channels);
+
+        [OperationContract]
+        [FaultContract(typeof(PlatformSvcFault)), FaultContract(typeof(BoardExecutionFault)), FaultContract(typeof(BoardCommunicationFault)), FaultContract(typeof(LicenseFeatureNotFoundFault))]
+        void SwitchOff(IEnumerable<ChannelId> channels);
+
+        [OperationContract]
+        [FaultContract(typeof(PlatformSvcFault)), FaultContract(typeof(BoardExecutionFault)), FaultContract(typeof(BoardCommunicationFault)), FaultContract(typeof(LicenseFeatureNotFoundFault))]
+        bool GetState(ChannelId channel);
+
+        [OperationContract]
+        [FaultContract(typeof(PlatformSvcFault)), FaultContract(typeof(BoardExecutionFault)), FaultContract(typeof(BoardCommunicationFault)), FaultContract(typeof(LicenseFeatureNotFoundFault))]
+        void ConfigureTones(IEnumerable<Tone> tones);
+
+        [OperationContract]
+        [FaultContract(typeof(PlatformSvcFault)), FaultContract(typeof(BoardExecutionFault)), FaultContract(typeof(BoardCommunicationFault)), FaultContract(typeof(LicenseFeatureNotFoundFault))]
+        Tone GetToneConfiguration(ChannelId channel);
+
+        [OperationContract]
+        [FaultContract(typeof(PlatformSvcFault)), FaultContract(typeof(BoardExecutionFault)), FaultContract(typeof(BoardCommunicationFault)), FaultContract(typeof(LicenseFeatureNotFoundFault))]
+        FrequencyRange GetFrequencyRange(ChannelId channel);
+
+        [OperationContract]
+        [FaultContract(typeof(PlatformSvcFault)), FaultContract(typeof(BoardExecutionFault)), FaultContract(typeof(BoardCommunicationFault)), FaultContract(typeof(LicenseFeatureNotFoundFault))]
+        PowerRange GetPowerRange(ChannelId channel);
+
+        [OperationContract]
+        [FaultContract(typeof(PlatformSvcFault)), FaultContract(typeof(BoardExecutionFault)), FaultContract(typeof(BoardCommunicationFault)), FaultContract(typeof(LicenseFeatureNotFoundFault))]
+        void Reset();
+
+        [OperationContract]
+        [FaultContract(typeof(PlatformSvcFault)), FaultContract(typeof(BoardExecutionFault)), FaultContract(typeof(BoardCommunicationFault)), FaultContract(typeof(LicenseFeatureNotFoundFault))]
+        void ResetUnitId(int UnitId);
+
+        [OperationContract]
+        [FaultContract(typeof(PlatformSvcFault)), FaultContract(typeof(BoardExecutionFault)), FaultContract(typeof(BoardCommunicationFault)), FaultContract(typeof(LicenseFeatureNotFoundFault))]
+        IEnumerable<ChannelId> GetAvailableChannels();
+
+        [OperationContract]
+        [FaultContract(typeof(PlatformSvcFault)), FaultContract(typeof(BoardExecutionFault)), FaultContract(typeof(BoardCommunicationFault)), FaultContract(typeof(LicenseFeatureNotFoundFault))]
+        void SubscribesToPowerAdjustedChange();
+
+        [OperationContract]
+        [FaultContract(typeof(PlatformSvcFault)), FaultContract(typeof(BoardExecutionFault)), FaultContract(typeof(BoardCommunicationFault)), FaultContract(typeof(LicenseFeatureNotFoundFault))]
+        void UnsubscribesToPowerAdjustedChange();
+    }
+}

@@ -1,0 +1,22 @@
+using System;
+using System.Collections.Generic;
+using System.ServiceModel;
+using Keysight.Uxm.Platform.Services.Instruments.Model.Interface.Faults;
+
+namespace Keysight.Uxm.Platform.Services.Instruments.Model.Interface
+{
+    /// <summary>
+    /// WCF contract served by SystemControl; one operation per public method it writes for this service.
+    /// </summary>
+    [ServiceContract]
+    public interface ISystemControl
+    {
+        [OperationContract]
+        [FaultContract(typeof(PlatformSvcFault)), FaultContract(typeof(BoardExecutionFault)), FaultContract(typeof(BoardCommunicationFault)), FaultContract(typeof(LicenseFeatureNotFoundFault))]
+        IEnumerable<SignalData> GetSignals();
+
+        [OperationContract]
+        [FaultContract(typeof(PlatformSvcFault)), FaultContract(typeof(BoardExecutionFault)), FaultContract(typeof(BoardCommunicationFault)), FaultContract(typeof(LicenseFeatureNotFoundFault))]
+        void RollupLogs();
+    }
+}

@@ -1,0 +1,90 @@
+using System;
+using System.Collections.Generic;
+using System.ServiceModel;
+using Keysight.Uxm.Platform.Services.Instruments.Model.Interface.Faults;
+
+namespace Keysight.Uxm.Platform.Services.Instruments.Model.Interface
+{
+    /// <summary>
+    /// WCF contract served by UECalAnalyzer; one operation per public method it writes for this service.
+    /// </summary>
+    [ServiceContract]
+    public interface IUECalAnalyzer
+    {
+        [OperationContract]
+        [FaultContract(typeof(PlatformSvcFault)), FaultContract(typeof(BoardExecutionFault)), FaultContract(typeof(BoardCommunicationFault)), FaultContract(typeof(LicenseFeatureNotFoundFault))]
+        void ConfigureSequence(SequenceData sequence);
+
+        [OperationContract]
+        [FaultContract(typeof(PlatformSvcFault)), FaultContract(typeof(BoardExecutionFault)), FaultContract(typeof(BoardCommunicationFault)), FaultContract(typeof(LicenseFeatureNotFoundFault))]
+        void ReadSequenceFile(string fileName);
+
+        [OperationContract]
+        [FaultContract(typeof(PlatformSvcFault)), FaultContract(typeof(BoardExecutionFault)), FaultContract(typeof(BoardCommunicationFault)), FaultContract(typeof(LicenseFeatureNotFoundFault))]
+        void ConfigureTriggerSequence(ServiceTrigger trigger);
+
+        [OperationContract]
+        [FaultContract(typeof(PlatformSvcFault)), FaultContract(typeof(BoardExecutionFault)), FaultContract(typeof(BoardCommunicationFault)), FaultContract(typeof(LicenseFeatureNotFoundFault))]
+        void ConfigureARBSignal(SourceSequenceSignal signal);
+
+        [OperationContract]
+        [FaultContract(typeof(PlatformSvcFault)), FaultContract(typeof(BoardExecutionFault)), FaultContract(typeof(BoardCommunicationFault)), FaultContract(typeof(LicenseFeatureNotFoundFault))]
+        Keysight.InstrumentServices.Common.Domain.SequenceStatus GetExecutionStatus(out uint lastStep);
+
+        [OperationContract]
+        [FaultContract(typeof(PlatformSvcFault)), FaultContract(typeof(BoardExecutionFault)), FaultContract(typeof(BoardCommunicationFault)), FaultContract(typeof(LicenseFeatureNotFoundFault))]
+        bool GetServiceState();
+
+        [OperationContract]
+        [FaultContract(typeof(PlatformSvcFault)), FaultContract(typeof(BoardExecutionFault)), FaultContract(typeof(BoardCommunicationFault)), FaultContract(typeof(LicenseFeatureNotFoundFault))]
+        void SetServiceState(bool state);
+
+        [OperationContract]
+        [FaultContract(typeof(PlatformSvcFault)), FaultContract(typeof(BoardExecutionFault)), FaultContract(typeof(BoardCommunicationFault)), FaultContract(typeof(LicenseFeatureNotFoundFault))]
+        void StartSequence();
+
+        [OperationContract]
+        [FaultContract(typeof(PlatformSvcFault)), FaultContract(typeof(BoardExecutionFault)), FaultContract(typeof(BoardCommunicationFault)), FaultContract(typeof(LicenseFeatureNotFoundFault))]
+        void StopSequence();
+
+        [OperationContract]
+        [FaultContract(typeof(PlatformSvcFault)), FaultContract(typeof(BoardExecutionFault)), FaultContract(typeof(BoardCommunicationFault)), FaultContract(typeof(LicenseFeatureNotFoundFault))]
+        void SetMapping(ConnectorId connector);
+
+        [OperationContract]
+        [FaultContract(typeof(PlatformSvcFault)), FaultContract(typeof(BoardExecutionFault)), FaultContract(typeof(BoardCommunicationFault)), FaultContract(typeof(LicenseFeatureNotFoundFault))]
+        ConnectorId GetMapping();
+
+        [OperationContract]
+        [FaultContract(typeof(PlatformSvcFault)), FaultContract(typeof(BoardExecutionFault)), FaultContract(typeof(BoardCommunicationFault)), FaultContract(typeof(LicenseFeatureNotFoundFault))]
+        IqCaptureData FetchIqData(uint timeout);
+
+        [OperationContract]
+        [FaultContract(typeof(PlatformSvcFault)), FaultContract(typeof(BoardExecutionFault)), FaultContract(typeof(BoardCommunicationFault)), FaultContract(typeof(LicenseFeatureNotFoundFault))]
+        IqCaptureData FetchPartialIqData(uint initStep, uint lastStep, uint timeout);
+
+        [OperationContract]
+        [FaultContract(typeof(PlatformSvcFault)), FaultContract(typeof(BoardExecutionFault)), FaultContract(typeof(BoardCommunicationFault)), FaultContract(typeof(LicenseFeatureNotFoundFault))]
+        void SetAcqSampleFrequency(ServiceSamplingFrequency fs);
+
+        [OperationContract]
+        [FaultContract(typeof(PlatformSvcFault)), FaultContract(typeof(BoardExecutionFault)), FaultContract(typeof(BoardCommunicationFault)), FaultContract(typeof(LicenseFeatureNotFoundFault))]
+        System.Collections.Generic.IEnumerable<double> FetchPmData(uint timeout);
+
+        [OperationContract]
+        [FaultContract(typeof(PlatformSvcFault)), FaultContract(typeof(BoardExecutionFault)), FaultContract(typeof(BoardCommunicationFault)), FaultContract(typeof(LicenseFeatureNotFoundFault))]
+        System.Collections.Generic.IEnumerable<double> FetchPmPartialData(uint initStep, uint lastStep, uint timeout);
+
+        [OperationContract]
+        [FaultContract(typeof(PlatformSvcFault)), FaultContract(typeof(BoardExecutionFault)), FaultContract(typeof(BoardCommunicationFault)), FaultContract(typeof(LicenseFeatureNotFoundFault))]
+        void Abort();
+
+        [OperationContract]
+        [FaultContract(typeof(PlatformSvcFault)), FaultContract(typeof(BoardExecutionFault)), FaultContract(typeof(BoardCommunicationFault)), FaultContract(typeof(LicenseFeatureNotFoundFault))]
+        void Reset();
+
+        [OperationContract]
+        [FaultContract(typeof(PlatformSvcFault)), FaultContract(typeof(BoardExecutionFault)), FaultContract(typeof(BoardCommunicationFault)), FaultContract(typeof(LicenseFeatureNotFoundFault))]
+        void ConfigurePmParameters(uint offset, uint integrationTime);
+    }
+}
