@@ -10,6 +10,7 @@ namespace Keysight.Uxm.Platform.Logging
         public static void Info(this TraceSource source, string message, params object[] args) => Write(source, TraceEventType.Information, message, args);
         public static void Warning(this TraceSource source, string message, params object[] args) => Write(source, TraceEventType.Warning, message, args);
         public static void Error(this TraceSource source, string message, params object[] args) => Write(source, TraceEventType.Error, message, args);
+        public static void Error(this TraceSource source, System.Exception exception) => Write(source, TraceEventType.Error, exception.ToString(), null);
 
         /// <summary>Traces the start of an activity, such as an intercepted call with its arguments.</summary>
         public static void Start(this TraceSource source, string message, params object[] args) => Write(source, TraceEventType.Start, message, args);

@@ -184,8 +184,10 @@ namespace Keysight.InstrumentServices.Common.ScpiService
 
 namespace Keysight.InstrumentServices.Common.ScpiService.Group
 {
-    /// <summary>The library's grouping namespace, which TSSubSystem.cs imports but takes no type from.</summary>
-    internal static class NamespaceMarker
+    /// <summary>The input filter of a cell group as the SCPI commands name it.</summary>
+    public enum Filter
     {
+        None,
+        Uplink,
     }
 }

@@ -54,8 +54,16 @@ namespace Keysight.InstrumentServices.Common.ScpiService
                 Logger.TraceInformation($"{deviceName}: HiSLIP port {serverPort} is not served (socket and telnet ports only)");
             }
 
-            SocketEndPoint = Listen(socketPort, false);
-            TelnetEndPoint = Listen(telnetPort, true);
+            try
+            {
+                SocketEndPoint = Listen(socketPort, false);
+                TelnetEndPoint = Listen(telnetPort, true);
+            }
+            catch
+            {
+                Dispose();
+                throw;
+            }
         }
 
         public string DeviceName { get; }

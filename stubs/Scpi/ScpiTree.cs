@@ -255,6 +255,14 @@ namespace Keysight.Ccl.Api.UI.Scpi
                     return Enum.Parse(type, name);
                 }
 
+                // A SCPI short form: an unambiguous leading part (3 characters or more), e.g. UPL for Uplink.
+                var values = Enum.GetNames(type).Where(n => text.Length >= 3 && n.StartsWith(text, StringComparison.OrdinalIgnoreCase))
+                    .Select(n => Enum.Parse(type, n)).Distinct().ToList();
+                if (values.Count == 1)
+                {
+                    return values[0];
+                }
+
                 if (long.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out var number))
                 {
                     var value = Enum.ToObject(type, number);

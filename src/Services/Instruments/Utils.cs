@@ -184,7 +184,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments
 
         #region Index Utils
 
-        internal static IEnumerable<int> GetUXMCompensatedConnectors(IEnumerable<ConnectorId> connectors)
+        internal static IEnumerable<int> GetUXMCompensatedConnectors(this IEnumerable<ConnectorId> connectors)
         {
             return GetUXMCompensatedIndex(EnumToIntArr(connectors));
         }
@@ -214,7 +214,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments
             return GetUXMCompensatedIndex((int)channel, 4);
         }
 
-        internal static IEnumerable<int> GetUXMCompensatedIndex(IEnumerable<int> values, int maxIndex = 8)
+        internal static IEnumerable<int> GetUXMCompensatedIndex(this IEnumerable<int> values, int maxIndex = 8)
         {
             return values.Select(x => GetUXMCompensatedIndex(x, maxIndex));
         }
@@ -254,7 +254,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments
             return generator;
         }
 
-        internal static int[] EnumToIntArr<T>(IEnumerable<T> list) where T : struct, IConvertible
+        internal static int[] EnumToIntArr<T>(this IEnumerable<T> list) where T : struct, IConvertible
         {
             return list.Select(l => l.ToInt32(null)).ToArray();
         }
@@ -341,7 +341,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments
             return true;
         }
 
-        internal static IEnumerable<int> GetInternalIndex(IEnumerable<OutputStreamId> streamsId)
+        internal static IEnumerable<int> GetInternalIndex(this IEnumerable<OutputStreamId> streamsId)
         {
             return GetInternalIndex(EnumToIntArr(streamsId), 32);
         }
@@ -356,7 +356,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments
             return GetInternalIndex((int)streamsId, 16);
         }
 
-        internal static IEnumerable<int> GetInternalIndex(IEnumerable<InputStreamId> streamsId)
+        internal static IEnumerable<int> GetInternalIndex(this IEnumerable<InputStreamId> streamsId)
         {
             return GetInternalIndex(EnumToIntArr(streamsId), 16);
         }
@@ -372,12 +372,12 @@ namespace Keysight.Uxm.Platform.Services.Instruments
         }
 
 
-        internal static int GetInternalIndex(InputCellId cellId)
+        internal static int GetInternalIndex(this InputCellId cellId)
         {
             return GetInternalIndex((int)cellId, 16);
         }
 
-        internal static int GetInternalIndex(OutputCellId cellId)
+        internal static int GetInternalIndex(this OutputCellId cellId)
         {
             return GetInternalIndex((int)cellId, 16);
         }

@@ -103,7 +103,7 @@ namespace Keysight.InstrumentServices.Abstractions
 
         string GetFirmwareVersion(Connector connector);
 
-        void MeasureTriggerDacNoise(Connector connector, out double min, out double max);
+        void MeasureTriggerDacNoise(Connector connector, out uint min, out uint max);
 
         /// <summary>LO power, downlink reading first, uplink second.</summary>
         IEnumerable<double> MeasureLo(Connector connector);
@@ -202,7 +202,7 @@ namespace Keysight.InstrumentServices.Abstractions
 
         public string GetFirmwareVersion(Connector connector) => FindComponent(connector).GetFirmwareVersion(connector);
 
-        public void MeasureTriggerDacNoise(Connector connector, out double min, out double max) => FindComponent(connector).MeasureTriggerDacNoise(connector, out min, out max);
+        public void MeasureTriggerDacNoise(Connector connector, out uint min, out uint max) => FindComponent(connector).MeasureTriggerDacNoise(connector, out min, out max);
 
         public IEnumerable<double> MeasureLo(Connector connector) => FindComponent(connector).MeasureLo(connector);
     }

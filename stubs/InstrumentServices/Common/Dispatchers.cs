@@ -79,6 +79,12 @@ namespace Keysight.InstrumentServices.Common
             lock (clients) { clients.Remove(client); }
         }
 
+        /// <summary>Drops every subscribed client.</summary>
+        public void UnsubscribeAllClient()
+        {
+            lock (clients) { clients.Clear(); }
+        }
+
         /// <summary>Sends the notification to every subscribed client, in the background.</summary>
         protected Task privateDispatch(Action<T> notification)
         {

@@ -270,7 +270,7 @@ namespace Keysight.InstrumentServices.Common
             public string GetFirmwareVersion(Connector connector) => Own(connector) != null ? firmware : null;
 
             /// <summary>Trigger line noise band around the threshold in use (no hardware to measure).</summary>
-            public void MeasureTriggerDacNoise(Connector connector, out double min, out double max)
+            public void MeasureTriggerDacNoise(Connector connector, out uint min, out uint max)
             {
                 thresholds.TryGetValue(Own(connector).Id, out var threshold);
                 min = threshold;

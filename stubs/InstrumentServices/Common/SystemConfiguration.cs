@@ -134,6 +134,12 @@ namespace Keysight.InstrumentServices.Common
                 snapshot.Connectors.Add(ReadConnector(element, snapshot.SourceIds));
             }
 
+            // Incompatible="Id Id ..." names connectors that can't carry a signal at the same time as this one.
+            foreach (var pair in root.Descendants("Connector").Zip(snapshot.Connectors, (e, c) => new { e, c }))
+            {
+                pair.c.Incompatible.AddRange(Ids((string)pair.e.Attribute("Incompatible")).Select(id => snapshot.Connectors.First(c => c.Id == id)));
+            }
+
             foreach (var element in root.Elements())
             {
                 switch (element.Name.LocalName)

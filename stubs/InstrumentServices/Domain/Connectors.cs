@@ -27,7 +27,7 @@ namespace Keysight.InstrumentServices.Common.Domain
     public enum Direction
     {
         Tx = 0, TX = Tx, Downlink = Tx, Out = Tx, Source = Tx,
-        Rx = 1, RX = Rx, Uplink = Rx, UL = Rx, In = Rx, Target = Rx, OBSERVATION = Rx,
+        Rx = 1, RX = Rx, Uplink = Rx, UL = Rx, In = Rx, Target = Rx, OBSERVATION = Rx, SYSTEM_RX = Rx,
         Both = 2, TxRx = Both,
         /// <summary>Inside the unit (no external side); no signal pool or path serves it.</summary>
         Internal = 3,
@@ -89,6 +89,12 @@ namespace Keysight.InstrumentServices.Common.Domain
 
         public bool Supports(Direction direction) =>
             direction != Direction.Internal && (Direction == Direction.Both || direction == Direction.Both || Direction == direction);
+
+        /// <summary>Connectors that may not carry a signal while this one does (they share hardware).</summary>
+        public List<Connector> Incompatible { get; } = new List<Connector>();
+
+        /// <summary>CIU channel-card connectors are numbered 101 to 199.</summary>
+        public bool IsCiu() => Id >= ConnectorId.ChannelCard1 && Id < ConnectorId.mmWave1;
 
         /// <summary>Board (Andromeda) connectors are the ones numbered 1 to 99.</summary>
         public bool IsAndromeda() => (int)Id >= 1 && (int)Id < 100;

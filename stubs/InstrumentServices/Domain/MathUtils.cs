@@ -14,7 +14,7 @@ namespace Keysight.InstrumentServices.Common.Domain
             a.Equals(b) || Math.Abs(a - b) <= Tolerance * Math.Max(1.0, Math.Max(Math.Abs(a), Math.Abs(b)));
 
         /// <summary>Sum in dB terms (gains and losses add); NaN propagates.</summary>
-        public static double Add(double a, double b) => a + b;
+        public static double Add(params double[] values) => values.Sum();
 
         public static double Substract(double a, double b) => a - b;
 

@@ -110,6 +110,9 @@ namespace Keysight.InstrumentServices.Common.Domain
             }
         }
 
+        /// <summary>The named compensation gain in dB, 0 when it is not set.</summary>
+        public double GetCompensation(string name) => compensations.TryGetValue(name, out var gain) ? gain : 0;
+
         public void RemoveCompensation(string name)
         {
             if (compensations.Remove(name))

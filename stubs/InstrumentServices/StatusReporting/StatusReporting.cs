@@ -29,7 +29,7 @@ namespace Keysight.InstrumentServices.Common.StatusReporting
         ComponentState CurrentState { get; set; }
 
         /// <summary>Errors reported since the start, oldest first.</summary>
-        IEnumerable<string> Errors { get; }
+        List<string> Errors { get; }
 
         event StatusChangedEventHandler StatusChanged;
     }
@@ -48,7 +48,7 @@ namespace Keysight.InstrumentServices.Common.StatusReporting
     /// <summary>A reporter that sums up the reporters it observes.</summary>
     public interface IStatusObserver
     {
-        IEnumerable<string> GetReporters();
+        List<string> GetReporters();
 
         void Observe(IStatusReporter reporter);
 
@@ -113,7 +113,7 @@ namespace Keysight.InstrumentServices.Common.StatusReporting
             }
         }
 
-        public IEnumerable<string> Errors
+        public List<string> Errors
         {
             get { lock (errors) { return errors.ToList(); } }
         }
@@ -162,7 +162,7 @@ namespace Keysight.InstrumentServices.Common.StatusReporting
             set => base.CurrentState = value;
         }
 
-        public IEnumerable<string> GetReporters()
+        public List<string> GetReporters()
         {
             lock (reporters) { return reporters.Select(r => r.StatusReporterName).ToList(); }
         }
@@ -232,7 +232,7 @@ namespace Keysight.InstrumentServices.Common.StatusReporting
             set => reporter.CurrentState = value;
         }
 
-        public IEnumerable<string> Errors => reporter.Errors;
+        public List<string> Errors => reporter.Errors;
 
         public event StatusChangedEventHandler StatusChanged;
 

@@ -1,4 +1,4 @@
-using Keysight.InstrumentServices.Common.Domain;
+using NoiseType = Keysight.Uxm.Platform.Boards.Interfaces.GngType;
 
 namespace Keysight.Uxm.Platform.Services.Instruments.Interfaces.SCPI
 {

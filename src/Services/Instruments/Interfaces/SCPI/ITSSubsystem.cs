@@ -1,5 +1,4 @@
-using Keysight.InstrumentServices.Common.Domain;
-using Keysight.Uxm.Platform.Services.Instruments.Model.Interface;
+using Keysight.InstrumentServices.Common.ScpiService.Group;
 
 namespace Keysight.Uxm.Platform.Services.Instruments.Interfaces.SCPI
 {

@@ -6,6 +6,7 @@ using Keysight.Uxm.Platform.Services.Instruments.Model.Interface;
 using Keysight.Uxm.Platform.Services.Instruments.WCF.Signals;
 using Keysight.Uxm.Platform.Services.Instruments.WCF.Signals.Interfaces;
 using ConnectorId = Keysight.InstrumentServices.Common.Domain.ConnectorId;
+using Direction = Keysight.InstrumentServices.Common.Domain.Direction;
 
 namespace Keysight.Uxm.Platform.Services.Instruments.Model.AGC
 {

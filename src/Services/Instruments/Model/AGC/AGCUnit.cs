@@ -11,6 +11,7 @@ using Keysight.Uxm.Platform.Services.Instruments.WCF.Signals;
 using Keysight.Uxm.Platform.Services.Instruments.WCF.Signals.Interfaces;
 using ConnectorId = Keysight.Uxm.Platform.Services.Instruments.Model.Interface.ConnectorId;
 using Connector = Keysight.InstrumentServices.Common.Domain.Connector;
+using Direction = Keysight.InstrumentServices.Common.Domain.Direction;
 
 namespace Keysight.Uxm.Platform.Services.Instruments.Model.AGC
 {

@@ -81,12 +81,12 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
 
         public void EnableConnector(ConnectorId connectorId)
         {
-            model.Enable(connectorId);
+            model.Enable((Keysight.InstrumentServices.Common.Domain.ConnectorId)connectorId);
         }
 
         public void DisableConnector(ConnectorId connectorId)
         {
-            model.Disable(connectorId);
+            model.Disable((Keysight.InstrumentServices.Common.Domain.ConnectorId)connectorId);
         }
 
         public void ConfigureSystemEIPRange(int UnitId, Range EIP)
@@ -105,7 +105,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
 
         public void ConfigureEIPRangeByConnector(ConnectorId connectorId, Range EIP)
         {
-            model.ConfigureSystemRanges(connectorId, EIP);
+            model.ConfigureSystemRanges((Keysight.InstrumentServices.Common.Domain.ConnectorId)connectorId, EIP);
         }
         #endregion
     }

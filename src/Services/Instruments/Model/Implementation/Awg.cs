@@ -57,7 +57,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
         /// <param name="connectorId">The connectorId.</param>
         public void SetMapping(ChannelId channel, ConnectorId connectorId)
         {
-            model.GetChannel(channel).Connector = connectorId;
+            model.GetChannel(channel).Connector = (Keysight.InstrumentServices.Common.Domain.ConnectorId)connectorId;
         }
 
         /// <summary>
@@ -67,7 +67,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
         /// <returns>The mapping of output channel</returns>
         public ConnectorId GetMapping(ChannelId channel)
         {
-            return model.GetChannel(channel).Connector;
+            return (ConnectorId)model.GetChannel(channel).Connector;
         }
 
         /// <summary>

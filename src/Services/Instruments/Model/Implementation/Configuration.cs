@@ -34,7 +34,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
     {
       // Sources are gathered in both directions and merged with Union, so a connector found both
       // ways is listed once.
-      return Mapper.Map<IEnumerable<Interface.Connector>>(systemConnectors.GetSourceConnectors(id, Direction.Source).Union(systemConnectors.GetSourceConnectors(id, Direction.Target)));
+      return Mapper.Map<IEnumerable<Interface.Connector>>(systemConnectors.GetSourceConnectors((Keysight.InstrumentServices.Common.Domain.ConnectorId)id, Direction.Source).Union(systemConnectors.GetSourceConnectors((Keysight.InstrumentServices.Common.Domain.ConnectorId)id, Direction.Target)));
     }
 
     protected static TraceSource Logger = TraceManager.Create("Configuration");

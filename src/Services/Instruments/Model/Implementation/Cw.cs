@@ -43,7 +43,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
         /// <param name="connectorId">Connector ID</param>
         public void SetMapping(ChannelId channel, ConnectorId connectorId)
         {
-            model.GetChannel(channel).Connector = connectorId;
+            model.GetChannel(channel).Connector = (Keysight.InstrumentServices.Common.Domain.ConnectorId)connectorId;
         }
 
         /// <summary>
@@ -51,7 +51,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
         /// </summary>
         public ConnectorId GetMapping(ChannelId channel)
         {
-            return model.GetChannel(channel).Connector;
+            return (ConnectorId)model.GetChannel(channel).Connector;
         }
 
         /// <summary>

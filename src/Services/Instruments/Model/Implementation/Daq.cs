@@ -45,7 +45,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
         /// <param name="connector">Connector ID</param>
         public void SetMapping(RxChannelId channel, ConnectorId connector)
         {
-            model.GetChannel(channel).Connector = connector;
+            model.GetChannel(channel).Connector = (Keysight.InstrumentServices.Common.Domain.ConnectorId)connector;
         }
 
         /// <summary>
@@ -62,7 +62,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
             // the new connector with the old frequency.
             using (uxmChannel.BeginTransaction())
             {
-                uxmChannel.Connector = connector;
+                uxmChannel.Connector = (Keysight.InstrumentServices.Common.Domain.ConnectorId)connector;
                 uxmChannel.Frequency = newFreq;
             }
         }
@@ -72,7 +72,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
         /// </summary>
         public ConnectorId GetMapping(RxChannelId channel)
         {
-            return model.GetChannel(channel).Connector;
+            return (ConnectorId)model.GetChannel(channel).Connector;
         }
 
         /// <summary>

@@ -41,7 +41,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
 
 		public void SetMapping(ChannelId channel, ConnectorId connectorId)
 		{
-			model.GetChannel(channel).Connector = connectorId;
+			model.GetChannel(channel).Connector = (Keysight.InstrumentServices.Common.Domain.ConnectorId)connectorId;
 		}
 
 		public IEnumerable<ChannelId> GetAvailableChannels()
@@ -74,7 +74,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
 
 		public ConnectorId GetMapping(ChannelId channel)
 		{
-			return model.GetChannel(channel).Connector;
+			return (ConnectorId)model.GetChannel(channel).Connector;
 		}
 
 		/// <summary>

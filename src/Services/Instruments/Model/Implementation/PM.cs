@@ -25,12 +25,12 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
 
         public void SetMapping(RxChannelId channel, ConnectorId connectorId)
 		{
-			Model.GetChannel(channel).Connector = connectorId;
+			Model.GetChannel(channel).Connector = (Keysight.InstrumentServices.Common.Domain.ConnectorId)connectorId;
 		}
 
         public ConnectorId GetMapping(RxChannelId channel)
 		{
-			return Model.GetChannel(channel).Connector;
+			return (ConnectorId)Model.GetChannel(channel).Connector;
 		}
 
 		public void SwitchOn(IEnumerable<RxChannelId> channels)

@@ -97,7 +97,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
         {
             // Andromeda connectors are rejected before the pool lookup; all other connectors read
             // the summed input-direction power.
-            if (Utils.IsAndromedaConnector(connector))
+            if (Utils.IsAndromedaConnector((Domain.ConnectorId)connector))
             {
                 throw new NotSupportedException("Connector not supported. Only IF or MMW are supported by this command");
             }
@@ -113,8 +113,8 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
         {
             // The tables are deleted before the state is turned off, so a later enable starts from
             // an empty table set.
-            Model.FromConnectorId(connector).DeleteFlatnessCompensationTables();
-            Model.FromConnectorId(connector).SetFlatnessCompensationState(false);
+            Model.FromConnectorId((Domain.ConnectorId)connector).DeleteFlatnessCompensationTables();
+            Model.FromConnectorId((Domain.ConnectorId)connector).SetFlatnessCompensationState(false);
         }
 
         /// <summary>
@@ -125,8 +125,8 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
         {
             // The stored frequency is reset to 0 before enabling, so the next
             // ApplySpectralFlatness sets it fresh.
-            Model.FromConnectorId(connector).FlatnessCompensationFrequency = 0;
-            Model.FromConnectorId(connector).SetFlatnessCompensationState(true);
+            Model.FromConnectorId((Domain.ConnectorId)connector).FlatnessCompensationFrequency = 0;
+            Model.FromConnectorId((Domain.ConnectorId)connector).SetFlatnessCompensationState(true);
         }
 
         /// <summary>
@@ -159,7 +159,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
 
                 // The first source connector for this direction is taken as the response source;
                 // First throws if there is none.
-                Model.FromConnectorId(connector).SetFlatnessCompensationResponses(Connectors.GetSourceConnectors(unitConnector, dir).First().Id, direction, CentralFrequency, shaps);
+                Model.FromConnectorId((Domain.ConnectorId)connector).SetFlatnessCompensationResponses(Connectors.GetSourceConnectors(unitConnector, dir).First().Id, dir, CentralFrequency, shaps);
             }
         }
 
@@ -169,7 +169,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
         /// <param name="connector">The configurable connector</param>
         public void ApplySpectrumInversion(ConnectorId connector)
         {
-            Model.FromConnectorId(connector).SetSpectrumInversion(connector, true);
+            Model.FromConnectorId((Domain.ConnectorId)connector).SetSpectrumInversion((Domain.ConnectorId)connector, true);
         }
 
         /// <summary>
@@ -178,7 +178,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
         /// <param name="connector">The connector to disable the spectrum inversion</param>
         public void DeactivateSpectrumInversion(ConnectorId connector)
         {
-            Model.FromConnectorId(connector).SetSpectrumInversion(connector, false);
+            Model.FromConnectorId((Domain.ConnectorId)connector).SetSpectrumInversion((Domain.ConnectorId)connector, false);
         }
        
         /// <summary>

@@ -299,7 +299,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
             {
                 streams.Add(new InputStream()
                 {
-                    ConnectorId = stream.Connector,
+                    ConnectorId = (ConnectorId)stream.Connector,
                     Gain = stream.Gain,
                     Id = (InputStreamId)stream.Channel,
                     Phase = stream.Phase
@@ -333,7 +333,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
                 // connector.
                 result.Add(new EipByConnector()
                 {
-                    Connector = stream.Connector,
+                    Connector = (ConnectorId)stream.Connector,
                     Eip = cell.GetEIP()
                 });
             }

@@ -80,7 +80,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
     public void SetConnectorBlankingState(ConnectorId connector, bool state)
     {
       // The unit is looked up from the connector with 0 as the second argument, regardless of DCB.
-      model.FromConnectorId(connector, 0).SetConnectorBlankingState(connector, state);
+      model.FromConnectorId((Keysight.InstrumentServices.Common.Domain.ConnectorId)connector, 0).SetConnectorBlankingState((Keysight.InstrumentServices.Common.Domain.ConnectorId)connector, state);
     }
 
     public void SetTriggerTechnologies(TrigConnector id, int TechnologyPacketPeriod, int TechnologySamplePeriod, int unitId, int DCB)

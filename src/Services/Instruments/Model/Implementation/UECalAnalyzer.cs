@@ -47,7 +47,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
         /// Every per-direction generator call in this class passes Receive, which keeps this
         /// service from changing the transmit side.
         /// </summary>
-        private static readonly Direction direction = Direction.Receive;
+        private static readonly Keysight.InstrumentServices.Common.Domain.Direction direction = (Keysight.InstrumentServices.Common.Domain.Direction)Direction.Receive;
 
         /// <summary>
         /// The Dependency name must match the generator registration in the Unity container, or
@@ -84,7 +84,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
             CheckConnectorAvailable(connector);
             // The mapping is set before the sequence configuration, and only after the connector
             // check has passed.
-            Generator.SetSequenceMapping(direction, connector);
+            Generator.SetSequenceMapping(direction, (Keysight.InstrumentServices.Common.Domain.ConnectorId)connector);
             // A parse failure in the power or frequency lists throws here, after the mapping has
             // already been applied.
             SequenceData sequence = Convert(fileModel);
@@ -159,13 +159,13 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
         {
             CheckConnectorAvailable(connector);
             // set the generator source mapping
-            Generator.SetSequenceMapping(direction, connector);
+            Generator.SetSequenceMapping(direction, (Keysight.InstrumentServices.Common.Domain.ConnectorId)connector);
         }
 
         public ConnectorId GetMapping()
         {
             // get the generator source mapping
-            return Generator.GetSequenceMapping(direction);
+            return (ConnectorId)Generator.GetSequenceMapping(direction);
         }
 
         /// <summary>
@@ -344,7 +344,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
         private void CheckConnectorAvailable(ConnectorId connector)
         {
             // First check: the connector must be one that Utils.IsAndromedaConnector accepts.
-            if (!Utils.IsAndromedaConnector(connector))
+            if (!Utils.IsAndromedaConnector((Keysight.InstrumentServices.Common.Domain.ConnectorId)connector))
             {
                 throw new ArgumentOutOfRangeException(
                     $"UE CAL service is not supported in this connector {connector}");

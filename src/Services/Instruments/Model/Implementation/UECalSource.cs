@@ -47,7 +47,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
         /// Every per-direction generator call in this class passes Transmit, which keeps this
         /// service from changing the receive side.
         /// </summary>
-        private static readonly Direction direction = Direction.Transmit;
+        private static readonly Keysight.InstrumentServices.Common.Domain.Direction direction = (Keysight.InstrumentServices.Common.Domain.Direction)Direction.Transmit;
 
         /// <summary>
         /// The Dependency name must match the generator registration in the Unity container.
@@ -82,7 +82,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
             CheckConnectorAvailable(connector);
             // The mapping is applied before the sequence. A parse error in the next step therefore
             // leaves the new mapping in place without a new sequence.
-            Generator.SetSequenceMapping(direction, connector);
+            Generator.SetSequenceMapping(direction, (Keysight.InstrumentServices.Common.Domain.ConnectorId)connector);
             SequenceData sequence = Convert(fileModel);
             Generator.SetSequenceConfiguration(direction, sequence);
 
@@ -158,14 +158,14 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
             // untouched.
             CheckConnectorAvailable(connector);
             // set the generator source mapping
-            Generator.SetSequenceMapping(direction, connector);
+            Generator.SetSequenceMapping(direction, (Keysight.InstrumentServices.Common.Domain.ConnectorId)connector);
         }
 
         public ConnectorId GetMapping()
         {
 
             // get the generator source mapping
-            return Generator.GetSequenceMapping(direction);
+            return (ConnectorId)Generator.GetSequenceMapping(direction);
         }
 
         /// <summary>
@@ -269,7 +269,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
         private void CheckConnectorAvailable(ConnectorId connector)
         {
             // The connector must be one that Utils.IsAndromedaConnector accepts.
-            if (!Utils.IsAndromedaConnector(connector))            
+            if (!Utils.IsAndromedaConnector((Keysight.InstrumentServices.Common.Domain.ConnectorId)connector))            
             {
                 throw new ArgumentOutOfRangeException(
                     $"UE CAL service is not supported in this connector {connector}");

@@ -16,6 +16,9 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Interface
         Receive = D.RX,
         DownlinkEdge = D.Downlink,
         UplinkEdge = D.Uplink,
+        Tx = D.Tx,
+        Rx = D.Rx,
+        TxRx = D.TxRx,
     }
 
     /// <summary>
@@ -69,6 +72,8 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Interface
         None,
         Lte,
         Nr,
+        LTE = Lte,
+        NR = Nr,
     }
 
     public enum RadioHeadMode
@@ -120,5 +125,35 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Interface
         Fs_30_72M = 30720,
         Fs_61_44M = 61440,
         Fs_122_88M = 122880,
+    }
+
+    /// <summary>
+    /// Fading (propagation) models. With the correlation, the name makes the folder of the
+    /// emulation files in the fading folder: "{model}_{correlation}".
+    /// </summary>
+    public enum EmulationModel
+    {
+        EPA5,
+        EVA5,
+        EVA70,
+        ETU70,
+        ETU300,
+        TDLA30,
+        TDLB100,
+        TDLC300,
+    }
+
+    /// <summary>
+    /// Antenna correlation of a fading emulation; the Xpol ones are cross-polarized (even MxN).
+    /// </summary>
+    public enum Correlation
+    {
+        Low,
+        Medium,
+        MediumA,
+        High,
+        XpolLow,
+        XpolMedium,
+        XpolHigh,
     }
 }

@@ -327,7 +327,9 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Interface
     }
 
     /// <summary>
-    /// Trigger connectors, numbered as the trigger generator reports them (its connector number casts straight to this enum).
+    /// Trigger connectors, numbered as the domain TriggerConnector (the services cast one onto the
+    /// other): A1-A6 are 1-6, B1-B6 are 7-12 (the trigger number 1-6 within a DCB is the value
+    /// compensated by 6); the CIU triggers follow.
     /// </summary>
     public enum TrigConnector
     {
@@ -335,10 +337,16 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Interface
         TrigA1 = 1,
         TrigA2 = 2,
         TrigA3 = 3,
-        TrigB1 = 4,
-        TrigB2 = 5,
-        TrigB3 = 6,
-        CIUTRIG1 = 7,
-        CIUTRIG2 = 8
+        TrigA4 = 4,
+        TrigA5 = 5,
+        TrigA6 = 6,
+        TrigB1 = 7,
+        TrigB2 = 8,
+        TrigB3 = 9,
+        TrigB4 = 10,
+        TrigB5 = 11,
+        TrigB6 = 12,
+        CIUTRIG1 = 13,
+        CIUTRIG2 = 14
     }
 }

@@ -47,7 +47,31 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Interface
         [DataMember] public double MaxPower { get; set; }
         [DataMember] public bool SpectrumInversion { get; set; }
 
+        /// <summary>
+        /// The kind of connector, from its number: 1-99 board, 101-199 CIU channel card, 201-299
+        /// mmWave radio head, 301-399 IF, 401-499 LF.
+        /// </summary>
+        public ConnectorType Type
+        {
+            get
+            {
+                int id = (int)Id;
+                return id <= 0 ? ConnectorType.None : id < 100 ? ConnectorType.Andromeda : id < 200 ? ConnectorType.Ciu
+                    : id < 300 ? ConnectorType.MmWave : id < 400 ? ConnectorType.IF : id < 500 ? ConnectorType.LF : ConnectorType.None;
+            }
+        }
+
         public override string ToString() => $"{Id} {FrequencyRange} Hz";
+    }
+
+    public enum ConnectorType
+    {
+        None,
+        Andromeda,
+        Ciu,
+        MmWave,
+        IF,
+        LF,
     }
 
     [DataContract]
@@ -136,27 +160,52 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Interface
         [DataMember] public double PowerDbm { get; set; }
     }
 
+    /// <summary>
+    /// A noise source; a plain GngSource is constant noise, a PatternNoise pattern noise.
+    /// </summary>
     [DataContract]
+    [KnownType(typeof(PatternNoise))]
     public class GngSource
     {
         [DataMember] public ChannelId Channel { get; set; }
         [DataMember] public double RfFrequency { get; set; }
         [DataMember] public double FrequencyOffset { get; set; }
         [DataMember] public double PowerDbm { get; set; }
-        [DataMember] public double Bandwidth { get; set; }
+        [DataMember] public AWGNBandwidth Bandwidth { get; set; }
     }
 
     [DataContract]
-    public class PatternNoise
+    public class PatternNoise : GngSource
     {
-        [DataMember] public ChannelId Channel { get; set; }
-        [DataMember] public double RfFrequency { get; set; }
-        [DataMember] public double FrequencyOffset { get; set; }
-        [DataMember] public double Bandwidth { get; set; }
         [DataMember] public uint CDelay { get; set; }
         [DataMember] public uint RestartPeriod { get; set; }
-        [DataMember] public string FileToLoad { get; set; }
         [DataMember] public TimeCounter Timer { get; set; }
+
+        /// <summary>
+        /// Content of the pattern file, as it travels.
+        /// </summary>
+        [DataMember] public byte[] Pattern { get; set; }
+
+        /// <summary>
+        /// The pattern file to load, read from or into Pattern (null when there is none).
+        /// </summary>
+        public Stream FileToLoad
+        {
+            get => Pattern == null ? null : new MemoryStream(Pattern, false);
+            set
+            {
+                if (value == null)
+                {
+                    Pattern = null;
+                    return;
+                }
+                using (var copy = new MemoryStream())
+                {
+                    value.CopyTo(copy);
+                    Pattern = copy.ToArray();
+                }
+            }
+        }
     }
 
     [DataContract]
@@ -247,8 +296,8 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Interface
     [DataContract]
     public class PsPartition
     {
-        [DataMember] public uint PartitionSize { get; set; }
-        [DataMember] public uint Packet { get; set; }
+        [DataMember] public ushort PartitionSize { get; set; }
+        [DataMember] public ushort Packet { get; set; }
         [DataMember] public uint Sample { get; set; }
     }
 
@@ -280,7 +329,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Interface
         [DataMember] public double EIP { get; set; }
         [DataMember] public double RfFrequency { get; set; }
         [DataMember] public double FrequencyOffset { get; set; }
-        [DataMember] public double Length { get; set; }
+        [DataMember] public int Length { get; set; }
     }
 
     [DataContract]
@@ -299,18 +348,22 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Interface
     public class ChannelLink
     {
         [DataMember] public RxChannelId Channel { get; set; }
-        [DataMember] public int CellId { get; set; }
     }
 
+    /// <summary>
+    /// Link of a DAQ channel to a downlink (output) cell, on a connector.
+    /// </summary>
     [DataContract]
     public class LinkDL : ChannelLink
     {
+        [DataMember] public OutputCellId CellId { get; set; }
         [DataMember] public ConnectorId ConnectorId { get; set; }
     }
 
     [DataContract]
     public class LinkUL : ChannelLink
     {
+        [DataMember] public InputCellId CellId { get; set; }
         [DataMember] public int StreamPosition { get; set; }
     }
 
@@ -323,9 +376,9 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Interface
     public class DaqTrigger
     {
         [DataMember] public RxChannelId Channel { get; set; }
-        [DataMember] public ulong Delay { get; set; }
+        [DataMember] public int Delay { get; set; }
         [DataMember] public ulong ArmDelay { get; set; }
-        [DataMember] public ulong Pretrigger { get; set; }
+        [DataMember] public uint Pretrigger { get; set; }
 
         public DaqTrigger Clone() => (DaqTrigger)MemberwiseClone();
     }
@@ -368,7 +421,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Interface
         [DataMember] public RxChannelId Channel { get; set; }
         [DataMember] public SamplingRate Rate { get; set; }
         [DataMember] public ulong StartTime { get; set; }
-        [DataMember] public double[] Gains { get; set; }
+        [DataMember] public Keysight.InstrumentServices.Common.Domain.GainEntry[] Gains { get; set; }
         [DataMember] public string IqFilePath { get; set; }
     }
 
@@ -376,13 +429,14 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Interface
 
     #region TS
 
-    [DataContract]
-    public class InputFilter
+    /// <summary>
+    /// Filter of an uplink (input) cell; the name is what the traffic simulator takes.
+    /// </summary>
+    public enum InputFilter
     {
-        [DataMember] public string Name { get; set; }
-        [DataMember] public double[] Coefficients { get; set; }
-
-        public override string ToString() => Name;
+        None,
+        Bypass,
+        Uplink,
     }
 
     [DataContract]
@@ -521,18 +575,93 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Interface
     {
         [DataMember] public int Delay { get; set; }
         [DataMember] public int Width { get; set; }
-        [DataMember] public uint Period { get; set; }
+        [DataMember] public int Period { get; set; }
         [DataMember] public TimeCounter Time { get; set; }
     }
 
+    /// <summary>
+    /// Trigger raised by the format (protocol) board on an event of a cell; the event is the
+    /// subclass.
+    /// </summary>
     [DataContract]
+    [KnownType(typeof(PRACHDetectedExternalTrigger)), KnownType(typeof(PowerBasedExternalTrigger))]
+    [KnownType(typeof(EVMAboveExternalTrigger)), KnownType(typeof(EVMUnderExternalTrigger)), KnownType(typeof(ExpectedChannelExternalTrigger))]
     public class FormatExternalTrigger : Trigger
     {
         [DataMember] public FormatTechnology Technology { get; set; }
         [DataMember] public int CellId { get; set; }
-        [DataMember] public int Mode { get; set; }
+        [DataMember] public Keysight.Uxm.Platform.Boards.Interfaces.TriggerMode Mode { get; set; }
         [DataMember] public int Delay { get; set; }
         [DataMember] public int Width { get; set; }
+    }
+
+    /// <summary>
+    /// Fires when a PRACH is detected.
+    /// </summary>
+    [DataContract]
+    public class PRACHDetectedExternalTrigger : FormatExternalTrigger
+    {
+    }
+
+    /// <summary>
+    /// Fires when the received power passes Power (dBm).
+    /// </summary>
+    [DataContract]
+    public class PowerBasedExternalTrigger : FormatExternalTrigger
+    {
+        [DataMember] public double Power { get; set; }
+    }
+
+    /// <summary>
+    /// Fires when the EVM of ProtocolChannel is above the EVM level.
+    /// </summary>
+    [DataContract]
+    public class EVMAboveExternalTrigger : FormatExternalTrigger
+    {
+        [DataMember] public ProtocolChannel ProtocolChannel { get; set; }
+        [DataMember] public double EVM { get; set; }
+    }
+
+    /// <summary>
+    /// Fires when the EVM of ProtocolChannel is under the EVM level.
+    /// </summary>
+    [DataContract]
+    public class EVMUnderExternalTrigger : FormatExternalTrigger
+    {
+        [DataMember] public ProtocolChannel ProtocolChannel { get; set; }
+        [DataMember] public double EVM { get; set; }
+    }
+
+    /// <summary>
+    /// Fires when ProtocolChannel is received.
+    /// </summary>
+    [DataContract]
+    public class ExpectedChannelExternalTrigger : FormatExternalTrigger
+    {
+        [DataMember] public ProtocolChannel ProtocolChannel { get; set; }
+    }
+
+    /// <summary>
+    /// Analysis channel (filter) of the format board, written as the board takes it:
+    /// "18.75k", "1M25", "5M", "10M" or "15M".
+    /// </summary>
+    [DataContract]
+    public struct ProtocolChannel
+    {
+        public static readonly ProtocolChannel Channel18k75 = new ProtocolChannel("18.75k");
+        public static readonly ProtocolChannel Channel1M25 = new ProtocolChannel("1M25");
+        public static readonly ProtocolChannel Channel5M = new ProtocolChannel("5M");
+        public static readonly ProtocolChannel Channel10M = new ProtocolChannel("10M");
+        public static readonly ProtocolChannel Channel15M = new ProtocolChannel("15M");
+
+        public ProtocolChannel(string name)
+        {
+            Name = name;
+        }
+
+        [DataMember] public string Name { get; set; }
+
+        public override string ToString() => Name;
     }
 
     #endregion
@@ -544,10 +673,10 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Interface
     {
         [DataMember] public SequenceType Type { get; set; }
         [DataMember] public uint Size { get; set; }
-        [DataMember] public double Duration { get; set; }
-        [DataMember] public double StepTransition { get; set; }
-        [DataMember] public double TimeStepOffset { get; set; }
-        [DataMember] public double[] ArbStepDurations { get; set; }
+        [DataMember] public uint Duration { get; set; }
+        [DataMember] public uint StepTransition { get; set; }
+        [DataMember] public uint[] TimeStepOffset { get; set; }
+        [DataMember] public uint[] ArbStepDurations { get; set; }
         [DataMember] public double[] Powers { get; set; }
         [DataMember] public double[] RFFrequencies { get; set; }
     }
@@ -558,10 +687,10 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Interface
         [DataMember] public TriggerInputSource InputSource { get; set; }
         [DataMember] public bool ExternalTrigger { get; set; }
         [DataMember] public double Level { get; set; }
-        [DataMember] public int LevelMode { get; set; }
-        [DataMember] public double Delay { get; set; }
-        [DataMember] public double Timeout { get; set; }
-        [DataMember] public ulong Timestamp { get; set; }
+        [DataMember] public Keysight.Uxm.Platform.Boards.Interfaces.TriggerLevelMode LevelMode { get; set; }
+        [DataMember] public uint Delay { get; set; }
+        [DataMember] public uint Timeout { get; set; }
+        [DataMember] public uint Timestamp { get; set; }
     }
 
     /// <summary>
@@ -580,7 +709,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Interface
     public class IqCaptureData
     {
         [DataMember] public string IqFilePath { get; set; }
-        [DataMember] public double Rate { get; set; }
+        [DataMember] public Keysight.Uxm.Platform.Boards.Interfaces.SeqSamplingFrequency Rate { get; set; }
         [DataMember] public double[] Gains { get; set; }
     }
 
@@ -593,8 +722,8 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Interface
     {
         [DataMember] public int Id { get; set; }
         [DataMember] public OutputCellId CellId { get; set; }
-        [DataMember] public string Model { get; set; }
-        [DataMember] public string Correlation { get; set; }
+        [DataMember] public EmulationModel Model { get; set; }
+        [DataMember] public Correlation Correlation { get; set; }
         [DataMember] public OutputStream[] Streams { get; set; }
     }
 

@@ -16,6 +16,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.TS
     using Keysight.Uxm.Platform.Services.Instruments.WCF.Signals.Interfaces;
     using Direction = Keysight.InstrumentServices.Common.Domain.Direction;
     using Trigger = Keysight.InstrumentServices.Common.Domain.Trigger;
+    using ConnectorId = Keysight.InstrumentServices.Common.Domain.ConnectorId;
 
     /// <summary>
     /// Cell

@@ -12,6 +12,8 @@ using Keysight.Uxm.Platform.Services.Instruments.WCF.Generators.Interfaces;
 using Keysight.Uxm.Platform.Services.Instruments.Model.Interface;
 using Keysight.Uxm.Platform.Services.Instruments.Model.TTG;
 using Trigger = Keysight.InstrumentServices.Common.Domain.Trigger;
+using Direction = Keysight.InstrumentServices.Common.Domain.Direction;
+using ConnectorId = Keysight.InstrumentServices.Common.Domain.ConnectorId;
 
 namespace Keysight.Uxm.Platform.Services.Instruments.Model.TS
 {

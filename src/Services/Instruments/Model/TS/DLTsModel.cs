@@ -17,6 +17,7 @@ using Keysight.Uxm.Platform.Logging;
 using Trigger = Keysight.InstrumentServices.Common.Domain.Trigger;
 using Connector = Keysight.InstrumentServices.Common.Domain.Connector;
 using ConnectorId = Keysight.InstrumentServices.Common.Domain.ConnectorId;
+using Direction = Keysight.InstrumentServices.Common.Domain.Direction;
 
 namespace Keysight.Uxm.Platform.Services.Instruments.Model.TS
 {
@@ -186,7 +187,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.TS
 
                     var triggerConfiguration = new ProtocolOutTrigger
                     {
-                        Connector = trigger.Connector,
+                        Connector = (TrigConnector)trigger.Connector,
                         Delay = (Int32)(trigger.TicksDelay - trigger.TicksSwitchTime),
                         ExtraWidth = (Int32)(trigger.TicksSwitchTime),
                         Polarity = trigger.Polarity,

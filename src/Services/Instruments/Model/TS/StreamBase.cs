@@ -218,7 +218,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.TS
         public void LinkAoA(ConnectorId connectorId, double rfFrequency)
         {
             OnPropertyChanging("LinkAoA");
-            signal.SetUpMappingConnectors(connectorId, MaxChannels);
+            gl.SetUpMappingConnectors(signal, connectorId, MaxChannels);
 
             // The range is validated after the mapping is set up, so a failing check leaves the
             // new mapping in place.

@@ -15,6 +15,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.TS
     using Uxm.Platform.Services.Instruments.WCF.Signals.Interfaces;
     using ConnectorId = Keysight.InstrumentServices.Common.Domain.ConnectorId;
     using Trigger = Keysight.InstrumentServices.Common.Domain.Trigger;
+    using Direction = Keysight.InstrumentServices.Common.Domain.Direction;
 
     /// <summary>
     /// The Cell within the traffic simulator of a <see cref="BaseStation"/>. This cell is considered to be an uplink

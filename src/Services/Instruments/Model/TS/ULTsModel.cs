@@ -16,6 +16,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ConnectorId = Keysight.InstrumentServices.Common.Domain.ConnectorId;
+using Direction = Keysight.InstrumentServices.Common.Domain.Direction;
 
 namespace Keysight.Uxm.Platform.Services.Instruments.Model.TS
 {

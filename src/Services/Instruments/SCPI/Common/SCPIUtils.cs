@@ -21,7 +21,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.SCPI.Common
             return str.Split(new[] { '(', ',', ')' }, StringSplitOptions.RemoveEmptyEntries).Select(c => Utils.StringToDouble(c)).ToList();
         }
 
-        internal static string ListToString<T>(IEnumerable<T> list)
+        internal static string ListToString<T>(this IEnumerable<T> list)
         {
             if (list == null)return "()";
             return "(" + string.Join(",", list) + ")";

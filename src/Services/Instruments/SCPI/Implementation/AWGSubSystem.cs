@@ -14,6 +14,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.SCPI.Implementation
     using Keysight.Uxm.Platform.Logging;
     using TriggerSource = Keysight.Uxm.Platform.Boards.Interfaces.TrigSource;
     using AwgWorkingMode = Keysight.Uxm.Platform.Services.Instruments.Model.Interface.AwgMode;
+    using ConnectorId = Keysight.InstrumentServices.Common.Domain.ConnectorId;
 
     /// <summary>
     /// AWG subsystem SCPI commands implementation

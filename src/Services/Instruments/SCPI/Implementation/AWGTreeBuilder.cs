@@ -9,6 +9,7 @@ using UICommandPriority = Keysight.Ccl.Api.UI.CommandPriority;
 using Keysight.Uxm.Platform.Services.Instruments.Interfaces.SCPI;
 using TriggerSource = Keysight.Uxm.Platform.Boards.Interfaces.TrigSource;
 using AwgWorkingMode = Keysight.Uxm.Platform.Services.Instruments.Model.Interface.AwgMode;
+using PlayMode = Keysight.Uxm.Platform.Services.Instruments.Model.Interface.PlayMode;
 
 namespace Keysight.Uxm.Platform.Services.Instruments.SCPI.Implementation
 {

@@ -4,6 +4,8 @@ using Keysight.InstrumentServices.Common.ScpiService;
 using System;
 using System.Diagnostics;
 using Keysight.Uxm.Platform.Logging;
+using ModemTestMode = Keysight.Uxm.Platform.Services.Instruments.Model.Interface.ModemTestMode;
+using RadioHeadMode = Keysight.Uxm.Platform.Services.Instruments.Model.Interface.RadioHeadMode;
 
 namespace Keysight.Uxm.Platform.Services.Instruments.SCPI.Implementation
 {

@@ -6,6 +6,7 @@ using Keysight.Ccl.Api.UI.UIAdapters;
 using Keysight.InstrumentServices.Common.ScpiService;
 using Keysight.Uxm.Platform.Logging;
 using Keysight.Uxm.Platform.Services.Instruments.Interfaces.SCPI;
+using NoiseType = Keysight.Uxm.Platform.Boards.Interfaces.GngType;
 
 namespace Keysight.Uxm.Platform.Services.Instruments.SCPI.Implementation
 {

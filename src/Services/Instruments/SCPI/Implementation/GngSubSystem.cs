@@ -8,6 +8,7 @@ using Keysight.Uxm.Platform.Logging;
 using Keysight.Uxm.Platform.Services.Instruments.Interfaces.SCPI;
 using Keysight.Uxm.Platform.Services.Instruments.Model.GNG;
 using Keysight.Uxm.Platform.Services.Instruments.SCPI.Common;
+using NoiseType = Keysight.Uxm.Platform.Boards.Interfaces.GngType;
 
 namespace Keysight.Uxm.Platform.Services.Instruments.SCPI.Implementation
 {

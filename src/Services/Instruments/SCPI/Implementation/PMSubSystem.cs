@@ -10,6 +10,7 @@ using Keysight.InstrumentServices.Common.Domain;
 using Keysight.InstrumentServices.Common.ScpiService;
 using Model.Interface;
 using Model.PM;
+using ConnectorId = Keysight.InstrumentServices.Common.Domain.ConnectorId;
 using Uxm.Platform.Logging;
 
 

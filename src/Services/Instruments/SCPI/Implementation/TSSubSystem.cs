@@ -285,7 +285,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.SCPI.Implementation
                 eip.Add(new EipByConnector
                 {
 
-                    Connector = stream.Connector,
+                    Connector = (Model.Interface.ConnectorId)stream.Connector,
                     Eip = uplinkCell.GetEIP()
                 });
             }

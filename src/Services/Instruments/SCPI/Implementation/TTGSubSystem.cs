@@ -4,6 +4,8 @@ using Keysight.InstrumentServices.Common.ScpiService;
 using Keysight.Uxm.Platform.Services.Instruments.Interfaces.SCPI;
 using Keysight.Uxm.Platform.Services.Instruments.Model.Interface;
 using Keysight.Uxm.Platform.Services.Instruments.Model.TTG;
+using ConnectorId = Keysight.InstrumentServices.Common.Domain.ConnectorId;
+using Trigger = Keysight.Uxm.Platform.Services.Instruments.Model.Interface.Trigger;
 
 namespace Keysight.Uxm.Platform.Services.Instruments.SCPI.Implementation
 {

@@ -80,10 +80,10 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
                 FrequencyOffset = Instrument.GetFrequencyOffset(liChannel),
                 PowerDbm = Instrument.GetPower(liChannel),
                 RfFrequency = Instrument.GetRfFrequency(liChannel),
-                PlayMode = Instrument.GetPlayMode(liChannel),
+                PlayMode = (PlayMode)Instrument.GetPlayMode(liChannel),
                 Backoff = Instrument.GetBackoff(liChannel),
-                Fs = Instrument.GetSampleFrequency(liChannel),
-                Mode = Instrument.GetMode(liChannel)
+                Fs = (SamplingFrequency)Instrument.GetSampleFrequency(liChannel),
+                Mode = (AwgMode)Instrument.GetMode(liChannel)
             };
 
             return signalResult;
@@ -138,7 +138,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
                 Instrument.SetState(liChannel, false);
             }
 
-            Instrument.SetPlayMode(liChannel, setplaymode);
+            Instrument.SetPlayMode(liChannel, (AwgPlayMode)setplaymode);
 
             if (state)
             {
@@ -168,7 +168,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
                 Instrument.SetState(Utils.GetUXMCompensatedIndex(channel, 8), false);
             }
 
-            Instrument.SetSampleFrequency(Utils.GetUXMCompensatedIndex(channel, 8), fs);
+            Instrument.SetSampleFrequency(Utils.GetUXMCompensatedIndex(channel, 8), (AwgSamplingFrequency)fs);
 
             if (state)
             {
@@ -186,7 +186,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
                 Instrument.SetState(liChannel, false);
             }
 
-            Instrument.SetMode(liChannel, mode);
+            Instrument.SetMode(liChannel, (AwgStreamMode)mode);
 
             if (state)
             {

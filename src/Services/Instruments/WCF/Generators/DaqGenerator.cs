@@ -349,7 +349,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
 			var daqProp = new ChannelProperties()
 			{
 				Channel = (RxChannelId)channel,
-				Rate = daqParam.Rate,
+				Rate = (SamplingRate)daqParam.Rate,
 				Samples = daqParam.Samples
 			};
 			return daqProp;

@@ -114,7 +114,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
         {
             if (direction == Domain.Direction.TX)
             {
-                ((IInstrumentUECal)InstrumentSource).SetSequenceType(sequence.Type);
+                ((IInstrumentUECal)InstrumentSource).SetSequenceType((Boards.Interfaces.SequenceType)sequence.Type);
                 ((IInstrumentUECal)InstrumentSource).SetSequenceSize(sequence.Size);
                 ((IInstrumentUECal)InstrumentSource).SetSequencePowers(sequence.Powers);
                 ((IInstrumentUECal)InstrumentSource).SetSequenceFrequencies(sequence.RFFrequencies);
@@ -129,7 +129,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
             }
             else
             {
-                ((IInstrumentUECal)InstrumentAnalyzer).SetSequenceType(sequence.Type);
+                ((IInstrumentUECal)InstrumentAnalyzer).SetSequenceType((Boards.Interfaces.SequenceType)sequence.Type);
                 ((IInstrumentUECal)InstrumentAnalyzer).SetSequenceSize(sequence.Size);
                 ((IInstrumentUECal)InstrumentAnalyzer).SetSequencePowers(sequence.Powers);
                 ((IInstrumentUECal)InstrumentAnalyzer).SetSequenceFrequencies(sequence.RFFrequencies);
@@ -150,7 +150,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
         {
             if (direction == Domain.Direction.TX)
             {
-                ((IInstrumentUECal)InstrumentSource).SetTriggerType(trigger.InputSource);
+                ((IInstrumentUECal)InstrumentSource).SetTriggerType((TriggerCondition)trigger.InputSource);
                 if (trigger.Delay > 0)
                     ((IInstrumentUECal)InstrumentSource).SetTriggerDelay(trigger.Delay);
                 if (trigger.Timeout > 0)
@@ -164,7 +164,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
             }
             else
             {
-                ((IInstrumentUECal)InstrumentAnalyzer).SetTriggerType(trigger.InputSource);
+                ((IInstrumentUECal)InstrumentAnalyzer).SetTriggerType((TriggerCondition)trigger.InputSource);
                 if (trigger.Delay > 0)
                     ((IInstrumentUECal)InstrumentAnalyzer).SetTriggerDelay(trigger.Delay);
                 if (trigger.Timeout > 0)
@@ -191,20 +191,20 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
             if (direction == Domain.Direction.TX)
             {
                 lastStep = ((IInstrumentUECal)InstrumentSource).GetSequenceStatus(out Keysight.Uxm.Platform.Boards.Interfaces.SequenceStatus status);
-                return status;
+                return (Domain.SequenceStatus)status;
             }
 
             lastStep = ((IInstrumentUECal)InstrumentAnalyzer).GetSequenceStatus(out Keysight.Uxm.Platform.Boards.Interfaces.SequenceStatus stat);
-            return stat;
+            return (Domain.SequenceStatus)stat;
         }
 
         /// <inheritdoc />
         public void SetSequenceMapping(Domain.Direction direction, ConnectorId connector)
         {
             if (direction == Domain.Direction.TX)
-                ((IInstrumentUECal)InstrumentSource).SetMapping((uint)Utils.GetUXMCompensatedConnectors(connector).First());
+                ((IInstrumentUECal)InstrumentSource).SetMapping((uint)Utils.GetUXMCompensatedConnector(connector));
             else
-                ((IInstrumentUECal)InstrumentAnalyzer).SetMapping((uint)Utils.GetUXMCompensatedConnectors(connector).First());            
+                ((IInstrumentUECal)InstrumentAnalyzer).SetMapping((uint)Utils.GetUXMCompensatedConnector(connector));            
         }
         
         /// <inheritdoc/>
@@ -230,8 +230,8 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
             }
 
             InstrumentSource.LoadAwgFile(GetUrl(mem));
-            InstrumentSource.SetAwgPlayMode(signalToLoad.PlayMode);
-            InstrumentSource.SetAwgSampleFrequency(signalToLoad.Fs);
+            InstrumentSource.SetAwgPlayMode((SequencePlayMode)signalToLoad.PlayMode);
+            InstrumentSource.SetAwgSampleFrequency((SeqSamplingFrequency)signalToLoad.Fs);
         }
 
         /// <inheritdoc/>
@@ -357,7 +357,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
         /// <inheritdoc/>
         public void SetAcqSampleFrequency(ServiceSamplingFrequency fs)
         {
-            InstrumentAnalyzer.SetAcqSampleFrequency(fs);
+            InstrumentAnalyzer.SetAcqSampleFrequency((SeqSamplingFrequency)fs);
         }
 
         /// <inheritdoc />

@@ -1,6 +1,7 @@
 using System.Numerics;
 using Keysight.Uxm.Platform.Services.Instruments.Model.Interface;
 using Keysight.InstrumentServices.Common.Domain;
+using Direction = Keysight.InstrumentServices.Common.Domain.Direction;
 
 namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Signals
 {
@@ -92,7 +93,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Signals
             base.ClearSignal();
             this.Backoff = 30;
             this.playMode = PlayMode.CIQPlayOnly;
-            this.Fs = SamplingFrequency.Rate122880;
+            this.Fs = SamplingFrequency.Fs_122_88M;
             this.Mode = AwgMode.AwgStandard;
             this.ConfigurationNeeded = false;
         }

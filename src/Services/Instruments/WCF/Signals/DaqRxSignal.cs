@@ -1,6 +1,7 @@
 using System.Numerics;
 using Keysight.InstrumentServices.Common.Domain;
 using Keysight.Uxm.Platform.Services.Instruments.Model.Interface;
+using Direction = Keysight.InstrumentServices.Common.Domain.Direction;
 
 namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Signals
 {

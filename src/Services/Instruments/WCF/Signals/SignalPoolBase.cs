@@ -56,7 +56,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Signals
             this.connectorState = new Dictionary<ConnectorId, bool>();
             this.unitPllState = new Dictionary<int, Tuple<uint, bool>>();
 
-            foreach (var id in Enum.GetValues(typeof(ConnectorId)))
+            foreach (var id in Enum.GetValues(typeof(ConnectorId)).Cast<ConnectorId>().Distinct())
             {
                 this.centralFreqPool.Add((ConnectorId)id, double.NaN);
                 this.connectorState.Add((ConnectorId)id, false);

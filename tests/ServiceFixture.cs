@@ -1,0 +1,163 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.ServiceModel;
+using System.Text;
+using System.Threading;
+using System.Xml.Linq;
+
+namespace Instruments.Tests
+{
+    /// <summary>
+    /// Starts the program as its Main does (mono Instruments.exe [--debug]) in a copy of the test
+    /// output folder, on free loopback ports, and gives WCF clients and a SCPI line client to it.
+    /// </summary>
+    public abstract class ServiceFixture : IDisposable
+    {
+        // The start opens one WCF host per contract, in this order, each on the next port.
+        public static readonly string[] HostOrder =
+        {
+            "IControl", "IConfiguration", "IAwg", "IRF", "IAGC", "ICw", "IPM", "ITs", "ISync", "IDaq", "ITtg",
+            "IPropsim", "IExternalCompensation", "IInternalAlignments", "IInternalCompensation", "IGng",
+            "IUECalSource", "IUECalAnalyzer", "IFading", "IPlatformServicesNotifications", "ISystemControl",
+            "IComponentsInformation", "IExtInstrumentStatus",
+        };
+
+        private readonly Process process;
+        private readonly StringBuilder output = new StringBuilder();
+        public readonly string Folder;
+        public readonly int WcfPort;
+        public readonly int SocketPort;
+
+        protected ServiceFixture(bool debugMode)
+        {
+            Folder = Path.Combine(Path.GetTempPath(), "instruments-" + Guid.NewGuid().ToString("N"));
+            CopyFolder(AppDomain.CurrentDomain.BaseDirectory, Folder);
+            WcfPort = FreePortRange(HostOrder.Length);
+            SocketPort = FreePortRange(2);
+            var config = XDocument.Load(Path.Combine(Folder, "Instruments.exe.config"));
+            foreach (var add in config.Descendants("add"))
+            {
+                var key = (string)add.Attribute("key");
+                if (key == "WCF_Port") add.SetAttributeValue("value", WcfPort);
+                if (key == "SocketPort") add.SetAttributeValue("value", SocketPort);
+                if (key == "TelnetPort") add.SetAttributeValue("value", SocketPort + 1);
+            }
+            config.Save(Path.Combine(Folder, "Instruments.exe.config"));
+
+            var start = new ProcessStartInfo("mono", "Instruments.exe" + (debugMode ? " --debug" : ""))
+            {
+                WorkingDirectory = Folder,
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+            };
+            start.EnvironmentVariables["MONO_IOMAP"] = "all";
+            process = Process.Start(start);
+            process.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
+            process.ErrorDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
+
+            // Started when the SCPI socket answers, the last thing the start opens.
+            var deadline = DateTime.UtcNow.AddSeconds(60);
+            while (true)
+            {
+                if (process.HasExited) throw new InvalidOperationException("The program stopped:\n" + Output);
+                try
+                {
+                    using (var client = new TcpClient()) { client.Connect(IPAddress.Loopback, SocketPort); }
+                    break;
+                }
+                catch (SocketException) when (DateTime.UtcNow < deadline) { Thread.Sleep(200); }
+            }
+        }
+
+        public string Output { get { lock (output) return output.ToString(); } }
+
+        public Uri Address(string contract) => new Uri($"net.tcp://127.0.0.1:{WcfPort + Array.IndexOf(HostOrder, contract)}/{contract}");
+
+        public static NetTcpBinding Binding() => new NetTcpBinding(SecurityMode.None) { SendTimeout = TimeSpan.FromSeconds(30), ReceiveTimeout = TimeSpan.FromMinutes(5) };
+
+        /// <summary>A client of a WCF contract of the running program.</summary>
+        public T Wcf<T>() => new ChannelFactory<T>(Binding(), new EndpointAddress(Address(typeof(T).Name))).CreateChannel();
+
+        /// <summary>A duplex client whose callbacks go to the given object.</summary>
+        public T Wcf<T>(object callback) => new DuplexChannelFactory<T>(new InstanceContext(callback), Binding(), new EndpointAddress(Address(typeof(T).Name))).CreateChannel();
+
+        /// <summary>Sends SCPI lines over the socket port; gives the reply line of each query.</summary>
+        public List<string> Scpi(params string[] lines)
+        {
+            var replies = new List<string>();
+            using (var client = new TcpClient())
+            {
+                client.Connect(IPAddress.Loopback, SocketPort);
+                client.ReceiveTimeout = 30000;
+                var stream = client.GetStream();
+                var writer = new StreamWriter(stream, new UTF8Encoding(false)) { AutoFlush = true, NewLine = "\n" };
+                var reader = new StreamReader(stream, Encoding.UTF8);
+                foreach (var line in lines)
+                {
+                    writer.WriteLine(line);
+                    // Each query of the line gives one reply line.
+                    int queries = line.Split(';').Count(c => c.Split(' ')[0].Trim().EndsWith("?"));
+                    for (int i = 0; i < queries; i++) replies.Add(reader.ReadLine());
+                }
+            }
+            return replies;
+        }
+
+        public string Query(string line) => Scpi(line).Single();
+
+        public void Dispose()
+        {
+            try { if (!process.HasExited) process.Kill(); process.WaitForExit(5000); } catch (InvalidOperationException) { }
+            try { Directory.Delete(Folder, true); } catch (IOException) { }
+        }
+
+        private static void CopyFolder(string from, string to)
+        {
+            Directory.CreateDirectory(to);
+            foreach (var file in Directory.GetFiles(from)) File.Copy(file, Path.Combine(to, Path.GetFileName(file)));
+            foreach (var dir in Directory.GetDirectories(from)) CopyFolder(dir, Path.Combine(to, Path.GetFileName(dir)));
+        }
+
+        // A run of free consecutive loopback ports.
+        private static int FreePortRange(int count)
+        {
+            var random = new Random();
+            for (int attempt = 0; attempt < 100; attempt++)
+            {
+                int first = random.Next(20000, 60000 - count);
+                var listeners = new List<TcpListener>();
+                try
+                {
+                    for (int p = first; p < first + count; p++)
+                    {
+                        var l = new TcpListener(IPAddress.Loopback, p);
+                        l.Start();
+                        listeners.Add(l);
+                    }
+                    return first;
+                }
+                catch (SocketException) { }
+                finally { listeners.ForEach(l => l.Stop()); }
+            }
+            throw new InvalidOperationException("No free port range.");
+        }
+    }
+
+    public sealed class DebugService : ServiceFixture { public DebugService() : base(true) { } }
+
+    public sealed class BoardService : ServiceFixture { public BoardService() : base(false) { } }
+
+    [Xunit.CollectionDefinition("debug")]
+    public sealed class DebugCollection : Xunit.ICollectionFixture<DebugService> { }
+
+    [Xunit.CollectionDefinition("board")]
+    public sealed class BoardCollection : Xunit.ICollectionFixture<BoardService> { }
+}
