@@ -125,8 +125,9 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Fading
             {
                 Logger.Debug($"Destroying Channel Group [{cellId}]");
                 Channels.Restore(value.Channels.Select(x => x.Id));
-                Inputs.Restore(value.Channels.Select(x => x.InputStream));
-                Outputs.Restore(value.Channels.Select(x => x.OutputStream));
+                // Back from the channels' indexes to the pools' ids, undoing CreateChannelGroup's -1 and +8.
+                Inputs.Restore(value.Channels.Select(x => x.InputStream + 1));
+                Outputs.Restore(value.Channels.Select(x => x.OutputStream > 8 ? x.OutputStream - 7 : x.OutputStream + 1));
                 ChannelGroups.Remove(cellId);
             }
         }

@@ -64,6 +64,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Interface.Faults
     [KnownType(typeof(ArgumentException)), KnownType(typeof(ArgumentNullException)), KnownType(typeof(ArgumentOutOfRangeException))]
     [KnownType(typeof(IndexOutOfRangeException)), KnownType(typeof(InvalidOperationException)), KnownType(typeof(NotSupportedException))]
     [KnownType(typeof(NotImplementedException)), KnownType(typeof(TimeoutException)), KnownType(typeof(OperationCanceledException))]
+    [KnownType(typeof(System.IO.FileNotFoundException))]
     public class PlatformSvcFault
     {
         [DataMember]
