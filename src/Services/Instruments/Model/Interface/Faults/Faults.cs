@@ -57,26 +57,25 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Interface.Faults
     }
 
     /// <summary>
-    /// Any other error of the service; InnerException is the exception the service raised, so a
-    /// caller can tell argument, range, timeout and operation errors apart.
+    /// Any other error of the service. InnerException is the exception the service raised (for
+    /// callers in the same process); a WCF client gets its type name and message, so it can tell
+    /// argument, range, timeout and operation errors apart.
     /// </summary>
     [DataContract]
-    [KnownType(typeof(ArgumentException)), KnownType(typeof(ArgumentNullException)), KnownType(typeof(ArgumentOutOfRangeException))]
-    [KnownType(typeof(IndexOutOfRangeException)), KnownType(typeof(InvalidOperationException)), KnownType(typeof(NotSupportedException))]
-    [KnownType(typeof(NotImplementedException)), KnownType(typeof(TimeoutException)), KnownType(typeof(OperationCanceledException))]
-    [KnownType(typeof(System.IO.FileNotFoundException))]
     public class PlatformSvcFault
     {
         [DataMember]
         public string Message { get; set; }
 
         [DataMember]
+        public string ExceptionType { get; set; }
+
         public Exception InnerException { get; set; }
 
         public static FaultException<PlatformSvcFault> ThrowNew(Exception exception)
         {
             if (exception == null) throw new ArgumentNullException(nameof(exception));
-            return new FaultException<PlatformSvcFault>(new PlatformSvcFault { Message = exception.Message, InnerException = exception },
+            return new FaultException<PlatformSvcFault>(new PlatformSvcFault { Message = exception.Message, ExceptionType = exception.GetType().FullName, InnerException = exception },
                 new FaultReason(exception.Message));
         }
     }
