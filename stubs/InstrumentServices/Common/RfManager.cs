@@ -1,7 +1,7 @@
 // STAND-IN for the RF hardware behind IRfManager (the remote radio heads, the CIU and the propsim),
 // a device this build can't have. It keeps the states it is given and answers from them and from
 // the system configuration (gains, LOs, bandwidths of Data/SystemConfiguration.xml); it measures
-// nothing. Written from the callers in src/.
+// nothing. Its components report their status (a head is Ok while powered). Written from the callers in src/.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -174,10 +174,10 @@ namespace Keysight.InstrumentServices.Common
             }
         }
 
-        /// <summary>Base of the stand-in components: name, connectors, state event.</summary>
-        private abstract class Component : IInstrumentComponent
+        /// <summary>Base of the stand-in components: name, connectors, state event; each reports its status under its name.</summary>
+        private abstract class Component : StatusReporting.StatusReporter, IInstrumentComponent
         {
-            protected Component(string name, IEnumerable<Connector> connectors)
+            protected Component(string name, IEnumerable<Connector> connectors) : base(name, null)
             {
                 Name = name;
                 Connectors = connectors.ToList();
@@ -224,6 +224,8 @@ namespace Keysight.InstrumentServices.Common
                 if (powered != on)
                 {
                     powered = on;
+                    // A powered head reports Ok; an unpowered one has no status to report.
+                    CurrentState = on ? StatusReporting.ComponentState.Ok : StatusReporting.ComponentState.Unknown;
                     Raise(on ? "On" : "Off", $"{Name} powered {(on ? "on" : "off")}");
                 }
             }

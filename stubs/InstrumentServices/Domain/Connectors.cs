@@ -21,6 +21,9 @@ namespace Keysight.InstrumentServices.Common.Domain
         LTEA_ATPB = 99,
         ChannelCard1 = 101, ChannelCard2 = 102,
         mmWave1 = 201, mmWave2, mmWave3, mmWave4, mmWave5, mmWave6, mmWave7, mmWave8,
+        // The service enum's other names of the heads: its ToString may give either name, and the
+        // services map it onto this enum by name.
+        MMW_1 = mmWave1, MMW_2, MMW_3, MMW_4, MMW_5, MMW_6, MMW_7, MMW_8,
     }
 
     /// <summary>Signal direction; the aliases share the value of the way they name (OBSERVATION: the power meters observe the receive side).</summary>

@@ -42,6 +42,7 @@ using Keysight.Uxm.Platform.Services.Instruments.WCF.Signals.Interfaces;
 using Keysight.Uxm.Platform.Services.TestModel.Model.Implementation.PlatformControl;
 using System;
 using System.Diagnostics;
+using System.Linq;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using Unity;
@@ -146,10 +147,13 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap
 
             // Start status reporting handlers
             var statusReporterManager = container.Resolve<StatusReporterManager>();
-            // The observers are not kept in a variable. They stay reachable only through whatever
-            // references the manager holds.
-            new StatusObserver("CIU", statusReporterManager);
-            new StatusObserver("RRH", statusReporterManager);
+            // The observers stay reachable through the manager. The CIU observer sums up the CIU
+            // components of the RF manager, the RRH observer each head of its head containers.
+            var ciuObserver = new StatusObserver("CIU", statusReporterManager);
+            var rrhObserver = new StatusObserver("RRH", statusReporterManager);
+            var rfComponents = container.Resolve<IRfManager>().Components;
+            foreach (var ciu in rfComponents.OfType<ICiuComponent>().OfType<IStatusReporter>()) ciuObserver.Observe(ciu);
+            foreach (var head in rfComponents.OfType<InstrumentContainer<IHeadComponent>>().SelectMany(h => h.Components).OfType<IStatusReporter>()) rrhObserver.Observe(head);
 
             // Start status messages service
             WcfUtils.CreateUnityWcfServiceEvents(container, typeof(IExtInstrumentStatus), typeof(StatusReporterManager), ipAddress, wcfPort).Open();
@@ -319,6 +323,10 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap
             container.RegisterType<IConfiguration, Keysight.Uxm.Platform.Services.Instruments.Model.Implementation.Configuration>(new ContainerControlledLifetimeManager(),
                 new Interceptor<InterfaceInterceptor>(),
                 new InterceptionBehavior<ConfigurationErrorManagement>());
+
+            // ComponentsInformation takes every named IInstrumentComponent: the RF manager's components.
+            foreach (var component in container.Resolve<IRfManager>().Components)
+                container.RegisterInstance(component.Name, component);
 
             container.RegisterType<IComponentsInformation, Keysight.Uxm.Platform.Services.Instruments.Model.Implementation.ComponentsInformation>(new ContainerControlledLifetimeManager(),
                 new Interceptor<InterfaceInterceptor>(),

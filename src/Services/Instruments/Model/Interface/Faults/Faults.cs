@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Runtime.Serialization;
 using System.ServiceModel;
 
@@ -75,7 +76,9 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Interface.Faults
         public static FaultException<PlatformSvcFault> ThrowNew(Exception exception)
         {
             if (exception == null) throw new ArgumentNullException(nameof(exception));
-            return new FaultException<PlatformSvcFault>(new PlatformSvcFault { Message = exception.Message, InnerException = exception },
+            // An exception of a type not listed above can't be serialized: it goes as a plain Exception.
+            var known = Attribute.GetCustomAttributes(typeof(PlatformSvcFault), typeof(KnownTypeAttribute)).Any(k => ((KnownTypeAttribute)k).Type == exception.GetType());
+            return new FaultException<PlatformSvcFault>(new PlatformSvcFault { Message = exception.Message, InnerException = known ? exception : new Exception(exception.Message) },
                 new FaultReason(exception.Message));
         }
     }
