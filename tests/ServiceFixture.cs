@@ -107,6 +107,9 @@ namespace Instruments.Tests
                     int queries = line.Split(';').Count(c => c.Split(' ')[0].Trim().EndsWith("?"));
                     for (int i = 0; i < queries; i++) replies.Add(reader.ReadLine());
                 }
+                // Waits until the program has run every line, so the next connection sees their effect.
+                writer.WriteLine("*OPC?");
+                reader.ReadLine();
             }
             return replies;
         }
