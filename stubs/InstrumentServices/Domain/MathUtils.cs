@@ -18,11 +18,11 @@ namespace Keysight.InstrumentServices.Common.Domain
 
         public static double Substract(double a, double b) => a - b;
 
-        /// <summary>Power (dBm) of a flat spectral density (dBm/Hz) over a bandwidth (Hz).</summary>
-        public static double PsdToDbm(double psd, double bandwidth) => psd + 10 * Math.Log10(bandwidth);
+        /// <summary>Power (dBm) of a flat spectral density (dBm/Hz) over a bandwidth (MHz, as the noise channels hold it).</summary>
+        public static double PsdToDbm(double psd, double bandwidth) => psd + 10 * Math.Log10(bandwidth * 1e6);
 
-        /// <summary>Flat spectral density (dBm/Hz) of a power (dBm) spread over a bandwidth (Hz).</summary>
-        public static double DbmToPsd(double power, double bandwidth) => power - 10 * Math.Log10(bandwidth);
+        /// <summary>Flat spectral density (dBm/Hz) of a power (dBm) spread over a bandwidth (MHz, as the noise channels hold it).</summary>
+        public static double DbmToPsd(double power, double bandwidth) => power - 10 * Math.Log10(bandwidth * 1e6);
 
         /// <summary>Average of powers in dBm, taken in linear units (mW).</summary>
         public static double PowerAverage(this IEnumerable<double> powers)

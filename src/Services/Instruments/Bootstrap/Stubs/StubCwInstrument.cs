@@ -141,9 +141,14 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
             return value.First();
         }
 
+        /// <summary>
+        /// The simulated board's frequency offset range: half its 200 MHz band on either side.
+        /// </summary>
+        private const double OffsetLimit = 100e6;
+
         public double GetMaxFrequencyOffset(int channel)
         {
-            throw new NotImplementedException();
+            return OffsetLimit;
         }
 
         public double GetMaxPower(int channel)
@@ -153,7 +158,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
 
         public double GetMinFrequencyOffset(int channel)
         {
-            throw new NotImplementedException();
+            return -OffsetLimit;
         }
 
         public double GetMinPower(int channel)
@@ -218,11 +223,13 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
         }
 
         /// <summary>
-        /// Setting a channel twice keeps only the last value; no range is checked.
+        /// Setting a channel twice keeps only the last value; no range is checked. The board
+        /// reports the channel whose output power it adjusted.
         /// </summary>
         public void SetPower(int channel, double power)
         {
             this.power[channel] = power;
+            PowerAdjusted?.Invoke(this, channel);
         }
 
         public void SetRfFrequency(int channel, double RfFrequency)

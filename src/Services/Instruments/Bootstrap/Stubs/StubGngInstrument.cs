@@ -110,7 +110,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
         }
 
         /// <summary>
-        /// Declared to satisfy the interface, but never raised by this class.
+        /// Raised by SetRfPsd, as the board reports a power adjustment.
         /// </summary>
         public event EventHandler<int> PowerAdjusted;
         public event EventHandler BoardDisconnected;
@@ -197,14 +197,14 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
         }
 
         /// <summary>
-        /// Nothing in this class writes the max/min limit dictionaries, so these getters throw for
-        /// every channel.
+        /// Nothing in this class writes the max/min limit dictionaries, so the bandwidth (MHz) and
+        /// frequency offset (Hz) getters give the simulated board's own limits.
         /// </summary>
         public double GetMaxBandwidth(int channel)
         {
             double value;
             if (!maxBandwidth.TryGetValue(channel, out value))
-                throw new ArgumentException("Not configured!", "channel");
+                return 400;
             return value;
         }
 
@@ -212,7 +212,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
         {
             double value;
             if (!maxFrequencyOffset.TryGetValue(channel, out value))
-                throw new ArgumentException("Not configured!", "channel");
+                return 100e6;
             return value;
         }
 
@@ -228,7 +228,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
         {
             double value;
             if (!minBandwidth.TryGetValue(channel, out value))
-                throw new ArgumentException("Not configured!", "channel");
+                return 1.08;
             return value;
         }
 
@@ -236,7 +236,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
         {
             double value;
             if (!minFrequencyOffset.TryGetValue(channel, out value))
-                throw new ArgumentException("Not configured!", "channel");
+                return -100e6;
             return value;
         }
 
@@ -399,6 +399,8 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
         public void SetRfPsd(int channel, double PsdDbm)
         {
             rfPsd[channel] = PsdDbm;
+            // The board reports the channel whose output power it adjusted.
+            PowerAdjusted?.Invoke(this, channel);
         }
 
         public void SetState(int channel, bool b)

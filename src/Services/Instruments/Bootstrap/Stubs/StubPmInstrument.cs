@@ -128,7 +128,12 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
 
     public double GetPowerChannelFrequency(int channel)
     {
-      throw new NotImplementedException();
+      if (!frequencyOffset.TryGetValue(channel, out double value))
+      {
+        throw new ArgumentException("Not configured!", nameof(channel));
+      }
+
+      return value;
     }
 
     public int GetPowerChannelLength(int channel)
@@ -161,11 +166,12 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
     }
 
     /// <summary>
-    /// Fixed reading that ignores channel, state and configured power.
+    /// The simulated input arrives at the level the channel expects (its EIP), seen through the
+    /// channel gain.
     /// </summary>
     public double MeasurePower(int channel)
     {
-      return -24.8;
+      return GetPowerChannelEIP(channel) + GetChannelGain(channel);
     }
 
     public void PowerAverageCount(int windows)
@@ -185,7 +191,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
 
     public void PowerChannelFrequency(int channel, double freq)
     {
-      throw new NotImplementedException();
+      frequencyOffset[channel] = freq;
     }
 
     public void PowerChannelLength(int channel, int length)

@@ -402,14 +402,21 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
             throw new System.NotImplementedException();
         }
 
+        private bool pllsState;
+
         public void SetPllsPowerState(bool state)
         {
-            throw new System.NotImplementedException();
+            pllsState = state;
         }
 
+        /// <summary>
+        /// The simulated board gives no frequency limit for its PLLs (0 Hz), as the board
+        /// stand-in does for a value never set.
+        /// </summary>
         public void GetPllsPowerState(out uint frequency, out bool state)
         {
-            throw new System.NotImplementedException();
+            frequency = 0;
+            state = pllsState;
         }
         #endregion // IInstrumentBase
     }

@@ -186,11 +186,9 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
         /// <returns>List of CW channels</returns>
         public IEnumerable<ChannelId> GetAvailableChannels()
         {
-            // Cast works on the values Select has already produced, so it only succeeds if each
-            // Channel value is already a ChannelId.
+            // Model channels are internal (9..16 on the second unit); ChannelId counts 101..108.
             return model.GetChannels()
-                        .Select(c => c.Channel)
-                        .Cast<ChannelId>();
+                        .Select(c => (ChannelId)Utils.FromInternalIndex(c.Channel, 8));
         }
 
         /// <summary>
@@ -227,12 +225,11 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
 
         #region Event handlers
         /// <summary>
-        /// The model reports the channel as an int; the cast assumes that number matches a
-        /// ChannelId value.
+        /// The model reports the internal channel number (9..16 on the second unit).
         /// </summary>
         private void Model_PowerChanged(object sender, int e)
         {
-            EventDispatcher.DispatchOnCwPowerChange((ChannelId)e);
+            EventDispatcher.DispatchOnCwPowerChange((ChannelId)Utils.FromInternalIndex(e, 8));
         }
         #endregion
 

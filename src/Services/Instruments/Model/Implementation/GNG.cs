@@ -46,9 +46,8 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
 
 		public IEnumerable<ChannelId> GetAvailableChannels()
 		{
-			// Channel values from the model are cast to ChannelId, so their numbering must match
-			// the enum.
-			return model.GetChannels().Select(c => c.Channel).Cast<ChannelId>();
+			// Model channels are internal (9..16 on the second unit); ChannelId counts 101..108.
+			return model.GetChannels().Select(c => (ChannelId)Utils.FromInternalIndex(c.Channel, 8));
 		}
 
 		public void SwitchOn(IEnumerable<ChannelId> channels)
@@ -259,8 +258,8 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
 
 		private void Model_PowerChanged(object sender, int e)
 		{
-			// The model reports the channel as an int, which is cast to ChannelId.
-			this.EventDispatcher.DispatchOnGngPowerChange((ChannelId)e);
+			// The model reports the internal channel number (9..16 on the second unit).
+			this.EventDispatcher.DispatchOnGngPowerChange((ChannelId)Utils.FromInternalIndex(e, 8));
 		}
 	}
 }

@@ -115,9 +115,8 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
 
 		public IEnumerable<RxChannelId> GetAvailableChannels()
 		{
-            // Cast requires each channel's Channel value to be a boxed RxChannelId, otherwise
-            // enumeration throws InvalidCastException.
-            return Model.GetChannels().Select(c => c.Channel).Cast<RxChannelId>();
+            // Model channels are internal (5..8 on the second unit); RxChannelId counts 101..104.
+            return Model.GetChannels().Select(c => (RxChannelId)Utils.FromInternalIndex(c.Channel, 4));
 		}
 
 		protected static TraceSource Logger = TraceManager.Create("PM");

@@ -61,7 +61,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Interceptors
                 if (methodInvocationResult.Exception != null)
                 {
                     var aggregatedException = methodInvocationResult.Exception as AggregateException;
-                    if (aggregatedException != null && aggregatedException.InnerExceptions.Count > 1)
+                    if (aggregatedException != null && aggregatedException.InnerExceptions.Count > 0)
                         methodInvocationResult.Exception = aggregatedException.InnerException;
                     if (methodInvocationResult.Exception is SCPIException exception)
                     {

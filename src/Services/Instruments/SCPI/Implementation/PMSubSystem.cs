@@ -50,7 +50,7 @@ using Uxm.Platform.Logging;
     [ScpiNodeMapping("MEASure:CHANnel?")]
     public string AvailableChannelsQuery()
     {
-        return string.Join(",", this.model.GetChannels().Select(c => c.Channel).Cast<RxChannelId>());
+        return string.Join(",", this.model.GetChannels().Select(c => (RxChannelId)Utils.FromInternalIndex(c.Channel, 4)));
     }
 
     /// <inheritdoc/>

@@ -50,11 +50,13 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
         /// <param name="signal">The signal.</param>
         public override void SetConfiguration(GngTxSignal signal)
         {
+            // The board counts its own eight channels, so the second unit's 9..16 become 1..8.
+            int channel = Utils.GetUXMCompensatedIndex(signal.Channel, 8);
             // NaN means the value was never set, so a changed flag alone does not send anything to
             // the board.
             if (signal.FrequencyOffsetChanged && !double.IsNaN(signal.FrequencyOffset))
             {
-                SetFrequencyOffset(signal.Channel, signal.FrequencyOffset);
+                SetFrequencyOffset(channel, signal.FrequencyOffset);
             }
 
             // Power is applied before the RF frequency and the state, and uses the signal's
@@ -62,19 +64,19 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
             // over that bandwidth.
             if (signal.PowerChanged && !double.IsNaN(signal.SourcePower))
             {
-                SetPower(signal.Channel, signal.SourcePower, signal.Bandwidth);
+                SetPower(channel, signal.SourcePower, signal.Bandwidth);
             }
 
             if (signal.FrequencyChanged && !double.IsNaN(signal.SourceFrequency))
             {
-                SetRfFrequency(signal.Channel, signal.SourceFrequency);
+                SetRfFrequency(channel, signal.SourceFrequency);
             }
 
             // State goes last, so a channel that is switched on already carries the new offset,
             // power and frequency.
             if (signal.StateChanged)
             {
-                SetState(signal.Channel, signal.State);
+                SetState(channel, signal.State);
             }
         }
 
@@ -159,8 +161,6 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
         /// </returns>
         public override Range<double> GetFrequencyRange(int channel)
         {
-            // Unlike SetFrequencyOffset, which passes the channel straight to the board, the range
-            // query uses the compensated index.
             channel = Utils.GetUXMCompensatedIndex(channel, 8);
 
             return new Range<double>(Instrument.GetMinFrequencyOffset(channel), Instrument.GetMaxFrequencyOffset(channel));
