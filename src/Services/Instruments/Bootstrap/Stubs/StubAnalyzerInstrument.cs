@@ -1,14 +1,26 @@
 using System;
+using System.Linq;
 using Keysight.Uxm.Platform.Boards.Interfaces;
 
 namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
 {
     /// <summary>
-    /// Every member except Address throws NotImplementedException, so this stub can only be
-    /// constructed and hold an address; callers that connect, query status or dispose it will fail.
+    /// Keeps its settings and runs its sequence in memory (StubSequence); connecting, status and
+    /// disposing are not simulated and throw NotImplementedException.
     /// </summary>
     class StubAnalyzerInstrument : IInstrumentAnalyzer
     {
+        private StubSequence sequence = new StubSequence();
+        private bool serviceState;
+        private uint mapping;
+        private SourceType sourceType;
+        private uint triggerTimeout, triggerTimeStamp;
+        private TriggerOutput triggerOutput;
+        private double triggerLevel;
+        private TriggerLevelMode triggerLevelMode;
+        private SeqSamplingFrequency acqSampleFrequency = SeqSamplingFrequency.Sample_30_72;
+        private uint pmOffset, pmIntegrationTime;
+
         #region IInstrumentAnalyzer Members
 
         public string Address { get; set; }
@@ -50,17 +62,19 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
             throw new NotImplementedException();
         }
         /// <summary>
-        /// With default step arguments of zero both bounds are zero; the stub does not read them
-        /// either way.
+        /// Both step arguments zero fetch every step done.
         /// </summary>
         public void Fetch(string iqFtpFile, string gainFile, uint initStep = 0, uint lastStep = 0)
         {
-            throw new NotImplementedException();
+            var powers = sequence.Measured(initStep, lastStep);
+            // The IQ file holds the amplitude of each step's tone, the gain file each step's power.
+            StubSequence.Write(iqFtpFile, powers.Select(p => Math.Sqrt(Math.Pow(10, p / 10) / 1000)));
+            StubSequence.Write(gainFile, powers);
         }
 
         public void FetchPower(string file, uint initStep = 0, uint lastStep = 0)
         {
-            throw new NotImplementedException();
+            StubSequence.Write(file, sequence.Measured(initStep, lastStep));
         }
 
         public string GetIDN()
@@ -70,80 +84,77 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
 
         public uint GetMapping()
         {
-            throw new NotImplementedException();
+            return mapping;
         }
 
         public double[] GetSequenceFrequencies()
         {
-            throw new NotImplementedException();
+            return sequence.Frequencies;
         }
 
         public double[] GetSequencePowers()
         {
-            throw new NotImplementedException();
+            return sequence.Powers;
         }
 
         public uint GetSequenceSize()
         {
-            throw new NotImplementedException();
+            return sequence.Size;
         }
 
-        /// <summary>
-        /// The out parameter is never assigned because the method throws before returning.
-        /// </summary>
         public uint GetSequenceStatus(out SequenceStatus status)
         {
-            throw new NotImplementedException();
+            return sequence.Status(out status);
         }
 
         public uint GetSequenceStepDuration()
         {
-            throw new NotImplementedException();
+            return sequence.StepDuration;
         }
 
         public double[] GetSequenceTimes()
         {
-            throw new NotImplementedException();
+            return Array.ConvertAll(sequence.Times, t => (double)t);
         }
 
         public uint GetSequenceTimeTransition()
         {
-            throw new NotImplementedException();
+            return sequence.Transition;
         }
 
         public SequenceType GetSequenceType()
         {
-            throw new NotImplementedException();
+            return sequence.Type;
         }
 
         public bool GetServiceState()
         {
-            throw new NotImplementedException();
+            return serviceState;
         }
 
         public SourceType GetSourceType()
         {
-            throw new NotImplementedException();
+            return sourceType;
         }
 
         public uint GetTriggerDelay()
         {
-            throw new NotImplementedException();
+            return sequence.TriggerDelay;
         }
 
         public uint GetTriggerTimeout()
         {
-            throw new NotImplementedException();
+            return triggerTimeout;
         }
 
         public uint GetTriggerTimeStamp()
         {
-            throw new NotImplementedException();
+            return triggerTimeStamp;
         }
 
         public TriggerCondition GetTriggerType()
         {
-            throw new NotImplementedException();
+            return sequence.Trigger;
         }
 
         public void LoadSequenceConfiguration(string filePath)
@@ -153,127 +164,127 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
 
         public void Reset()
         {
-            throw new NotImplementedException();
+            sequence = new StubSequence(); serviceState = false; mapping = 0;
         }
 
         public void SetMapping(uint connector)
         {
-            throw new NotImplementedException();
+            mapping = connector;
         }
 
         public void SetSequenceFrequencies(double[] frequencies)
         {
-            throw new NotImplementedException();
+            sequence.Frequencies = frequencies ?? new double[0];
         }
 
         public void SetSequencePowers(double[] powers)
         {
-            throw new NotImplementedException();
+            sequence.Powers = powers ?? new double[0];
         }
 
         public void SetSequenceSize(uint size)
         {
-            throw new NotImplementedException();
+            sequence.Size = size;
         }
 
         public void SetSequenceStepDuration(uint duration)
         {
-            throw new NotImplementedException();
+            sequence.StepDuration = duration;
         }
 
         public void SetSequenceTimes(uint[] times)
         {
-            throw new NotImplementedException();
+            sequence.Times = times ?? new uint[0];
         }
 
         public void SetSequenceTimeTransition(uint offset)
         {
-            throw new NotImplementedException();
+            sequence.Transition = offset;
         }
 
         public void SetSequenceType(SequenceType type)
         {
-            throw new NotImplementedException();
+            sequence.Type = type;
         }
 
         public void SetServiceState(bool state)
         {
-            throw new NotImplementedException();
+            serviceState = state;
         }
 
         public void SetSourceType(SourceType type)
         {
-            throw new NotImplementedException();
+            sourceType = type;
         }
 
         public void SetTriggerDelay(uint delay)
         {
-            throw new NotImplementedException();
+            sequence.TriggerDelay = delay;
         }
 
         public void SetTriggerLevel(double level)
         {
-            throw new NotImplementedException();
+            triggerLevel = level;
         }
 
         public void SetTriggerOutput(TriggerOutput outputTrigger)
         {
-            throw new NotImplementedException();
+            triggerOutput = outputTrigger;
         }
 
         public void SetTriggerTimeout(uint timeout)
         {
-            throw new NotImplementedException();
+            triggerTimeout = timeout;
         }
 
         public void SetTriggerTimeStamp(uint timeStamp)
         {
-            throw new NotImplementedException();
+            triggerTimeStamp = timeStamp;
         }
 
         public void SetTriggerType(TriggerCondition type)
         {
-            throw new NotImplementedException();
+            sequence.Trigger = type;
         }
 
         public void Start()
         {
-            throw new NotImplementedException();
+            sequence.Start();
         }
 
         public void Stop()
         {
-            throw new NotImplementedException();
+            sequence.Stop();
         }
 
         public void SetAcqSampleFrequency(SeqSamplingFrequency fs)
         {
-            throw new NotImplementedException();
+            acqSampleFrequency = fs;
         }
 
         public SeqSamplingFrequency GetIqSampleFrequency()
         {
-            throw new NotImplementedException();
+            return acqSampleFrequency;
         }
 
         public void SetTriggerLevelMode(TriggerLevelMode mode)
         {
-            throw new NotImplementedException();
+            triggerLevelMode = mode;
         }
 
         public TriggerLevelMode GetTriggerLevelMode()
         {
-            throw new NotImplementedException();
+            return triggerLevelMode;
         }
 
         public void SetArbStepsDuration(uint[] durations)
         {
-            throw new NotImplementedException();
+            sequence.StepDurations = durations ?? new uint[0];
         }
 
         public void SetPmParameters(uint offset, uint integrationTime)
         {
-            throw new NotImplementedException();
+            pmOffset = offset; pmIntegrationTime = integrationTime;
         }
 
         #endregion

@@ -5,6 +5,16 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
 {
     class StubSourceInstrument : IInstrumentSource
     {
+        private StubSequence sequence = new StubSequence();
+        private bool serviceState;
+        private uint mapping;
+        private SourceType sourceType;
+        private uint triggerTimeout, triggerTimeStamp;
+        private TriggerOutput triggerOutput;
+        private byte[] awgFile;
+        private SequencePlayMode playMode;
+        private SeqSamplingFrequency awgSampleFrequency = SeqSamplingFrequency.Sample_30_72;
+
         public bool Connected => throw new NotImplementedException();
 
         public uint StatusOperCond => throw new NotImplementedException();
@@ -56,7 +66,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
         /// </summary>
         public double[] GetSequenceFrequencies()
         {
-            throw new NotImplementedException();
+            return sequence.Frequencies;
         }
 
         /// <summary>
@@ -64,7 +74,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
         /// </summary>
         public double[] GetSequencePowers()
         {
-            throw new NotImplementedException();
+            return sequence.Powers;
         }
 
         /// <summary>
@@ -72,14 +82,14 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
         /// </summary>
         public uint GetSequenceSize()
         {
-            throw new NotImplementedException();
+            return sequence.Size;
         }
         /// <summary>
         /// Get curren Sequence state.
         /// </summary>
         public uint GetSequenceStatus(out SequenceStatus status)
         {
-            throw new NotImplementedException();
+            return sequence.Status(out status);
         }
 
         /// <summary>
@@ -87,7 +97,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
         /// </summary>
         public uint GetSequenceStepDuration()
         {
-            throw new NotImplementedException();
+            return sequence.StepDuration;
         }
 
         /// <summary>
@@ -95,7 +105,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
         /// </summary>
         public double [] GetSequenceTimes()
         {
-            throw new NotImplementedException();
+            return System.Array.ConvertAll(sequence.Times, t => (double)t);
 
         }
 
@@ -104,7 +114,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
         /// </summary>
         public uint GetSequenceTimeTransition()
         {
-            throw new NotImplementedException();
+            return sequence.Transition;
         }
 
         /// <summary>
@@ -112,7 +122,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
         /// </summary>
         public SequenceType GetSequenceType()
         {
-            throw new NotImplementedException();
+            return sequence.Type;
         }
 
         /// <summary>
@@ -120,12 +130,12 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
         /// </summary>
         public bool GetServiceState()
         {
-            throw new NotImplementedException();
+            return serviceState;
         }
 
         public uint GetMapping()
         {
-            throw new NotImplementedException();
+            return mapping;
         }
 
         /// <summary>
@@ -134,7 +144,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
         /// <returns>Returns current BB-IQ Source Type</returns>
         public SourceType GetSourceType()
         {
-            throw new NotImplementedException();
+            return sourceType;
         }
 
         /// <summary>
@@ -142,7 +152,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
         /// </summary>
         public uint GetTriggerDelay()
         {
-            throw new NotImplementedException();
+            return sequence.TriggerDelay;
         }
 
         /// <summary>
@@ -150,7 +160,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
         /// </summary>
         public uint GetTriggerTimeout()
         {
-            throw new NotImplementedException();
+            return triggerTimeout;
         }
 
         /// <summary>
@@ -158,7 +168,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
         /// </summary>
         public uint GetTriggerTimeStamp()
         {
-            throw new NotImplementedException();
+            return triggerTimeStamp;
         }
 
         /// <summary>
@@ -166,7 +176,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
         /// </summary>
         public TriggerCondition GetTriggerType()
         {
-            throw new NotImplementedException();
+            return sequence.Trigger;
         }
 
         /// <summary>
@@ -175,7 +185,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
         /// <param name="fileName">Full name of file</param>
         public void LoadAwgFile(string fileName)
         {
-            throw new NotImplementedException();
+            awgFile = System.IO.File.ReadAllBytes(System.IO.Path.Combine(Keysight.InstrumentServices.Common.AppSettings.GetString("PlatformSharedFolder"), fileName.Substring(fileName.LastIndexOf('/') + 1)));
         }
 
         /// <summary>
@@ -192,7 +202,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
         /// </summary>
         public void Reset()
         {
-            throw new NotImplementedException();
+            sequence = new StubSequence(); serviceState = false; mapping = 0; awgFile = null;
         }
 
         /// <summary>
@@ -201,7 +211,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
         /// <param name="mode">Play mode: OneShot or Continuous</param>
         public void SetAwgPlayMode(SequencePlayMode mode)
         {
-            throw new NotImplementedException();
+            playMode = mode;
         }
 
         /// <summary>
@@ -210,7 +220,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
         /// <param name="awgSamplingFreq">DAC sampling frequency</param>
         public void SetAwgSampleFrequency(SeqSamplingFrequency awgSamplingFreq)
         {
-            throw new NotImplementedException();
+            awgSampleFrequency = awgSamplingFreq;
         }
 
         /// <summary>
@@ -219,7 +229,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
         /// <param name="frequencies">Array of frequencies in Hertz</param>
         public void SetSequenceFrequencies(double[] frequencies)
         {
-            throw new NotImplementedException();
+            sequence.Frequencies = frequencies ?? new double[0];
         }
 
         /// <summary>
@@ -228,7 +238,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
         /// <param name="powers">Array of powers in dB</param>
         public void SetSequencePowers(double[] powers)
         {
-            throw new NotImplementedException();
+            sequence.Powers = powers ?? new double[0];
         }
 
         /// <summary>
@@ -237,7 +247,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
         /// <param name="size">Number of steps</param>
         public void SetSequenceSize(uint size)
         {
-            throw new NotImplementedException();
+            sequence.Size = size;
         }
 
         /// <summary>
@@ -246,7 +256,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
         /// <param name="duration">duration to be applied for almost steps</param>
         public void SetSequenceStepDuration(uint duration)
         {
-            throw new NotImplementedException();
+            sequence.StepDuration = duration;
         }
 
         /// <summary>
@@ -254,7 +264,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
         /// </summary>
         public void SetSequenceTimes(uint[] times)
         {
-            throw new NotImplementedException();
+            sequence.Times = times ?? new uint[0];
         }
 
         /// <summary>
@@ -263,7 +273,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
         /// <param name="offset">transition duration in micro-seconds</param>
         public void SetSequenceTimeTransition(uint offset)
         {
-            throw new NotImplementedException();
+            sequence.Transition = offset;
         }
 
         /// <summary>
@@ -272,7 +282,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
         /// <param name="type">ARB type: CW or IQ</param>
         public void SetSequenceType(SequenceType type)
         {
-            throw new NotImplementedException();
+            sequence.Type = type;
         }
 
         /// <summary>
@@ -281,15 +291,12 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
         /// <param name="state">Disable/Enable module with a Service Definition</param>
         public void SetServiceState(bool state)
         {
-            throw new NotImplementedException();
+            serviceState = state;
         }
 
-        /// <summary>
-        /// Accepts any connector and does nothing; GetMapping throws, so the value cannot be read
-        /// back.
-        /// </summary>
         public void SetMapping(uint connector)
         {
+            mapping = connector;
         }
 
         /// <summary>
@@ -297,7 +304,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
         /// </summary>
         public void SetSourceType(SourceType type)
         {
-            throw new NotImplementedException();
+            sourceType = type;
         }
 
         /// <summary>
@@ -305,12 +312,12 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
         /// </summary>
         public void SetTriggerDelay(uint delay)
         {
-            throw new NotImplementedException();
+            sequence.TriggerDelay = delay;
         }
 
         public void SetTriggerOutput(TriggerOutput outputTrigger)
         {
-            throw new NotImplementedException();
+            triggerOutput = outputTrigger;
         }
 
         /// <summary>
@@ -318,7 +325,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
         /// </summary>
         public void SetTriggerTimeout(uint timeout)
         {
-            throw new NotImplementedException();
+            triggerTimeout = timeout;
         }
 
         /// <summary>
@@ -326,7 +333,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
         /// </summary>
         public void SetTriggerTimeStamp(uint timeStamp)
         {
-            throw new NotImplementedException();
+            triggerTimeStamp = timeStamp;
         }
 
         /// <summary>
@@ -335,7 +342,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
         /// <param name="type">Instrument will wait 'type' to activate: Free Run, System frame, Trigger Event</param>
         public void SetTriggerType(TriggerCondition type)
         {
-            throw new NotImplementedException();
+            sequence.Trigger = type;
         }
 
         /// <summary>
@@ -343,7 +350,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
         /// </summary>
         public void Start()
         {
-            throw new NotImplementedException();
+            sequence.Start();
         }
 
         /// <summary>
@@ -351,12 +358,12 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
         /// </summary>
         public void Stop()
         {
-            throw new NotImplementedException();
+            sequence.Stop();
         }
 
         public void SetArbStepsDuration(uint [] durations)
         {
-            throw new NotImplementedException();
+            sequence.StepDurations = durations ?? new uint[0];
 
         }
         #endregion // IInstrumentBase
