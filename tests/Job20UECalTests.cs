@@ -62,5 +62,57 @@ namespace Instruments.Tests
             Assert.Equal(SequenceStatus.STOPPED, analyzer.GetExecutionStatus(out uint analyzerSteps));
             Assert.Equal(0u, analyzerSteps);
         }
+        [Fact]
+        public void SequenceFileErrorsLeaveTheMappingAsItWas()
+        {
+            var source = service.Wcf<IUECalSource>();
+            source.SetMapping(ConnectorId.Connector2);
+            File.WriteAllText(Path.Combine(service.Folder, "j20out.xml"), "x");
+            File.WriteAllText(Path.Combine(service.Folder, "UECal", "j20bad.xml"), "<Sequence/>");
+            var files = new[] { "../j20out.xml", "j20bad.xml", SequenceFile("j20int.xml", "Connector7", 10, "1"), SequenceFile("j20cc.xml", "ChannelCard1", 10, "1") };
+            var errors = new[] { "not located in the sequence repository", "error in XML document", "not an external connector", "not supported in this connector" };
+            for (int i = 0; i < files.Length; i++)
+                Assert.Contains(errors[i], Assert.ThrowsAny<FaultException>(() => source.ReadSequenceFile(files[i])).Message);
+            Assert.Equal(ConnectorId.Connector2, source.GetMapping());
+        }
+
+        [Fact]
+        public void StatesFollowEachDirectionsRunAndFetchesKeepTheirBounds()
+        {
+            var source = service.Wcf<IUECalSource>();
+            var analyzer = service.Wcf<IUECalAnalyzer>();
+            analyzer.Reset();
+            source.ConfigureSequence(new SequenceData { Type = SequenceType.Stepped, Size = 2, Duration = 60000000, Powers = new[] { 1.0, 2 }, RFFrequencies = new[] { 1e9, 2e9 } });
+            source.ConfigureTriggerSequence(new ServiceTrigger { InputSource = TriggerInputSource.Sync });
+            source.SetServiceState(true);
+            source.StartSequence();
+            Assert.Equal(SequenceStatus.RUNNING, source.GetExecutionStatus(out uint steps));
+            Assert.Equal(SequenceStatus.STOPPED, analyzer.GetExecutionStatus(out steps));
+            Assert.False(analyzer.GetServiceState());
+            source.StopSequence();
+            Assert.Equal(SequenceStatus.STOPPED, source.GetExecutionStatus(out steps));
+            Assert.Equal(0u, steps);
+            source.Reset();
+
+            analyzer.ConfigureSequence(new SequenceData { Type = SequenceType.Stepped, Size = 2, Duration = 1, Powers = new[] { 1.0, 2 }, RFFrequencies = new[] { 1e9, 2e9 } });
+            analyzer.StartSequence();
+            Assert.Equal(new[] { 2.0 }, analyzer.FetchPartialIqData(1, 1, 5000).Gains);
+            Assert.Contains("last step cannot be lower than first step", Assert.ThrowsAny<FaultException>(() => analyzer.FetchPartialIqData(2, 1, 5000)).Message);
+
+            // A threshold trigger waits; a fetch that times out or is aborted gives no data.
+            analyzer.ConfigureTriggerSequence(new ServiceTrigger { InputSource = TriggerInputSource.Threshold, Level = -20 });
+            analyzer.StartSequence();
+            Assert.Equal(SequenceStatus.WAITING, analyzer.GetExecutionStatus(out steps));
+            Assert.Null(analyzer.FetchIqData(700).Rate);
+            analyzer.ConfigureSequence(new SequenceData { Type = SequenceType.Stepped, Size = 2, Duration = 60000000, Powers = new[] { 1.0, 2 }, RFFrequencies = new[] { 1e9, 2e9 } });
+            analyzer.StartSequence();
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            var fetch = System.Threading.Tasks.Task.Run(() => analyzer.FetchPmData(20000));
+            System.Threading.Thread.Sleep(1000);
+            service.Wcf<IUECalAnalyzer>().Abort();
+            Assert.Empty(fetch.Result);
+            Assert.True(watch.ElapsedMilliseconds < 10000);
+            analyzer.Reset();
+        }
     }
 }

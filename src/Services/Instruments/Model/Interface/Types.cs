@@ -705,11 +705,15 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Interface
         [DataMember] public PlayMode PlayMode { get; set; }
     }
 
+    /// <summary>
+    /// A fetch that times out gives an empty capture: no file, no gains, no rate (the rate enum
+    /// has no 0 value to send).
+    /// </summary>
     [DataContract]
     public class IqCaptureData
     {
         [DataMember] public string IqFilePath { get; set; }
-        [DataMember] public Keysight.Uxm.Platform.Boards.Interfaces.SeqSamplingFrequency Rate { get; set; }
+        [DataMember] public Keysight.Uxm.Platform.Boards.Interfaces.SeqSamplingFrequency? Rate { get; set; }
         [DataMember] public double[] Gains { get; set; }
     }
 
