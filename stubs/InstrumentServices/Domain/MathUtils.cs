@@ -11,7 +11,7 @@ namespace Keysight.InstrumentServices.Common.Domain
         public const double Tolerance = 1e-9;
 
         public static bool Equals(double a, double b) =>
-            a.Equals(b) || Math.Abs(a - b) <= Tolerance * Math.Max(1.0, Math.Max(Math.Abs(a), Math.Abs(b)));
+            a.Equals(b) || !double.IsInfinity(a - b) && Math.Abs(a - b) <= Tolerance * Math.Max(1.0, Math.Max(Math.Abs(a), Math.Abs(b)));
 
         /// <summary>Sum in dB terms (gains and losses add); NaN propagates.</summary>
         public static double Add(params double[] values) => values.Sum();

@@ -284,12 +284,9 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
            return "";
         }
 
-        /// <summary>
-        /// Returns 0 regardless of SetCompensationDelay; the stored delay is never read back.
-        /// </summary>
         public int GetCompensationDelay()
         {
-            return 0;
+            return compensationDelay;
         }
 
         public int GetCompensationDelay(int cellId)

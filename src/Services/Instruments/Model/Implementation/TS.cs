@@ -21,6 +21,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
     {
         private readonly DLTsModel DLModel;
         private readonly ULTsModel ULModel;
+        private readonly WCF.Generators.Interfaces.ITsGen[] generators;
 
         protected static TraceSource Logger = TraceManager.Create("TS");
 
@@ -42,8 +43,9 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
         /// </summary>
         /// <param name="dlModel">Downlink Model type</param>
         /// <param name="ulModel">Uplink Model type</param>
-        public TS(DLTsModel dlModel, ULTsModel ulModel)
+        public TS(DLTsModel dlModel, ULTsModel ulModel, WCF.Generators.Interfaces.ITsGen[] generators)
         {
+            this.generators = generators ?? throw new ArgumentNullException(nameof(generators));
             DLModel = dlModel ?? throw new ArgumentNullException(nameof(dlModel));
             ULModel = ulModel ?? throw new ArgumentNullException(nameof(ulModel));
         }
@@ -73,13 +75,19 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
         /// Subscribes to connector power adjusted event
         /// </summary>
         public void SubscribesToPowerAdjustedChange()
-        { }
+        {
+            var client = OperationContext.Current.GetCallbackChannel<IPlatformServiceEvents>();
+            foreach (var generator in generators) generator.SubscribesToPowerAdjustedChange(client);
+        }
 
         /// <summary>
         /// Unsubscribes to connector power adjusted event
         /// </summary>
         public void UnsubscribesToPowerAdjustedChange()
-        { }
+        {
+            var client = OperationContext.Current.GetCallbackChannel<IPlatformServiceEvents>();
+            foreach (var generator in generators) generator.UnsubscribesToPowerAdjustedChange(client);
+        }
         #endregion
 
         #region UL partition
@@ -211,7 +219,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
             // A cell counts as available when its id is an enum member, without the first one, and
             // no model cell has that id. Example: ids 1..4 with cells 2 and 3 defined gives 1 and
             // 4.
-            return allCellsIn.Except(ULModel.Cells.Select(x => x.Id)).Cast<InputCellId>();
+            return allCellsIn.Except(Utils.FromInternalIndex(ULModel.Cells.Select(x => x.Id), 16)).Cast<InputCellId>();
         }
 
         /// <summary>
@@ -222,7 +230,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
         {
             // A stream is available when no defined cell uses its channel. This checks all cells
             // at once, not a single cell.
-            return allstreamsIn.Except(ULModel.Cells.SelectMany(x => x.Streams.Select(s => s.Channel)))
+            return allstreamsIn.Except(Utils.FromInternalIndex(ULModel.Cells.SelectMany(x => x.Streams.Select(s => s.Channel)), 16))
                                 .Cast<InputStreamId>();
         }
 
@@ -245,7 +253,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
             List<InputCell> result = new List<InputCell>();
             foreach (var ULCell in ULModel.Cells)
             {
-                result.Add(InputCell_GetDefinedCell((InputCellId)ULCell.Id));
+                result.Add(InputCell_GetDefinedCell((InputCellId)Utils.FromInternalIndex(ULCell.Id, 16)));
             }
             return result;
         }
@@ -301,7 +309,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
                 {
                     ConnectorId = (ConnectorId)stream.Connector,
                     Gain = stream.Gain,
-                    Id = (InputStreamId)stream.Channel,
+                    Id = (InputStreamId)Utils.FromInternalIndex(stream.Channel, 16),
                     Phase = stream.Phase
                 });
             }
@@ -716,7 +724,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
         /// <returns>A list of available TS cell</returns>
         public IEnumerable<OutputCellId> OutputCell_GetAvailableCells()
         {
-            return allCellsOut.Except(DLModel.Cells.Select(x => x.Id)).Cast<OutputCellId>();
+            return allCellsOut.Except(Utils.FromInternalIndex(DLModel.Cells.Select(x => x.Id), 16)).Cast<OutputCellId>();
         }
 
         /// <summary>
@@ -725,7 +733,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
         /// <returns>A list of available TS streams</returns>
         public IEnumerable<OutputStreamId> OutputCell_GetAvailableStreams()
         {
-            return allstreamsOut.Except(DLModel.Cells.SelectMany(x => x.Streams.Select(s => s.Channel)))
+            return allstreamsOut.Except(Utils.FromInternalIndex(DLModel.Cells.SelectMany(x => x.Streams.Select(s => s.Channel)), 32))
                     .Cast<OutputStreamId>();
         }
 
@@ -781,7 +789,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
             {
                 streams.Add(new OutputStream()
                 {
-                    Id = (OutputStreamId)stream.Channel,
+                    Id = (OutputStreamId)Utils.FromInternalIndex(stream.Channel, 32),
                     DigitalPower = stream.DigitalPower,
                     RfPower = stream.Power
                 });
@@ -813,7 +821,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
 
             foreach (var DLCell in DLModel.Cells)
             {
-                cells.Add(OutputCell_GetDefinedCell((OutputCellId)DLCell.Id));
+                cells.Add(OutputCell_GetDefinedCell((OutputCellId)Utils.FromInternalIndex(DLCell.Id, 16)));
             }
             return cells;
         }
@@ -825,7 +833,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
         /// <returns>Defined downlink stream Ids</returns>        
         public IEnumerable<OutputStreamId> OutputCell_GetDefinedStreams(OutputCellId cellId)
         {
-            return DLModel[cellId].Streams.Select(s => s.Channel).Cast<OutputStreamId>();
+            return DLModel[cellId].Streams.Select(s => (OutputStreamId)Utils.FromInternalIndex(s.Channel, 32));
         }
 
         /// <summary>
@@ -869,7 +877,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
             {
                 streamPower.Add(new OutputStream()
                 {
-                    Id = (OutputStreamId)stream.Channel,
+                    Id = (OutputStreamId)Utils.FromInternalIndex(stream.Channel, 32),
                     DigitalPower = stream.DigitalPower,
                     RfPower = stream.Power
                 });
@@ -1024,7 +1032,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
             {
                 range.Add(new StreamPower()
                 {
-                    Id = (OutputStreamId)stream.Channel,
+                    Id = (OutputStreamId)Utils.FromInternalIndex(stream.Channel, 32),
                     ActualPower = stream.Power,
                     Range = new Range { To = stream.MaxPower, From = stream.MinPower }
                 });

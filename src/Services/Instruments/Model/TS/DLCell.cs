@@ -155,11 +155,14 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.TS
         {
             // Every stream is silenced with negative infinity RF and digital power before the base
             // redefines the bandwidth.
-            foreach (DLStream stream in Streams)
+            using (var trans = new SignalTransaction(Pool))
             {
-                stream.BeginTransaction();
-                stream.Power = Double.NegativeInfinity;
-                stream.DigitalPower = Double.NegativeInfinity;
+                foreach (DLStream stream in Streams)
+                {
+                    stream.BeginTransaction(trans);
+                    stream.Power = Double.NegativeInfinity;
+                    stream.DigitalPower = Double.NegativeInfinity;
+                }
             }
             base.Define(bandwidth);
         }

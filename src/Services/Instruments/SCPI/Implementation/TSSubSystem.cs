@@ -372,7 +372,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.SCPI.Implementation
             var ulCell = ULModel[cellId];
             // Returns channels first and then gains, in stream order. The cast assumes every
             // uplink stream is a ULStream.
-            return SCPIUtils.EnumListToString(ulCell.Streams.Select(x => x.Channel)) + "," +
+            return SCPIUtils.EnumListToString(ulCell.Streams.Select(x => Utils.FromInternalIndex(x.Channel, 16))) + "," +
                    SCPIUtils.ListToString(ulCell.Streams.Select(x => ((ULStream)x).Gain).ToList());
         }
 
@@ -711,7 +711,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.SCPI.Implementation
         {
             SCPIUtils.ValidateCellArgument(cellId);
             List<StreamBase> streams = DLModel[cellId].Streams;
-            string stStreams = SCPIUtils.EnumListToString(streams.Select(x => x.Channel));
+            string stStreams = SCPIUtils.EnumListToString(streams.Select(x => Utils.FromInternalIndex(x.Channel, 32)));
             // The cast assumes every downlink stream is a DLStream. The fields are ordered
             // channels, then digital powers, then RF powers.
             string stDgPowers = SCPIUtils.ListToString(streams.Select(x => ((DLStream)x).DigitalPower).ToList());
@@ -856,7 +856,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.SCPI.Implementation
         {
             SCPIUtils.ValidateCellArgument(cellId);
             List<StreamBase> streams = DLModel[cellId].Streams;
-            string stStreams = SCPIUtils.EnumListToString(streams.Select(x => x.Channel));
+            string stStreams = SCPIUtils.EnumListToString(streams.Select(x => Utils.FromInternalIndex(x.Channel, 32)));
             // Powers are formatted with 3 decimals here, unlike SourcePowerQuery, which uses the
             // ListToString default.
             string stDgPowers = SCPIUtils.ListToString(streams.Select(x => Utils.DoubleToString(((DLStream)x).DigitalPower, 3)).ToList());
@@ -873,7 +873,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.SCPI.Implementation
         {
             SCPIUtils.ValidateCellArgument(cellId);
             List<StreamBase> streams = DLModel[cellId].Streams;
-            string stStreams = SCPIUtils.EnumListToString(streams.Select(x => x.Channel));
+            string stStreams = SCPIUtils.EnumListToString(streams.Select(x => Utils.FromInternalIndex(x.Channel, 32)));
             string stMaxPowers = SCPIUtils.ListToString(streams.Select(x => Utils.DoubleToString(x.MaxPower, 3)).ToList());
             return stStreams + "," + stMaxPowers;
         }
@@ -887,7 +887,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.SCPI.Implementation
         {
             SCPIUtils.ValidateCellArgument(cellId);
             List<StreamBase> streams = DLModel[cellId].Streams;
-            string stStreams = SCPIUtils.EnumListToString(streams.Select(x => x.Channel));
+            string stStreams = SCPIUtils.EnumListToString(streams.Select(x => Utils.FromInternalIndex(x.Channel, 32)));
             string stMinPowers = SCPIUtils.ListToString(streams.Select(x => Utils.DoubleToString(x.MinPower, 3)).ToList());
             return stStreams + "," + stMinPowers;
         }
@@ -969,6 +969,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.SCPI.Implementation
         public string InstrumentDefineCellQuery(InstrumentCellId cellId)
         {
             System.Collections.Generic.List<StreamBase> streams;
+            var max = IsUplink(cellId) ? 16 : 32;
 
             if (IsUplink(cellId))
             {
@@ -997,10 +998,10 @@ namespace Keysight.Uxm.Platform.Services.Instruments.SCPI.Implementation
             // MHz". A defined cell with no streams makes First throw.
             if (MathUtils.Equals(streams.First().Bandwidth, 20e6))
             {
-                return SCPIUtils.EnumListToString(streams.Select(x => x.Channel)) ?? "";
+                return SCPIUtils.EnumListToString(streams.Select(x => Utils.FromInternalIndex(x.Channel, max))) ?? "";
             }
 
-            return $"{SCPIUtils.EnumListToString(streams.Select(x => x.Channel))},{streams.First().Bandwidth / 1e6} MHz";
+            return $"{SCPIUtils.EnumListToString(streams.Select(x => Utils.FromInternalIndex(x.Channel, max)))},{streams.First().Bandwidth / 1e6} MHz";
         }
 
         /// <summary>
@@ -1079,10 +1080,10 @@ namespace Keysight.Uxm.Platform.Services.Instruments.SCPI.Implementation
         [ScpiNodeMapping("INSTrument:CATalog?")]
         public string InstrumentCatalogQuery()
         {
-            // Internal cell ids are mapped back with base 16 on both links and cast to their enum
-            // types for display. The downlink list comes first, and a separating comma is added
+            // Internal cell ids are mapped back with base 16 on both links and cast to the names
+            // INSTrument:DEFine takes (DL1 for a downlink cell, Cell1 for an uplink cell). The downlink list comes first, and a separating comma is added
             // only when both lists are non-empty.
-            string dlCatalog = string.Join(",", Utils.FromInternalIndex(DLModel.Cells.Select(x => x.Id), 16).Cast<OutputCellId>());
+            string dlCatalog = string.Join(",", Utils.FromInternalIndex(DLModel.Cells.Select(x => x.Id), 16).Cast<InstrumentCellId>());
             string ulCatalog = string.Join(",", Utils.FromInternalIndex(ULModel.Cells.Select(x => x.Id), 16).Cast<InputCellId>());
 
             return string.IsNullOrEmpty(dlCatalog) ? ulCatalog : string.IsNullOrEmpty(ulCatalog) ? dlCatalog : string.Join(",", dlCatalog, ulCatalog);

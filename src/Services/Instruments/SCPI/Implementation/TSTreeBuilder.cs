@@ -137,6 +137,10 @@ namespace Keysight.Uxm.Platform.Services.Instruments.SCPI.Implementation
                 handler.InputGainsQuery,
                 InputDE);
 
+            ScpiBuilder.AddChild<InstrumentCellId, Keysight.InstrumentServices.Common.ScpiService.Group.Filter>(_Input, "FILTer",                     //    :FILTer
+                handler.InputFILTerCmd,
+                handler.InputFILTerQuery);
+
             //--- AoA subsystem:
             var aoa = _Input.AddChild("AOA");                                       //    :AOA
 
