@@ -11,6 +11,23 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Dispatcher
     /// </summary>
     public class ExternalCompEventDispatcher : WcfEventDispatcher<IPlatformServiceEvents>
     {
+        /// <summary>
+        /// A correction set of a port changed: the port is the connector's number (the signal
+        /// pools read a connector's compensation from the port of its number), and the set's
+        /// Input, Output or Both direction is the connector's In, Out or Both.
+        /// </summary>
+        public void DispatchOnCorrectionSetChange(uint port, PortDirection direction)
+        {
+            TaskDispatcher.Logger.Debug(string.Format("DispatchOnCorrectionSetChange {0} {1}", port, direction));
+            // A port that is no connector number has no connector to report (nor a value the
+            // callback could carry).
+            if (!System.Enum.IsDefined(typeof(ConnectorId), (int)port))
+            {
+                return;
+            }
+            var connectorDirection = direction == PortDirection.Input ? Direction.In : direction == PortDirection.Output ? Direction.Out : Direction.Both;
+            privateDispatch(x => x.OnConnectorStateChange((ConnectorId)port, connectorDirection));
+        }
     }
 
     public class AwgEventDispatcher : WcfEventDispatcher<IPlatformServiceEvents>

@@ -128,7 +128,12 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
 
     public double GetPowerChannelFrequency(int channel)
     {
-      throw new NotImplementedException();
+      if (!frequencyOffset.TryGetValue(channel, out double value))
+      {
+        throw new ArgumentException("Not configured!", nameof(channel));
+      }
+
+      return value;
     }
 
     public int GetPowerChannelLength(int channel)
@@ -185,7 +190,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
 
     public void PowerChannelFrequency(int channel, double freq)
     {
-      throw new NotImplementedException();
+      frequencyOffset[channel] = freq;
     }
 
     public void PowerChannelLength(int channel, int length)

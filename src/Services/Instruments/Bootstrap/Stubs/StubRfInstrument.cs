@@ -404,13 +404,17 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
 
         public void SetPllsPowerState(bool state)
         {
-            throw new System.NotImplementedException();
+            pllsPowerState = state;
         }
 
+        /// <summary>The PLL state last set; every frequency is above the (zero) limit.</summary>
         public void GetPllsPowerState(out uint frequency, out bool state)
         {
-            throw new System.NotImplementedException();
+            frequency = 0;
+            state = pllsPowerState;
         }
+
+        private bool pllsPowerState;
         #endregion // IInstrumentBase
     }
 }

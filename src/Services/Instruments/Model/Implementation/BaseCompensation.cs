@@ -35,6 +35,9 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
         
         public abstract void SubscribesToCorrectionSetChange();
         public abstract void UnsubscribesToCorrectionSetChange();
+
+        /// <summary>Tells the subscribed clients that a correction set of the port changed.</summary>
+        protected abstract void CorrectionSetChanged(uint port, CSetDirection direction);
         
 
         public bool IsSystemActivated
@@ -176,10 +179,9 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
                     _profileListPerPort[port].Profiles.Remove(profileToDelete);
                 }
 
-                // CSetReset deletes each set's file but also removes the set from the list being
-                // iterated, which throws once more than one pass is needed; RemoveAll below clears
-                // whatever remains.
-                foreach (var correctionSetInfo in _corrSetListPerPort[port])
+                // CSetReset deletes each set's file and removes the set from the list, so a copy
+                // of the list is iterated; RemoveAll below clears whatever remains.
+                foreach (var correctionSetInfo in _corrSetListPerPort[port].ToList())
                 {
                     if (correctionSetInfo.Properties.Direction == CSetDirection.Output)
                     {
@@ -201,7 +203,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
                     _profileListPerPort[port].Profiles.Remove(profileToDelete);
                 }
                 
-                foreach (var correctionSetInfo in _corrSetListPerPort[port])
+                foreach (var correctionSetInfo in _corrSetListPerPort[port].ToList())
                 {
                     if (correctionSetInfo.Properties.Direction == CSetDirection.Input)
                     {
@@ -292,6 +294,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
                 }
                 
                 _corrSetListPerPort[port].Remove(csetToDelete);
+                CorrectionSetChanged(port, csetToDelete.Properties.Direction);
             }
         }
 
@@ -336,6 +339,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
                 // The set's own XML file is rewritten only when a set was created or its direction
                 // changed.
                 CompensationSetData.Write(correctionSetInfo, GetCorrectionSetPath(port, cset));
+                CorrectionSetChanged(port, direction);
             }
         }
 
@@ -392,6 +396,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
             }
             
             CompensationSetData.Write(correctionSetInfo, GetCorrectionSetPath(port, cset));
+            CorrectionSetChanged(port, correctionSetInfo.Properties.Direction);
         }
 
         public List<CorrectionData> CSetCorrectionDataGet(uint port, CorrectionSet cset)
@@ -542,6 +547,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
 
             // Write the corresponding xml File
             CompensationSetData.Write(correctionSetInfo, GetCorrectionSetPath(port, cset));
+            CorrectionSetChanged(port, correctionSetInfo.Properties.Direction);
         }
 
         private void InititateMemory()

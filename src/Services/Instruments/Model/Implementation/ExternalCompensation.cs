@@ -41,5 +41,10 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
             var callback = OperationContext.Current.GetCallbackChannel<IPlatformServiceEvents>();
             _extEventDispatcher.UnsubscribeClient(callback);
         }
+
+        protected override void CorrectionSetChanged(uint port, Interfaces.PathCorrectionData.CSetDirection direction)
+        {
+            _extEventDispatcher.DispatchOnCorrectionSetChange(port, direction);
+        }
     }
 }

@@ -544,14 +544,16 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
             return result;
         }
 
+        // The scaled value is rounded to 6 decimals first, so that a representation error
+        // (0.29 * 100 is 28.999999999999996) does not floor or ceil to the next step.
         public double RoundDown(double number, int decimalPlaces)
         {
-            return Math.Floor(number * Math.Pow(10, decimalPlaces)) / Math.Pow(10, decimalPlaces);
+            return Math.Floor(Math.Round(number * Math.Pow(10, decimalPlaces), 6)) / Math.Pow(10, decimalPlaces);
         }
 
         public double RoundUp(double number, int decimalPlaces)
         {
-            return Math.Ceiling(number * Math.Pow(10, decimalPlaces)) / Math.Pow(10, decimalPlaces);
+            return Math.Ceiling(Math.Round(number * Math.Pow(10, decimalPlaces), 6)) / Math.Pow(10, decimalPlaces);
         }
     }
 }

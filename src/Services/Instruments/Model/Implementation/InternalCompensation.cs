@@ -47,6 +47,11 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
             _extEventDispatcher.UnsubscribeClient(connection);
         }
 
+        protected override void CorrectionSetChanged(uint port, Interfaces.PathCorrectionData.CSetDirection direction)
+        {
+            _extEventDispatcher.DispatchOnCorrectionSetChange(port, direction);
+        }
+
         #region private fields
 
         private static string _persistentDataFolder = AppSettings.GetString("InternalCompensation");

@@ -1,0 +1,51 @@
+using System.Runtime.Serialization;
+using System.ServiceModel;
+using Keysight.Uxm.Platform.Services.Instruments.Model.Implementation;
+using Keysight.Uxm.Platform.Services.Instruments.Model.Interface;
+using Xunit;
+
+namespace Instruments.Tests
+{
+    [Collection("debug")]
+    public class Job18AlignmentTests
+    {
+        private readonly DebugService service;
+
+        public Job18AlignmentTests(DebugService service) { this.service = service; }
+
+        [Fact]
+        public void AlignmentsGiveTargetsLoopbackGainsAndLo()
+        {
+            // mmWave3 (201 + 2): detector target -10 dBm, 10 dB of gain each way.
+            var replies = service.Scpi("CAL:ALIG:MMW3:TX:POW? 38e9, -10", "CAL:ALIG:MMW3:TX:LEV? 38e9",
+                "CAL:ALIG:MMW3:LOOP:STAT?", "CAL:ALIG:MMW3:LOOP:STAT ON", "CAL:ALIG:MMW3:LOOP:STAT?",
+                "CAL:ALIG:MMW3:LOOP:GAIN? 38e9", "CAL:ALIG:MMW3:LOOP:POW? 38e9, -20",
+                "CAL:ALIG:IF1:LOOP:STAT ON", "SYST:ERR?");
+            Assert.Equal(new[] { "-30", "-10", "0", "1", "20", "-44.8", "-108,\"Parameter not allowed;Connector 301 is not in the system configuration.\"" }, replies);
+
+            var alignments = service.Wcf<IInternalAlignments>();
+            Assert.Equal(-30, alignments.GetDownlinkTargetInputPower(203, 38e9, -10, Direction.Tx));
+            Assert.Equal(-25, alignments.GetInternalDownlinkGain(203, 38e9));
+            Assert.Equal(-29.8, alignments.GetInternalUplinkGain(203, 38e9), 6);
+            alignments.SetLoopbackInternalPath(203, false);
+            Assert.ThrowsAny<FaultException>(() => alignments.GetInternalLoopbackPathGain(203, 38e9));
+            // An unpowered head reads no LO.
+            Assert.Equal("-Infinity", alignments.MeasureLo(203, Direction.UplinkEdge));
+            var control = service.Wcf<IControl>();
+            control.HeadsPowerOn();
+            Assert.Equal("0", alignments.MeasureLo(203, Direction.UplinkEdge));
+            control.HeadsPowerOff();
+            Assert.ThrowsAny<FaultException>(() => alignments.MeasureLoopbackReceiverPower(203, 0, -20));
+        }
+
+        [Fact]
+        public void RoundingWidensToTheGivenDecimalsWithoutRepresentationErrors()
+        {
+            var alignments = (InternalAlignments)FormatterServices.GetUninitializedObject(typeof(InternalAlignments));
+            Assert.Equal(0.29, alignments.RoundDown(0.29, 2));
+            Assert.Equal(1.1, alignments.RoundUp(1.1, 2));
+            Assert.Equal(-10.235, alignments.RoundDown(-10.2341, 3));
+            Assert.Equal(-10.234, alignments.RoundUp(-10.2349, 3));
+        }
+    }
+}
