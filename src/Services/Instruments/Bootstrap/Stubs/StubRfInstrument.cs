@@ -6,8 +6,8 @@ using Keysight.Uxm.Platform.Boards.Interfaces;
 namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
 {
     /// <summary>
-    /// In-memory RF front end. Only connection state and spectrum inversion hold values; most other
-    /// members throw NotImplementedException, and callers that reach them will fail.
+    /// In-memory RF front end. Only connection state, spectrum inversion and PLL state hold values;
+    /// most other members throw NotImplementedException, and callers that reach them will fail.
     /// </summary>
     class StubRfInstrument : IInstrumentRf2
     {
@@ -17,6 +17,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
         /// dictionary; Reset does not touch it.
         /// </summary>
         private bool spectrumInverted = false;
+        private bool pllsState = false;
         private Dictionary<int, double> frequencyOffset;
         private Dictionary<int, int> mapping;
         private Dictionary<int, double> backoff;
@@ -404,12 +405,16 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
 
         public void SetPllsPowerState(bool state)
         {
-            throw new System.NotImplementedException();
+            this.pllsState = state;
         }
 
+        /// <summary>
+        /// The simulated PLLs have no frequency below which they may stay off (0 Hz).
+        /// </summary>
         public void GetPllsPowerState(out uint frequency, out bool state)
         {
-            throw new System.NotImplementedException();
+            frequency = 0;
+            state = this.pllsState;
         }
         #endregion // IInstrumentBase
     }

@@ -256,9 +256,8 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
         public IEnumerable<ChannelId> GetAvailableChannels()
         {
             // Select and Cast are deferred, so the channel list is read and cast only when the
-            // result is enumerated. Cast throws InvalidCastException for an element that is not a
-            // ChannelId.
-            return model.GetChannels().Select(c => c.Channel).Cast<ChannelId>();
+            // result is enumerated. Internal channels (9-16 on unit 1) become ChannelIds (101-108).
+            return model.GetChannels().Select(c => Utils.FromInternalIndex(c.Channel, 8)).Cast<ChannelId>();
         }
 
         /// <summary>
@@ -291,9 +290,9 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
 
         private void Model_PowerChanged(object sender, int e)
         {
-            // The int carried by the model event is the channel number, cast straight to ChannelId
-            // without a range check.
-            this.EventDispatcher.DispatchOnAwgPowerChange((ChannelId) e);
+            // The int carried by the model event is the internal channel number (9-16 on unit 1),
+            // turned into its ChannelId (101-108) without a range check.
+            this.EventDispatcher.DispatchOnAwgPowerChange((ChannelId)Utils.FromInternalIndex(e, 8));
         }
 
         private void onDisconnect()

@@ -202,10 +202,11 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
 
         public void SetAwgTrigger(AwgTrigger trigger)
         {
-            // Any trigger that is not a TimerTrigger is sent as an output trigger.
+            // Any trigger that is not a TimerTrigger is sent as an output trigger. The trigger
+            // names its channel by ChannelId (101-108 on unit 1), not by internal channel.
             var sourceTrigger = trigger is TimerTrigger ? TrigSource.TIM : TrigSource.OUTP;
 
-            Instrument.SetTriggerSource(Utils.GetUXMCompensatedIndex((int)trigger.Channel, 8), sourceTrigger);
+            Instrument.SetTriggerSource(Utils.GetUXMCompensatedIndex(Utils.GetInternalIndex((int)trigger.Channel, 8), 8), sourceTrigger);
 
             ConfigureProfile(trigger);
         }
@@ -329,14 +330,14 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
                 case TrigSource.OUTP:
                     trigger = new OutputTrigger()
                     {
-                        Channel = (ChannelId)channel
+                        Channel = (ChannelId)Utils.FromInternalIndex(channel, 8)
                     };
                     break;
                 case TrigSource.TIM:
                     var timeCounter = GetTimerConfiguration(channel);
                     trigger = new TimerTrigger
                     {
-                        Channel = (ChannelId)channel,
+                        Channel = (ChannelId)Utils.FromInternalIndex(channel, 8),
                         TimeCounter = timeCounter
                     };
                     break;
@@ -357,7 +358,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
                 case OutputTrigger _:
                     break;
                 case TimerTrigger timer:
-                    ChangeTimeConfiguration(Utils.GetUXMCompensatedIndex((int)timer.Channel, 8), timer.TimeCounter);
+                    ChangeTimeConfiguration(Utils.GetUXMCompensatedIndex(Utils.GetInternalIndex((int)timer.Channel, 8), 8), timer.TimeCounter);
                     break;
             }
         }
