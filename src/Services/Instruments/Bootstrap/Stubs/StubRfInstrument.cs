@@ -6,7 +6,7 @@ using Keysight.Uxm.Platform.Boards.Interfaces;
 namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
 {
     /// <summary>
-    /// In-memory RF front end. Only connection state and spectrum inversion hold values; most other
+    /// In-memory RF front end. Only connection state, spectrum inversion and the PLL state hold values;
     /// members throw NotImplementedException, and callers that reach them will fail.
     /// </summary>
     class StubRfInstrument : IInstrumentRf2
