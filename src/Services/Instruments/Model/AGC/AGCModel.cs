@@ -67,9 +67,9 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.AGC
 		public void Enable(ConnectorId connectorId)
 		{
 			// Each active signal on the port picks its unit from the source connector, 8
-			// connectors per unit: connector 10 maps to unit 1.
+			// connectors per unit from connector 1: connectors 9 to 16 map to unit 1.
 			foreach (var signal in SignalPool[Direction.SYSTEM_RX].FindAll<TsRxSignal>(s => s.State && s.TargetConnector.Id == connectorId))
-				this[((int)signal.SourceConnector.Id / 8)].Enable(signal.Cell);
+				this[((int)signal.SourceConnector.Id - 1) / 8].Enable(signal.Cell);
 		}
 
 		/// <summary>
@@ -81,7 +81,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.AGC
 			// Uses the same 8-connectors-per-unit mapping as Enable, so both reach the same unit
 			// for a signal.
 			foreach (var signal in SignalPool[Direction.SYSTEM_RX].FindAll<TsRxSignal>(s => s.State && s.TargetConnector.Id == connectorId))
-				this[((int)signal.SourceConnector.Id / 8)].Disable(signal.Cell);
+				this[((int)signal.SourceConnector.Id - 1) / 8].Disable(signal.Cell);
 		}
 
 		/// <summary>
@@ -94,7 +94,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.AGC
 			// Only cells with an active signal on the port get the new range; other cells keep
 			// theirs.
 			foreach (var signal in SignalPool[Direction.SYSTEM_RX].FindAll<TsRxSignal>(s => s.State && s.TargetConnector.Id == connectorId))
-				this[((int)signal.SourceConnector.Id / 8)].ConfigureSystemRanges(signal.Cell, EIP);
+				this[((int)signal.SourceConnector.Id - 1) / 8].ConfigureSystemRanges(signal.Cell, EIP);
 		}
 
 		/// <summary>

@@ -58,9 +58,9 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.AGC
 			SystemActivated = false;
 			EIPRanges = new Dictionary<int, Range>();
 			CellEnabled = new ConcurrentDictionary<int, bool>();
-			// Cells 0 to 15 are always present, so indexing CellEnabled or EIPRanges with an id in
-			// that range never misses.
-			for (var cellId = 0; cellId < 16; cellId++)
+			// The cells are the internal uplink cell ids (1-16, 17-32 for Cell101-Cell116), as the
+			// signals and the cell commands name them; all are present, so no lookup misses.
+			for (var cellId = 1; cellId <= 32; cellId++)
 			{
 				EIPRanges[cellId] = new Range {From = DefaultMinEIP, To = DefaultMaxEIP};
 				CellEnabled[cellId] = false;
@@ -214,7 +214,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.AGC
 			var cellsToClear = CellEnabled.Where(x => x.Value).Select(x => x.Key).ToList();
 			var signalsToChange = new List<Connector>();
 			// Only cells that were enabled get their compensation cleared and reconfigured; the
-			// loop below then resets ranges and flags for all 16 cells.
+			// loop below then resets ranges and flags for all cells.
 			foreach (var cell in cellsToClear)
 			{
 				signalsToChange.AddRange(_CellDisableSystem(cell));
@@ -223,7 +223,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.AGC
 			}
 			SignalPool[Direction.SYSTEM_RX].ReconfigureSignals(signalsToChange.Distinct());
 
-			for (var cellId = 0; cellId < 16; cellId++)
+			for (var cellId = 1; cellId <= 32; cellId++)
 			{
 				EIPRanges[cellId] = new Range { From = DefaultMinEIP, To = DefaultMaxEIP };
 				CellEnabled[cellId] = false;

@@ -58,24 +58,24 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
 
         public void EnableCell(InputCellId cellId)
         {
-            // The global cell id picks the unit, and GetInternalIndex turns it into the cell
-            // position within that unit; both come from the same id, so they must stay consistent.
-            var unit = model.FromCellId((int)cellId);
+            // GetInternalIndex turns the global cell id into the internal one (16 per unit), which
+            // picks the unit and names the cell within it, as the uplink cells do.
             var localId = Utils.GetInternalIndex(cellId);
+            var unit = model.FromCellId(localId);
             unit.Enable(localId);
         }
 
         public void DisableCell(InputCellId cellId)
         {
-            var unit = model.FromCellId((int)cellId);
             var localId = Utils.GetInternalIndex(cellId);
+            var unit = model.FromCellId(localId);
             unit.Disable(localId);
         }
 
         public Boolean GetCellState(InputCellId cellId)
         {
-            var unit = model.FromCellId((int)cellId);
             var localId = Utils.GetInternalIndex(cellId);
+            var unit = model.FromCellId(localId);
             return unit.GetCellState(localId);
         }
 
@@ -98,8 +98,8 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
 
         public void ConfigureEIPRangeByCell(InputCellId cellId, Range EIP)
         {
-            var unit = model.FromCellId((int)cellId);
             var localId = Utils.GetInternalIndex(cellId);
+            var unit = model.FromCellId(localId);
             unit.ConfigureSystemRanges(localId, EIP);
         }
 

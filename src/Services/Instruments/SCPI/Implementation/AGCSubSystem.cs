@@ -41,25 +41,25 @@ namespace Keysight.Uxm.Platform.Services.Instruments.SCPI.Implementation
         [ScpiNodeMappingAttribute("AGC:CELL{0}:ENABle")]
         public void CellEnableCmd(int cellId)
         {
-            Model.FromCellId(cellId).Enable(CellIndex(cellId));
+            Model.FromCellId(CellIndex(cellId)).Enable(CellIndex(cellId));
         }
 
         [ScpiNodeMappingAttribute("AGC:CELL{0}:DISable")]
         public void CellDisableCmd(int cellId)
         {
-            Model.FromCellId(cellId).Disable(CellIndex(cellId));
+            Model.FromCellId(CellIndex(cellId)).Disable(CellIndex(cellId));
         }
 
         [ScpiNodeMappingAttribute("AGC:CELL{0}:STATe?")]
         public bool CellStateQuery(int cellId)
         {
-            return Model.FromCellId(cellId).GetCellState(CellIndex(cellId));
+            return Model.FromCellId(CellIndex(cellId)).GetCellState(CellIndex(cellId));
         }
 
         [ScpiNodeMappingAttribute("AGC:CELL{0}:EIP {1}, {2}")]
         public void CellEipRangeCmd(int cellId, double from, double to)
         {
-            Model.FromCellId(cellId).ConfigureSystemRanges(CellIndex(cellId), new Range { From = from, To = to });
+            Model.FromCellId(CellIndex(cellId)).ConfigureSystemRanges(CellIndex(cellId), new Range { From = from, To = to });
         }
 
         [ScpiNodeMappingAttribute("AGC:CONNector:ENABle {0}")]
