@@ -7,7 +7,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
 {
     /// <summary>
     /// In-memory RF front end. Only connection state, spectrum inversion and the PLL state hold values;
-    /// members throw NotImplementedException, and callers that reach them will fail.
+    /// most other members throw NotImplementedException, and callers that reach them will fail.
     /// </summary>
     class StubRfInstrument : IInstrumentRf2
     {
