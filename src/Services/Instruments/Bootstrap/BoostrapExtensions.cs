@@ -23,6 +23,7 @@ using Keysight.Uxm.Platform.Services.Instruments.Model.AGC;
 using Keysight.Uxm.Platform.Services.Instruments.Model.AWG;
 using Keysight.Uxm.Platform.Services.Instruments.Model.BBIQ;
 using Keysight.Uxm.Platform.Services.Instruments.Model.CW;
+using Keysight.Uxm.Platform.Services.Instruments.Model.DAQ;
 using Keysight.Uxm.Platform.Services.Instruments.Model.Fading;
 using Keysight.Uxm.Platform.Services.Instruments.Model.GNG;
 using Keysight.Uxm.Platform.Services.Instruments.Model.Implementation;
@@ -462,6 +463,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap
             container.RegisterSingleton<AwgModel>();
             container.RegisterSingleton<BBIQModel>();
             container.RegisterSingleton<CwModel>();
+            container.RegisterSingleton<DaqModel>();
             container.RegisterSingleton<FadingModel>();
             container.RegisterSingleton<GngModel>();
             container.RegisterSingleton<PmModel>();

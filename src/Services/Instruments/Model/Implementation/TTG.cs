@@ -79,8 +79,8 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
 
     public void SetConnectorBlankingState(ConnectorId connector, bool state)
     {
-      // The unit is looked up from the connector with 0 as the second argument, regardless of DCB.
-      model.FromConnectorId((Keysight.InstrumentServices.Common.Domain.ConnectorId)connector, 0).SetConnectorBlankingState((Keysight.InstrumentServices.Common.Domain.ConnectorId)connector, state);
+      // The unit is looked up from the connector on DCB 1; blanking goes to the unit's PPM TTG.
+      model.FromConnectorId((Keysight.InstrumentServices.Common.Domain.ConnectorId)connector, 1).SetConnectorBlankingState((Keysight.InstrumentServices.Common.Domain.ConnectorId)connector, state);
     }
 
     public void SetTriggerTechnologies(TrigConnector id, int TechnologyPacketPeriod, int TechnologySamplePeriod, int unitId, int DCB)

@@ -63,8 +63,8 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Interface
     /// </summary>
     public enum SamplingRate
     {
-        Rate122880k,
-        _1228800HZ,
+        Rate122880k = 122880000,
+        _1228800HZ = 1228800,
     }
 
     public enum FormatTechnology
