@@ -83,6 +83,13 @@ namespace Keysight.InstrumentServices.Abstractions.WcfServices
             }
 
             host.Description.Behaviors.Add(new ContainerInstanceBehavior(instance));
+            // The .NET Framework's own limits (Mono keeps a handful of sessions per host).
+            host.Description.Behaviors.Add(new ServiceThrottlingBehavior
+            {
+                MaxConcurrentCalls = 16 * Environment.ProcessorCount,
+                MaxConcurrentSessions = 100 * Environment.ProcessorCount,
+                MaxConcurrentInstances = 116 * Environment.ProcessorCount,
+            });
             return host;
         }
 
