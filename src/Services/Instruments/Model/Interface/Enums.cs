@@ -29,8 +29,9 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Interface
         Input,
         Output,
         Both,
-        Uplink,
-        Downlink,
+        // A signal's direction seen from the port: uplink comes in, downlink goes out.
+        Uplink = Input,
+        Downlink = Output,
     }
 
     public enum AwgMode

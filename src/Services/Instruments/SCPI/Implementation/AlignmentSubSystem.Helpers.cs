@@ -48,10 +48,8 @@ namespace Keysight.Uxm.Platform.Services.Instruments.SCPI.Implementation
             var frequency = (port.FrequencyRange.From + port.FrequencyRange.To) / 2;
             switch (link)
             {
-                case PortDirection.Input:
                 case PortDirection.Uplink:
                     return SvcAlignment.GetInternalUplinkGain((uint)connector, frequency);
-                case PortDirection.Output:
                 case PortDirection.Downlink:
                     return SvcAlignment.GetInternalDownlinkGain((uint)connector, frequency);
                 default:
