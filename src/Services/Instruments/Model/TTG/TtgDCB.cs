@@ -567,7 +567,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.TTG
         /// <param name="trig">protocol trigger configuration</param>
         private void ConfigureProtocolTrigger(ProtocolOutTrigger trig)
         {
-            var cId = (int)trig.Connector;
+            var cId = Utils.GetUXMCompensatedIndex((int)trig.Connector, 6);
 
             // Protocol triggers set no trigger type here, unlike the other configure methods.
             InstrumentTtg.SetProtocolTriggerConfiguration(cId, trig.Delay, trig.ExtraWidth, trig.Polarity);
@@ -580,7 +580,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.TTG
         /// <param name="gSignal">G signal trigger configuration</param>
         private void ConfigureGSignalTrigger(GSignalTrigger gSignal)
         {
-            var cId = (int)gSignal.Connector;
+            var cId = Utils.GetUXMCompensatedIndex((int)gSignal.Connector, 6);
 
             InstrumentTtg.SetTriggerType(cId, TrigType.GSIG);
             InstrumentTtg.SetGSignalDelay(cId, gSignal.Delay);
@@ -594,7 +594,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.TTG
         /// <param name="measInTtg">Measurement in trigger configuration</param>
         private void ConfigureMeasurementInTrigger(MeasurementInTrigger measInTtg)
         {
-            var cId = (int)measInTtg.Connector;
+            var cId = Utils.GetUXMCompensatedIndex((int)measInTtg.Connector, 6);
 
             InstrumentTtg.SetTriggerType(cId, TrigType.MTIN);
             InstrumentTtg.SetMtInChannel(cId, (int)measInTtg.Channel);
@@ -606,7 +606,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.TTG
         /// <param name="measOutTtg">Measurement out trigger configuration</param>
         private void ConfigureMeasurementOutTrigger(MeasurementOutTrigger measOutTtg)
         {
-            var cId = (int)measOutTtg.Connector;
+            var cId = Utils.GetUXMCompensatedIndex((int)measOutTtg.Connector, 6);
 
             InstrumentTtg.SetTriggerType(cId, TrigType.MTO);
             InstrumentTtg.SetMtOutChannel(cId, (int)measOutTtg.Channel);
@@ -620,7 +620,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.TTG
         /// <param name="timTtg">Time trigger configuration</param>
         private void ConfigureTimeTrigger(TimeTrigger timTtg)
         {
-            var cId = (int)timTtg.Connector;
+            var cId = Utils.GetUXMCompensatedIndex((int)timTtg.Connector, 6);
 
             // The trigger type is set before its parameters, as in the other configure methods.
             InstrumentTtg.SetTriggerType(cId, TrigType.TIM);
