@@ -95,5 +95,18 @@ namespace Instruments.Tests
                 subscriber.UnsubscribesToTriggerGenerated();
             }
         }
+
+        [Fact]
+        public void FormatTriggerRulesAndScpiTypeSwitch()
+        {
+            var ttg = service.Wcf<ITtg>();
+            // Format external triggers only on DCB 2, and there only on B1 and B2.
+            Assert.ThrowsAny<FaultException>(() => ttg.Configure(new Trigger[] { new PRACHDetectedExternalTrigger { Connector = TrigConnector.TrigB1, UnitId = 0, DCB = 1 } }));
+            Assert.ThrowsAny<FaultException>(() => ttg.Configure(new Trigger[] { new PRACHDetectedExternalTrigger { Connector = TrigConnector.TrigB3, UnitId = 0, DCB = 2 } }));
+            // A new type replaces the trigger's configuration; the same type keeps it.
+            Assert.Equal(new[] { "Timer", "0", "300" }, service.Scpi("TTG:TRG5:TYP TIMer,0,2", "TTG:TRG5:TYP? 0,2",
+                "TTG:TRG5:TIM:PER? 0,2", "TTG:TRG5:TIM:PER 300,0,2", "TTG:TRG5:TYP TIMer,0,2", "TTG:TRG5:TIM:PER? 0,2"));
+            Assert.IsType<TimeTrigger>(ttg.GetConfiguration(TrigConnector.TrigB5, 0, 2));
+        }
     }
 }
