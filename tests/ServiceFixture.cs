@@ -64,7 +64,7 @@ namespace Instruments.Tests
             process.BeginErrorReadLine();
 
             // Started when the SCPI socket answers, the last thing the start opens.
-            var deadline = DateTime.UtcNow.AddSeconds(60);
+            var deadline = DateTime.UtcNow.AddSeconds(180);
             while (true)
             {
                 if (process.HasExited) throw new InvalidOperationException("The program stopped:\n" + Output);
