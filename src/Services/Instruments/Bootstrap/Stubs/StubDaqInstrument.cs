@@ -24,6 +24,13 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
     private Dictionary<int, double> eip;
     private Dictionary<int, int> samples;
     private Dictionary<int, double> rate;
+    private Dictionary<int, TriggerConfig> trigger;
+    private Dictionary<int, uint[]> timerPeriod;
+    private Dictionary<int, ulong> timerEvent;
+    private Dictionary<int, uint[]> timedPeriod;
+    private Dictionary<int, string> link;
+    /// <summary>Channels whose capture finished and was not aborted since; only these can be fetched.</summary>
+    private Dictionary<int, bool> captured;
     /// <summary>
     /// Every per-channel map is listed here so Reset can clear them all at once; a new map that is
     /// left out of this list keeps its values across Reset.
@@ -44,6 +51,12 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
       eip = new Dictionary<int, double>();
       samples = new Dictionary<int, int>();
       rate = new Dictionary<int, double>();
+      trigger = new Dictionary<int, TriggerConfig>();
+      timerPeriod = new Dictionary<int, uint[]>();
+      timerEvent = new Dictionary<int, ulong>();
+      timedPeriod = new Dictionary<int, uint[]>();
+      link = new Dictionary<int, string>();
+      captured = new Dictionary<int, bool>();
 
       dictionaries.Add(frequencyOffset);
       dictionaries.Add(mapping);
@@ -55,6 +68,12 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
       dictionaries.Add(eip);
       dictionaries.Add(samples);
       dictionaries.Add(rate);
+      dictionaries.Add(trigger);
+      dictionaries.Add(timerPeriod);
+      dictionaries.Add(timerEvent);
+      dictionaries.Add(timedPeriod);
+      dictionaries.Add(link);
+      dictionaries.Add(captured);
     }
 
     public string Address { get; set; }
@@ -65,14 +84,20 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
     public event EventHandler<int> OnCaptureReady;
     public event EventHandler BoardDisconnected;
 
+    /// <summary>
+    /// Drops the finished captures of the channels, so they can't be fetched until captured again.
+    /// </summary>
     public void AbortCapture(int[] channel)
     {
-      throw new NotImplementedException();
+      foreach (var c in channel)
+      {
+        captured.Remove(c);
+      }
     }
 
     public void AbortCapture()
     {
-      throw new NotImplementedException();
+      captured.Clear();
     }
 
     /// <summary>
@@ -149,11 +174,27 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
     }
 
     /// <summary>
-    /// Fixed value regardless of channel, files or timeout; no files are read or written.
+    /// Writes the capture of a channel into the platform shared folder under the names of the
+    /// FTP paths: the IQ file holds one zero IQ pair (two 16-bit values) per sample, the gain file
+    /// one "systemTime,gain" line with the channel's EIP as gain. The start time is the timer event
+    /// counter (0 for other sources) plus the trigger delay. A channel with no finished capture
+    /// throws.
     /// </summary>
     public ulong Fetch(int channel, string iqFtpFile, string gainFile, int timeout)
     {
-      return 566514852;
+      if (!captured.ContainsKey(channel))
+      {
+        throw new InvalidOperationException($"No capture to fetch on channel {channel}");
+      }
+
+      var config = GetTriggerCaptureConfig(channel);
+      timerEvent.TryGetValue(channel, out ulong start);
+      start = (config.Source == TtgSource.TIM ? start : 0) + (ulong)config.Delay;
+      var folder = Utils.PlatformSharedFolder;
+      System.IO.File.WriteAllBytes(System.IO.Path.Combine(folder, iqFtpFile.Substring(iqFtpFile.LastIndexOf('/') + 1)), new byte[4 * (samples.TryGetValue(channel, out int n) ? n : 0)]);
+      System.IO.File.WriteAllText(System.IO.Path.Combine(folder, gainFile.Substring(gainFile.LastIndexOf('/') + 1)),
+        string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0},{1}\n", start, eip.TryGetValue(channel, out double g) && !double.IsNaN(g) ? g : 0));
+      return start;
     }
 
     public void FireTrigger(int[] channel)
@@ -191,9 +232,14 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
       throw new NotImplementedException();
     }
 
+    /// <summary>
+    /// Samples and rate of the last enable; 0 samples for a channel never enabled.
+    /// </summary>
     public DaqParam GetChannelParameters(int channel)
     {
-      throw new NotImplementedException();
+      samples.TryGetValue(channel, out int n);
+      rate.TryGetValue(channel, out double r);
+      return new DaqParam { Samples = n, Rate = (SampleRate)(int)r };
     }
 
     public double GetChannelRfFrequency(int channel)
@@ -203,7 +249,9 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
 
     public void GetChannelTimedPeriod(int channel, out uint techPacket, out uint techSample)
     {
-      throw new NotImplementedException();
+      timedPeriod.TryGetValue(channel, out uint[] p);
+      techPacket = p?[0] ?? 0;
+      techSample = p?[1] ?? 0;
     }
 
     public string GetIDN()
@@ -225,14 +273,21 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
       return (uint)value;
     }
 
+    /// <summary>
+    /// True when the last timer setting of the channel was a single event.
+    /// </summary>
     public bool GetTimerEventConfig(int channel, out ulong eventSystemCounter)
     {
-      throw new NotImplementedException();
+      return timerEvent.TryGetValue(channel, out eventSystemCounter);
     }
 
     public bool GetTimerPeriodConfig(int channel, out uint sample, out uint packetPeriod, out uint activationPeriodCounter)
     {
-      throw new NotImplementedException();
+      var found = timerPeriod.TryGetValue(channel, out uint[] p);
+      sample = p?[0] ?? 0;
+      packetPeriod = p?[1] ?? 0;
+      activationPeriodCounter = p?[2] ?? 0;
+      return found;
     }
 
     public void GetTimerTriggerConfig(out uint sample, out uint packetPeriod, out uint activationPeriorCounter, out ulong eventSystemCounter)
@@ -241,17 +296,16 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
     }
 
     /// <summary>
-    /// Reports an immediate trigger with no delays for every channel, configured or not.
+    /// The channel's trigger as last set; an immediate trigger with no delays when never set.
     /// </summary>
     public TriggerConfig GetTriggerCaptureConfig(int channel)
     {
-      return new TriggerConfig
+      if (!trigger.TryGetValue(channel, out TriggerConfig config))
       {
-        Source = TtgSource.IMM,
-        ArmDelay = 0,
-        Delay = 0,
-        Pretrigger = 0,
-      };
+        trigger[channel] = config = new TriggerConfig { Source = TtgSource.IMM };
+      }
+
+      return config;
     }
 
     public void GetTriggerCaptureConfig(out ulong armDelay, out int delay, out uint pretrigger, out TtgSource ttgSource)
@@ -272,14 +326,24 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
       {
         foreach (var c in channel)
         {
+          captured[c] = true;
           OnCaptureReady?.Invoke(this, c);
         }
       });
     }
 
+    /// <summary>
+    /// Starts a capture on every enabled channel.
+    /// </summary>
     public void InitiateCapture()
     {
-      throw new NotImplementedException();
+      var enabled = new List<int>();
+      foreach (var pair in state)
+      {
+        if (pair.Value) enabled.Add(pair.Key);
+      }
+
+      InitiateCapture(enabled.ToArray());
     }
 
     /// <summary>
@@ -314,12 +378,12 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
 
     public void SetChannelLink(int channel, string tsInputCell)
     {
-      throw new NotImplementedException();
+      link[channel] = tsInputCell;
     }
 
     public void SetChannelLink(int channel, string tsInputCell, uint stream)
     {
-      throw new NotImplementedException();
+      link[channel] = tsInputCell + "," + stream;
     }
 
     public void SetChannelRfFrequency(int channel, double rfFrequency)
@@ -329,7 +393,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
 
     public void SetChannelTimedPeriod(int channel, uint techPacket, uint techSample)
     {
-      throw new NotImplementedException();
+      timedPeriod[channel] = new[] { techPacket, techSample };
     }
 
     public void SetMapping(int channel, int connector)
@@ -337,9 +401,13 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
       mapping[channel] = connector;
     }
 
+    /// <summary>
+    /// A period replaces any single event of the channel.
+    /// </summary>
     public void SetPeriodicTriggerConfig(int channel, uint sample, uint packet, uint activatePeriodCounter)
     {
-      throw new NotImplementedException();
+      timerPeriod[channel] = new[] { sample, packet, activatePeriodCounter };
+      timerEvent.Remove(channel);
     }
 
     public void SetPeriodicTriggerConfig(uint sample, uint packet, uint activatePeriodCounter)
@@ -349,7 +417,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
 
     public void SetSingleEventTriggerConfig(int channel, ulong systemCounter)
     {
-      throw new NotImplementedException();
+      timerEvent[channel] = systemCounter;
     }
 
     public void SetSingleEventTriggerConfig(ulong systemCounter)
@@ -359,12 +427,12 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
 
     public void SetTriggerCaptureArmDelay(int channel, double armDelay)
     {
-      throw new NotImplementedException();
+      GetTriggerCaptureConfig(channel).ArmDelay = (ulong)armDelay;
     }
 
     public void SetTriggerCaptureConfig(int channel, TtgSource source, double armDelay, double preTrigger, double delay)
     {
-      throw new NotImplementedException();
+      trigger[channel] = new TriggerConfig { Source = source, ArmDelay = (ulong)armDelay, Pretrigger = (uint)preTrigger, Delay = (int)delay };
     }
 
     public void SetTriggerCaptureConfig(TtgSource source, ulong armDelay, uint preTrigger, int delay)
@@ -374,17 +442,17 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
 
     public void SetTriggerCaptureDelay(int channel, double delay)
     {
-      throw new NotImplementedException();
+      GetTriggerCaptureConfig(channel).Delay = (int)delay;
     }
 
     public void SetTriggerCapturePretrigger(int channel, double pretrigger)
     {
-      throw new NotImplementedException();
+      GetTriggerCaptureConfig(channel).Pretrigger = (uint)pretrigger;
     }
 
     public void SetTriggerSource(int channel, TtgSource source)
     {
-      throw new NotImplementedException();
+      GetTriggerCaptureConfig(channel).Source = source;
     }
 
     public void StartMonitoring()

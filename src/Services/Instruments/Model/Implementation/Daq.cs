@@ -407,11 +407,9 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
         /// <returns>List of DAQ channels</returns>
         public IEnumerable<RxChannelId> GetAvailableChannels()
         {
-            // Cast works on the values Select has already produced, so it only succeeds if each
-            // Channel value is already an RxChannelId.
             return model.GetChannels()
-                        .Select(c => c.Channel)
-                        .Cast<RxChannelId>();
+                        .Select(c => (RxChannelId)Utils.FromInternalIndex(c.Channel, 4))
+                        .ToList();
         }
 
         /// <summary>

@@ -372,7 +372,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Interface
     /// </summary>
     [DataContract]
     [KnownType(typeof(ExternalTrigger)), KnownType(typeof(HoldTrigger)), KnownType(typeof(ImmediateTrigger))]
-    [KnownType(typeof(TimerEventTrigger)), KnownType(typeof(TimerPeriodTrigger))]
+    [KnownType(typeof(TimerEventTrigger)), KnownType(typeof(TimerPeriodTrigger)), KnownType(typeof(FormatTrigger))]
     public class DaqTrigger
     {
         [DataMember] public RxChannelId Channel { get; set; }

@@ -777,11 +777,13 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
 		/// <param name="delay">The delay.</param>
 		public void ConfigureCaptureDelay(int delay)
 		{
+			if (FormatInstrument == null) CheckInstrumentConnection(FormatTechnology.NR);
 			FormatInstrument.ConfigureCaptureDelay((uint)delay);
 		}
 
 		public int GetCaptureDelay()
 		{
+			if (FormatInstrument == null) CheckInstrumentConnection(FormatTechnology.NR);
 			return (int)FormatInstrument.GetCaptureDelay();
 		}
 
@@ -818,9 +820,9 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
 
 		private void Instrument_OnCaptureReady(object sender, int e)
 		{
-			// The channel number is shifted the same way as in GetMapping, so subscribers see
-			// global ids. Unit 2 and channel 1 give 17.
-			CaptureReady?.Invoke(this, e + UnitId * 8);
+			// The unit's channel is turned into the external id the model is asked with: unit 1
+			// and channel 1 give 101.
+			CaptureReady?.Invoke(this, Utils.FromInternalIndex(e + UnitId * 4, 4));
 		}		
 
 		/// <summary>
