@@ -27,13 +27,17 @@ namespace Instruments.Tests
 
         public Job13DaqTests(DebugService service) { this.service = service; }
 
-        [Fact(Skip = "Passed once, then hung on later runs (cause not found yet)")]
+        [Fact]
         public void ChannelsAreConfiguredTriggeredCapturedAndFetchedOverWcf()
         {
             var events = new CaptureEvents();
+            // Under Mono a duplex client connects when created: open it at once, or the host waits for it.
             var subscriber = service.Wcf<IDaq>(events);
+            subscriber.SubscribesToCaptureReady();
             var daq = service.Wcf<IDaq>();
             Assert.Contains(RxChannelId.Channel103, daq.GetAvailableChannels());
+            daq.SetMapping(RxChannelId.Channel3, ConnectorId.Connector6);
+            daq.SetMapping(RxChannelId.Channel103, ConnectorId.Connector14);
             daq.ConfigureChannels(new[]
             {
                 new ChannelConfig { Channel = RxChannelId.Channel3, EIP = -20, RfFrequency = 1e9, FrequencyOffset = 0 },
@@ -55,20 +59,30 @@ namespace Instruments.Tests
             daq.ConfigureCaptureCompensationDelay(6, 0);
             Assert.Equal(6, daq.GetCaptureCompensationDelay(0));
 
-            subscriber.SubscribesToCaptureReady();
             daq.Initiate(new[] { RxChannelId.Channel3, RxChannelId.Channel103 }, 1);
             var ready = Enumerable.Range(0, 2).Select(_ => events.Received.TryTake(out var d, 5000) ? d : null).Where(d => d != null).OrderBy(d => d.Channel).ToArray();
             subscriber.UnsubscribesToCaptureReady();
-            Assert.Equal(new[] { RxChannelId.Channel3, RxChannelId.Channel103 }, ready.Select(d => d.Channel));
+            Assert.Equal(new[] { RxChannelId.Channel3, RxChannelId.Channel103 }, ready.Select(d => d.Channel).ToArray());
 
             var data = daq.FetchData(new[] { RxChannelId.Channel3, RxChannelId.Channel103 }).ToArray();
             Assert.Equal(new[] { 5007UL, 2UL }, data.Select(d => d.StartTime));
-            Assert.Equal(4000, new FileInfo(data[0].IqFilePath).Length);
+            Assert.Equal(4000, new FileInfo(Path.Combine(service.Folder, data[0].IqFilePath)).Length);
             Assert.Single(data[1].Gains);
 
             daq.DisableChannel(new[] { RxChannelId.Channel3, RxChannelId.Channel103 });
             daq.AbortAll(1);
             Assert.ThrowsAny<FaultException>(() => service.Wcf<IDaq>().FetchDataChannel(RxChannelId.Channel103));
+        }
+
+        [Fact]
+        public void ChannelIsCapturedAndFetchedOverScpi()
+        {
+            var replies = service.Scpi("CONF:CHAN:MAP 4,6;:CONF:CHAN:EIP 4,-20;:CONF:CHAN:RFFR 4,1.5e9;:CONF:CHAN:ENAB 4,300,RATE122880K",
+                "TRIG:DAQ4:SOUR TIM;TRIG:DAQ4:TIM:EVEN 9000;TRIG:DAQ4:DEL 3", "CAPT:INIT 4,1", "CAPT:FETC? 4",
+                "CAPT:INIT 102,1", "SYST:ERR?", "SYST:ERR?");
+            Assert.StartsWith("StartTime: 9003, Rate: Rate122880k, IqFile: ", replies[0]);
+            Assert.Contains("not enabled", replies[1]);
+            Assert.Equal("0,\"No error\"", replies[2]);
         }
 
         [Fact]

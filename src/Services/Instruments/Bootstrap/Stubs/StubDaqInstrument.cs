@@ -177,7 +177,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
     /// Writes the capture of a channel into the platform shared folder under the names of the
     /// FTP paths: the IQ file holds one zero IQ pair (two 16-bit values) per sample, the gain file
     /// one "systemTime,gain" line with the channel's EIP as gain. The start time is the timer event
-    /// counter (0 for other sources) plus the trigger delay. A channel with no finished capture
+    /// counter (0 for other sources) plus the trigger delay. A channel with no capture initiated
     /// throws.
     /// </summary>
     public ulong Fetch(int channel, string iqFtpFile, string gainFile, int timeout)
@@ -322,11 +322,12 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
     {
       // The continuation runs whatever the delay task's outcome, and exceptions from handlers stay
       // on that task rather than reaching the caller.
+      // The capture is taken at once, so it can be fetched even before the event has been raised.
+      foreach (var c in channel) captured[c] = true;
       System.Threading.Tasks.Task.Delay(10).ContinueWith(t =>
       {
         foreach (var c in channel)
         {
-          captured[c] = true;
           OnCaptureReady?.Invoke(this, c);
         }
       });

@@ -68,13 +68,17 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Interface
         _1228800HZ = 1228800,
     }
 
+    /// <summary>
+    /// Both spellings are used; the names are in this order so that ToString gives "LTE" and "NR",
+    /// the Technology names of the format instruments they are compared with.
+    /// </summary>
     public enum FormatTechnology
     {
         None,
         Lte,
-        Nr,
         LTE = Lte,
-        NR = Nr,
+        NR,
+        Nr = NR,
     }
 
     public enum RadioHeadMode

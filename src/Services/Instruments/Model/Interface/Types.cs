@@ -423,6 +423,9 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Interface
         [DataMember] public ulong StartTime { get; set; }
         [DataMember] public Keysight.InstrumentServices.Common.Domain.GainEntry[] Gains { get; set; }
         [DataMember] public string IqFilePath { get; set; }
+
+        /// <summary>The SCPI fetch answer: start time, rate, IQ file and the gain entries.</summary>
+        public override string ToString() => $"StartTime: {StartTime}, Rate: {Rate}, IqFile: {IqFilePath}, Gains: {string.Join<Keysight.InstrumentServices.Common.Domain.GainEntry>("; ", Gains ?? new Keysight.InstrumentServices.Common.Domain.GainEntry[0])}";
     }
 
     #endregion

@@ -92,7 +92,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
 		{
 			lock (fetchLock)
 			{ 
-				var channelCompensatedIndex = Utils.GetUXMCompensatedIndex(channel);
+				var channelCompensatedIndex = Utils.GetUXMCompensatedIndex(channel, 4);
 				Instrument.InitiateCapture(new[] {channelCompensatedIndex});
 
 				// Only this channel's cached result is invalidated. Other channels keep theirs.
@@ -159,9 +159,9 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
 			{ 
 				try
 				{
-					Utils.GetUXMCompensatedIndex(channel);
+					var channelCompensatedIndex = Utils.GetUXMCompensatedIndex(channel, 4);
 					var clone = (IInstrumentDaq2)Instrument.Clone();
-					clone.AbortCapture(new[] {channel});
+					clone.AbortCapture(new[] {channelCompensatedIndex});
 					Logger.Info($"Capture aborted in channel {channel}");
 				}
 				catch (SCPIException e)
@@ -183,7 +183,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
 
 		public bool IsChannelDisabled(int channel)
 		{
-			var compensatedChannel = Utils.GetUXMCompensatedIndex(channel);
+			var compensatedChannel = Utils.GetUXMCompensatedIndex(channel, 4);
 			var prop = GetChannelProperties(compensatedChannel);
 			// A channel that reports zero samples is treated as disabled.
 			return prop.Samples == 0;
@@ -218,7 +218,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
 				sourceFrequency = daq.SourceFrequency;
 			}
 
-			var channelCompensatedIndex = Utils.GetUXMCompensatedIndex(daq.Channel);
+			var channelCompensatedIndex = Utils.GetUXMCompensatedIndex(daq.Channel, 4);
 			if (!double.IsNaN(sourcePower) || !double.IsNaN(freqOffset) || !double.IsNaN(sourceFrequency))
 			{
 				Instrument.ConfigureChannel(channelCompensatedIndex, sourcePower, freqOffset, sourceFrequency);
@@ -243,7 +243,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
 
 			Utils.UpdateFrequency(daq);
 
-			var channelCompensatedIndex = Utils.GetUXMCompensatedIndex(daq.Channel);
+			var channelCompensatedIndex = Utils.GetUXMCompensatedIndex(daq.Channel, 4);
 			var connectorCompensatedId = Utils.GetUXMCompensatedConnector(rxSignal.SourceConnector.Id);
 			Instrument.SetMapping(channelCompensatedIndex, connectorCompensatedId);
 		}
@@ -255,7 +255,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
 		/// <returns>The ID of the Rx connector the tells which RF Rx is acquiring date.</returns>		
 		public ConnectorId GetMapping(int channel)
 		{
-			var channelIndex = Utils.GetUXMCompensatedIndex(channel);
+			var channelIndex = Utils.GetUXMCompensatedIndex(channel, 4);
 			var instrumentChannelConnector = Instrument.GetMapping(channelIndex);
 			// The board returns a unit-local connector. The offset of 8 per unit turns it into a
 			// global connector id, so unit 1 and local connector 3 give 11.
@@ -287,7 +287,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
 		/// <param name="channel">The ID channel.</param>		
 		public TechnologyCounters GetChannelTechnologyPeriod(int channel)
 		{
-			var channelCompensatedIndex = Utils.GetUXMCompensatedIndex(channel);
+			var channelCompensatedIndex = Utils.GetUXMCompensatedIndex(channel, 4);
 			uint packetPeriod, samplePeriod;
 			Instrument.GetChannelTimedPeriod(channelCompensatedIndex, out packetPeriod, out samplePeriod);
 			return new TechnologyCounters()
@@ -302,7 +302,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
 		/// </summary>		
 		public ChannelConfig GetChannelConfig(int channel)
 		{
-			var channelCompensatedIndex = Utils.GetUXMCompensatedIndex(channel);
+			var channelCompensatedIndex = Utils.GetUXMCompensatedIndex(channel, 4);
 			double eip, freqOffset, rf;
 			Instrument.GetChannelConfig(channelCompensatedIndex, out eip, out freqOffset, out rf);
 			return new ChannelConfig()
@@ -320,7 +320,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
 		/// <param name="channel">The id channel.</param>
 		public void DisableChannel(int channel)
 		{
-			var channelCompensatedIndex = Utils.GetUXMCompensatedIndex(channel);
+			var channelCompensatedIndex = Utils.GetUXMCompensatedIndex(channel, 4);
 			Instrument.DisableChannel(new[] {channelCompensatedIndex});
 		}
 
@@ -343,7 +343,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
 		/// <returns>Data Acquisition properties.</returns>
 		public ChannelProperties GetChannelProperties(int channel)
 		{
-			var channelCompensatedIndex = Utils.GetUXMCompensatedIndex(channel);
+			var channelCompensatedIndex = Utils.GetUXMCompensatedIndex(channel, 4);
 			var daqParam = Instrument.GetChannelParameters(channelCompensatedIndex);
 
 			var daqProp = new ChannelProperties()
@@ -378,7 +378,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
 		/// <param name="channel">The id channel.</param>
 		public void DisableLink(int channel)
 		{
-			var channelCompensatedIndex = Utils.GetUXMCompensatedIndex(channel);
+			var channelCompensatedIndex = Utils.GetUXMCompensatedIndex(channel, 4);
 			// Any link is cleared by setting it to none.
 			Instrument.SetChannelLink(channelCompensatedIndex, "NONE,1");
 		}
@@ -494,7 +494,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
 			{
 				InitMemory();
 
-				var channelCompensatedIndex = Utils.GetUXMCompensatedIndex(channel);
+				var channelCompensatedIndex = Utils.GetUXMCompensatedIndex(channel, 4);
 				Instrument.SetTriggerCaptureArmDelay(channelCompensatedIndex, armDelay);
 				// The cache is updated after the board write, so a failed write leaves the cache
 				// unchanged. Fractions are truncated by the cast.
@@ -515,7 +515,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
 			{
 				InitMemory();
 
-				var channelCompensatedIndex = Utils.GetUXMCompensatedIndex(channel);
+				var channelCompensatedIndex = Utils.GetUXMCompensatedIndex(channel, 4);
 				Instrument.SetTriggerCaptureDelay(channelCompensatedIndex, delay);
 				// Fractions are truncated by the cast when the value is cached.
 				LastTriggerConfig[channelCompensatedIndex].Delay = (int)delay;
@@ -534,7 +534,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
 			{
 				InitMemory();
 
-				var channelCompensatedIndex = Utils.GetUXMCompensatedIndex(channel);
+				var channelCompensatedIndex = Utils.GetUXMCompensatedIndex(channel, 4);
 				Instrument.SetTriggerCapturePretrigger(channelCompensatedIndex, pretrigger);
 				// Fractions are truncated by the cast when the value is cached.
 				LastTriggerConfig[channelCompensatedIndex].Pretrigger = (uint)pretrigger;
@@ -555,7 +555,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
 			{
 				InitMemory();
 
-				var channelCompensatedIndex = Utils.GetUXMCompensatedIndex(channel);
+				var channelCompensatedIndex = Utils.GetUXMCompensatedIndex(channel, 4);
 				// Timer counters apply only when the board is already on a timer source. Call
 				// SetTriggerSource with a timer trigger first.
 				if (!(LastTriggerConfig[channelCompensatedIndex] is TimerEventTrigger ||
@@ -590,7 +590,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
 		/// <param name="activation">The ActivationPeriodCounter.</param>
 		public void GetPeriodicTriggerConfig(int channel, out int packet, out int sample, out int activation)
 		{
-			var channelCompensatedIndex = Utils.GetUXMCompensatedIndex(channel);
+			var channelCompensatedIndex = Utils.GetUXMCompensatedIndex(channel, 4);
 			if (!(LastTriggerConfig[channelCompensatedIndex] is TimerEventTrigger ||
 				LastTriggerConfig[channelCompensatedIndex] is TimerPeriodTrigger))
 			{
@@ -620,7 +620,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
 			{
 				InitMemory();
 
-				var channelCompensatedIndex = Utils.GetUXMCompensatedIndex(channel);
+				var channelCompensatedIndex = Utils.GetUXMCompensatedIndex(channel, 4);
 				if (trigger is ImmediateTrigger)
 				{
 					Instrument.SetTriggerSource(channelCompensatedIndex, TtgSource.IMM);
@@ -662,7 +662,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
 			{
 				InitMemory();
 
-				var channelCompensatedIndex = Utils.GetUXMCompensatedIndex(channel);
+				var channelCompensatedIndex = Utils.GetUXMCompensatedIndex(channel, 4);
 				if (!(LastTriggerConfig[channelCompensatedIndex] is TimerEventTrigger ||
 					LastTriggerConfig[channelCompensatedIndex] is TimerPeriodTrigger))
 				{
@@ -691,7 +691,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
 		/// <returns>The expected time for the event.</returns>
 		public long GetSingleEventTriggerConfig(int channel)
 		{			
-			var channelCompensatedIndex = Utils.GetUXMCompensatedIndex(channel);
+			var channelCompensatedIndex = Utils.GetUXMCompensatedIndex(channel, 4);
 			// This check reads the cache without InitMemory, so it needs an earlier trigger call
 			// to have loaded it.
 			if (!(LastTriggerConfig[channelCompensatedIndex] is TimerEventTrigger ||
@@ -716,7 +716,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
 			lock (initLock)
 			{
 				InitMemory();
-				var channelCompensatedIndex = Utils.GetUXMCompensatedIndex(channel);
+				var channelCompensatedIndex = Utils.GetUXMCompensatedIndex(channel, 4);
 				return LastTriggerConfig[channelCompensatedIndex].Clone() as DaqTrigger;
 			}
 		}
@@ -737,7 +737,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
 				// fetches of one capture return the same object and do not read the files again.
 				if (!DataFetched.TryGetValue(daqSig.Channel, out data))
 				{			
-					var channelCompensatedIndex = Utils.GetUXMCompensatedIndex(daqSig.Channel);
+					var channelCompensatedIndex = Utils.GetUXMCompensatedIndex(daqSig.Channel, 4);
 					var iqFileName = $"iqDCB_{daqSig.Channel}.dat";
 					var gainFileName = $"gainDCB_{daqSig.Channel}.dat";
 					var ip = Utils.GetHostEntryIp(FtpHost);
@@ -749,7 +749,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
 					var sc = Instrument.Fetch(channelCompensatedIndex, $"ftp://{ip}/{iqFileName}", $"ftp://{ip}/{gainFileName}", daqSig.Timeout * 1000);
 					data = new CaptureData()
 					{
-						Channel = (RxChannelId)daqSig.Channel,
+						Channel = (RxChannelId)Utils.FromInternalIndex(daqSig.Channel, 4),
 						Rate = daqSig.Rate,
 						StartTime = sc,
 						Gains = ProcessGainFile(Path.Combine(Utils.PlatformSharedFolder, gainFileName)),
