@@ -28,14 +28,13 @@ namespace Instruments.Tests
 
         public Job04RfAgcSyncPropsimTests(DebugService service) { this.service = service; }
 
-        // Mono's duplex client can't read a fault and leaves the channel dead, so each error gets its own short-lived channel.
+        // Mono's duplex client can't read a fault and leaves the channel dead, so each error gets its own channel.
         private void RfFails(Action<IRF> call)
         {
             var binding = ServiceFixture.Binding();
             binding.SendTimeout = TimeSpan.FromSeconds(3);
-            var rf = new DuplexChannelFactory<IRF>(new InstanceContext(new RfEvents()), binding, new EndpointAddress(service.Address("IRF"))).CreateChannel();
+            var rf = service.Keep(new DuplexChannelFactory<IRF>(new InstanceContext(new RfEvents()), binding, new EndpointAddress(service.Address("IRF"))).CreateChannel());
             Assert.ThrowsAny<Exception>(() => call(rf));
-            ((ICommunicationObject)rf).Abort();
         }
 
         [Fact]
@@ -62,8 +61,7 @@ namespace Instruments.Tests
             Assert.False(rf.IsConnectorEnabled(ConnectorId.Connector11, Direction.In));
             rf.DisableSignals(ConnectorId.Connector11, Direction.Out);
             Assert.False(rf.IsConnectorEnabled(ConnectorId.Connector11, Direction.Out));
-            System.Threading.Thread.Sleep(500);
-            lock (events.Got) Assert.Contains("Connector11/Transmit", events.Got);
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => { lock (events.Got) return events.Got.Contains("Connector11/Transmit"); }, 10000));
             rf.UnsubscribeToConnectorStateChange();
 
             Assert.Equal(new[] { "0,\"No error\"", "0,\"No error\"" }, service.Scpi("RF:SIGN:DIS 11", "SYST:ERR?", "SYST:RF:RES", "SYST:ERR?"));

@@ -31,7 +31,6 @@ namespace Instruments.Tests
         public void ChannelsAreConfiguredTriggeredCapturedAndFetchedOverWcf()
         {
             var events = new CaptureEvents();
-            // Under Mono a duplex client connects when created: open it at once, or the host waits for it.
             var subscriber = service.Wcf<IDaq>(events);
             subscriber.SubscribesToCaptureReady();
             var daq = service.Wcf<IDaq>();

@@ -84,10 +84,16 @@ namespace Instruments.Tests
         public static NetTcpBinding Binding() => new NetTcpBinding(SecurityMode.None) { SendTimeout = TimeSpan.FromSeconds(30), ReceiveTimeout = TimeSpan.FromMinutes(5) };
 
         /// <summary>A client of a WCF contract of the running program.</summary>
-        public T Wcf<T>() => new ChannelFactory<T>(Binding(), new EndpointAddress(Address(typeof(T).Name))).CreateChannel();
+        public T Wcf<T>() => Keep(new ChannelFactory<T>(Binding(), new EndpointAddress(Address(typeof(T).Name))).CreateChannel());
 
         /// <summary>A duplex client whose callbacks go to the given object.</summary>
-        public T Wcf<T>(object callback) => new DuplexChannelFactory<T>(new InstanceContext(callback), Binding(), new EndpointAddress(Address(typeof(T).Name))).CreateChannel();
+        public T Wcf<T>(object callback) => Keep(new DuplexChannelFactory<T>(new InstanceContext(callback), Binding(), new EndpointAddress(Address(typeof(T).Name))).CreateChannel());
+
+        // Mono's host drops a new client whose address and port are those of a session it never
+        // closed (as after a fault), so no client is closed while the program runs: its port stays
+        // taken and is not given to a later client.
+        private readonly List<object> clients = new List<object>();
+        public T Keep<T>(T client) { lock (clients) clients.Add(client); return client; }
 
         /// <summary>Sends SCPI lines over the socket port; gives the reply line of each query.</summary>
         public List<string> Scpi(params string[] lines)

@@ -83,10 +83,11 @@ namespace Keysight.InstrumentServices.Abstractions.WcfServices
             }
 
             host.Description.Behaviors.Add(new ContainerInstanceBehavior(instance));
-            // The .NET Framework's own limits (Mono keeps a handful of sessions per host).
+            // The .NET Framework's own session limit (Mono keeps a handful of sessions per host, and
+            // also stops accepting sessions at the call limit, so that limit is raised to match).
             host.Description.Behaviors.Add(new ServiceThrottlingBehavior
             {
-                MaxConcurrentCalls = 16 * Environment.ProcessorCount,
+                MaxConcurrentCalls = 100 * Environment.ProcessorCount,
                 MaxConcurrentSessions = 100 * Environment.ProcessorCount,
                 MaxConcurrentInstances = 116 * Environment.ProcessorCount,
             });
