@@ -101,9 +101,11 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// This stub keeps no emulation, matrix or mapping state, so there is nothing to clear.
+        /// </summary>
         public void Reset()
         {
-            throw new NotImplementedException();
         }
 
         /// <summary>
