@@ -5,8 +5,9 @@ using Keysight.Uxm.Platform.Boards.Interfaces;
 namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
 {
     /// <summary>
-    /// Settings dictionaries are created but no member reads or writes them; everything except
-    /// Connect, AGC_DisableSystem and Address throws NotImplementedException.
+    /// Settings dictionaries are created but no member reads or writes them; the AGC members keep
+    /// the system state, cell states and connector configuration they are given, and everything
+    /// else except Connect and Address throws NotImplementedException.
     /// </summary>
     class StubPpmRfInstrument : IInstrumentPpmRF
     {
@@ -31,6 +32,14 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
         private Dictionary<int, AwgPlayMode> playMode;
         private Dictionary<int, TrigSource> triggerSource;
         private Dictionary<int, string> signalLoaded;
+        /// <summary>
+        /// AGC as last set: the system state, each cell's state (a cell never enabled is off, as
+        /// the board answers "0") and each cell's connector configuration (EIP max, EIP min,
+        /// connectors, EIPs).
+        /// </summary>
+        private bool agcSystemState;
+        private Dictionary<int, bool> agcCellState = new Dictionary<int, bool>();
+        private Dictionary<int, Tuple<double, double, int[], double[]>> agcConnectors = new Dictionary<int, Tuple<double, double, int[], double[]>>();
         /// <summary>
         /// Nothing iterates this list in this class, so it only keeps the dictionaries alive.
         /// </summary>
@@ -85,40 +94,39 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
 
         public void AGC_ConfigureConnector(int cellId, double EIPMax, double EIPMin, int[] connectors, double[] EIPs)
         {
-            throw new NotImplementedException();
+            this.agcConnectors[cellId] = Tuple.Create(EIPMax, EIPMin, connectors, EIPs);
         }
 
         public void AGC_DisableCell(int cellId)
         {
-            throw new NotImplementedException();
+            this.agcCellState[cellId] = false;
         }
 
-        /// <summary>
-        /// Does nothing and does not throw, so disabling AGC succeeds while enabling it or reading
-        /// its state fails.
-        /// </summary>
         public void AGC_DisableSystem()
         {
+            this.agcSystemState = false;
         }
 
         public void AGC_EnableCell(int cellId)
         {
-            throw new NotImplementedException();
+            this.agcCellState[cellId] = true;
         }
 
         public void AGC_EnableSystem()
         {
-            throw new NotImplementedException();
+            this.agcSystemState = true;
         }
 
         public bool AGC_GetCellState(int cellId)
         {
-            throw new NotImplementedException();
+            bool enabled;
+            this.agcCellState.TryGetValue(cellId, out enabled);
+            return enabled;
         }
 
         public bool AGC_GetSystemState()
         {
-            throw new NotImplementedException();
+            return this.agcSystemState;
         }
 
         public void Connect()
