@@ -27,9 +27,10 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
         Dictionary<int, string> signalLoaded;
         Dictionary<int, Period> period;
         /// <summary>
-        /// Trigger packet and sample counters, stored in the Period shape; nothing reads them back.
+        /// Trigger timer counters as the board answers them: the packed value and its kind (PSAM,
+        /// SAMP, PSP), or a system counter alone.
         /// </summary>
-        Dictionary<int, Period> counter;
+        Dictionary<int, string[]> counter;
         Dictionary<int, AwgSamplingFrequency> sampling;
 
 
@@ -71,7 +72,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
             triggerSource = new Dictionary<int, TrigSource>();
             signalLoaded = new Dictionary<int, string>();
             period = new Dictionary<int, Period>();
-            counter= new Dictionary<int, Period>();
+            counter= new Dictionary<int, string[]>();
             sampling = new Dictionary<int, AwgSamplingFrequency>();
 
             dictionaries.Add(frequencyOffset);
@@ -287,19 +288,29 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
             samplePeriod = period.sample;
         }
 
+        /// <summary>
+        /// A channel whose source was never set, or was cleared by Reset, reads OUTP, as the board
+        /// answers "0" after reset.
+        /// </summary>
         public TrigSource GetTriggerSource(int channel)
         {
             TrigSource triggerSource;
-            if (!this.triggerSource.TryGetValue(channel, out triggerSource))
-            {
-                throw new ArgumentException("Not configured!", "channel");
-            }
+            this.triggerSource.TryGetValue(channel, out triggerSource);
             return triggerSource;
         }
 
+        /// <summary>
+        /// A channel whose counters were never set, or were cleared by Reset, reads system counter
+        /// 0, as the board answers "0" after reset.
+        /// </summary>
         public string[] GetTriggerTimer(int channel)
         {
-            throw new NotSupportedException();
+            string[] timer;
+            if (!counter.TryGetValue(channel, out timer))
+            {
+                timer = new[] { "0" };
+            }
+            return timer;
         }
 
         /// <summary>
@@ -389,24 +400,26 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
             period[channel] = new Period(packetPeriod, samplePeriod);
         }
 
+        /// <summary>
+        /// Packed as the board packs it: partition size from bit 48, packet from bit 32, sample in
+        /// the low 32 bits.
+        /// </summary>
         public void SetTriggerPsPartitionCounters(int channel, uint partitionSize, uint packet, uint sample)
         {
-            throw new NotSupportedException();
+            counter[channel] = new[] { ((long)partitionSize << 48 | (long)packet << 32 | sample).ToString(), "PSP" };
         }
 
         public void SetTriggerSampleCounters(int channel, uint sampleCounter)
         {
-            throw new NotSupportedException();
+            counter[channel] = new[] { sampleCounter.ToString(), "SAMP" };
         }
 
         /// <summary>
-        /// The unsigned counters are cast to int, so values above int.MaxValue wrap to negative
-        /// numbers when the project compiles unchecked; note the Period argument order is packet
-        /// first.
+        /// Packed as the board packs it: packet in the upper 32 bits, sample in the lower 32.
         /// </summary>
         public void SetTriggerSamplePacketCounters(int channel, uint sampleCounter, uint packetCounter)
         {
-            counter[channel] = new Period((int)packetCounter, (int)sampleCounter);
+            counter[channel] = new[] { ((long)packetCounter << 32 | sampleCounter).ToString(), "PSAM" };
         }
 
         public void SetTriggerSource(int channel, TrigSource trigSource)
@@ -416,7 +429,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
 
         public void SetTriggerSystemCounter(int channel, ulong systemCounter)
         {
-            throw new NotSupportedException();
+            counter[channel] = new[] { systemCounter.ToString() };
         }
 
         /// <summary>
