@@ -21,5 +21,12 @@ namespace Instruments.Tests
             Assert.Equal(new[] { "0,\"No error\"", "-113,\"Undefined header;FOO:BAR\"", "0,\"No error\"" },
                 service.Scpi("SYST:ERR?", "FOO:BAR", "SYST:ERR?", "SYST:ERR?"));
         }
+
+        [Fact]
+        public void ResetRaisesNoErrorAndForgetsWhatWasSet()
+        {
+            Assert.Equal(new[] { "2000000000", "0,\"No error\"", "NaN" },
+                service.Scpi("SOUR:AWG8:RFFR 2e9", "SOUR:AWG8:RFFR?", "*RST", "SYST:ERR?", "SOUR:AWG8:RFFR?"));
+        }
     }
 }
