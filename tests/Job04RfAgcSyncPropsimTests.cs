@@ -100,6 +100,27 @@ namespace Instruments.Tests
         }
 
         [Fact]
+        public void AgcActivatesUnitsAndDisablesCellsOfBothUnits()
+        {
+            // Cell 7 takes a signal on Connector3, so its AGC is configured on the board when enabled.
+            service.Scpi("INST:DEF CELL7,(7)", "INP:UL7:CONN (7),(3)", "INP:UL7:RFFR 1.9GHZ", "INP:UL7:STAT ON");
+            var agc = service.Wcf<IAGC>();
+            agc.ActivateSystem(0);
+            agc.EnableCell(InputCellId.Cell7);
+            agc.EnableCell(InputCellId.Cell107);
+            agc.DisableCell(InputCellId.Cell107);
+            Assert.True(agc.GetCellState(InputCellId.Cell7));
+            Assert.False(agc.GetCellState(InputCellId.Cell107));
+            agc.DisableConnector(ConnectorId.Connector3);
+            Assert.False(agc.GetCellState(InputCellId.Cell7));
+            agc.Reset(0);
+
+            Assert.Equal(new[] { "1", "1", "0", "0", "0,\"No error\"" }, service.Scpi("AGC:SYST:ACT 1", "AGC:CELL108:ENAB", "AGC:CELL7:ENAB",
+                "AGC:CELL108:STAT?", "AGC:CELL7:STAT?", "AGC:CELL108:DIS", "AGC:CONN:DIS 3", "AGC:CELL108:STAT?", "AGC:CELL7:STAT?",
+                "SYST:AGC:RES 1", "INP:UL7:STAT OFF", "INST:DEL CELL7", "SYST:ERR?"));
+        }
+
+        [Fact]
         public void SyncGivesSystemTimeOverWcfAndScpi()
         {
             var sync = service.Wcf<ISync>();
