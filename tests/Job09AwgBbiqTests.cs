@@ -66,6 +66,21 @@ namespace Instruments.Tests
         }
 
         [Fact]
+        public void AwgTimerTriggersReadBackAndASourceNeverSetIsOutput()
+        {
+            var awg = service.Wcf<IAwg>();
+            awg.SetAwgTriggers(new AwgTrigger[]
+            {
+                new TimerTrigger { Channel = ChannelId.Channel2, TimeCounter = new TimeCounter { Packet = 5, Sample = 300 } },
+                new TimerTrigger { Channel = ChannelId.Channel104, TimeCounter = new TimeCounter { SystemCounter = 123456789 } },
+            });
+            var timer = Assert.IsType<TimerTrigger>(awg.GetAwgTriggers(ChannelId.Channel2)).TimeCounter;
+            Assert.Equal((5u, 300u), (timer.Packet.Value, timer.Sample.Value));
+            Assert.Equal(123456789ul, Assert.IsType<TimerTrigger>(awg.GetAwgTriggers(ChannelId.Channel104)).TimeCounter.SystemCounter);
+            Assert.Equal(new[] { "OUTP", "TIM", "0,\"No error\"" }, service.Scpi("TRIG:AWG1:SOUR?", "TRIG:AWG1:SOUR TIM", "TRIG:AWG1:SOUR?", "SYST:ERR?"));
+        }
+
+        [Fact]
         public void AwgScpiSetsAndReadsAChannel()
         {
             var file = Path.Combine(service.Folder, "wave5.bin");
