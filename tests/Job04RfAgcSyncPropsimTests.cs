@@ -103,9 +103,11 @@ namespace Instruments.Tests
         public void SyncGivesSystemTimeOverWcfAndScpi()
         {
             var sync = service.Wcf<ISync>();
+            // Units count from 0 over WCF and from 1 as SCPI suffixes; the second unit reads too.
             Assert.Equal(12354.0, sync.GetSystemTime(0));
-            Assert.Equal("12354", service.Query("SYNC:SYST?"));
-            Assert.ThrowsAny<FaultException>(() => sync.GetSystemTime(5));
+            Assert.Equal(12354.0, sync.GetSystemTime(1));
+            Assert.Equal(new[] { "12354", "12354" }, service.Scpi("SYNC:SYST?", "SYNC2:SYST?"));
+            Assert.Contains("Unit 2 is not available", Assert.ThrowsAny<FaultException>(() => sync.GetSystemTime(2)).Message);
         }
 
         [Fact]

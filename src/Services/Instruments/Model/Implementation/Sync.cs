@@ -41,14 +41,13 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
         {
             try
             {
-                // Client unit ids start one lower than the model's keys, so unit 0 reads model
-                // entry 1.
-                return Model[UnitId + 1].GetSystemTime();
+                // Client unit ids are the model's keys, from 0.
+                return Model[UnitId].GetSystemTime();
             }
-            catch (ArgumentOutOfRangeException e)
+            catch (IndexOutOfRangeException e)
             {
                 // An out-of-range unit becomes an ArgumentException that names the unit id as the
-                // client passed it, not the offset key.
+                // client passed it.
                 throw new ArgumentException(string.Format("Unit {0} is not available in the system", UnitId), e);
             }
         }

@@ -36,7 +36,7 @@ using Model.Sync;
     [ScpiNodeMapping(@"SYNChro:SYSTime? {0}")]
     public double SystemTimeQuery(int unitID)
     {
-        return this.Model[unitID].GetSystemTime();
+        return this.Model[unitID - 1].GetSystemTime();
     }
 }
 }
