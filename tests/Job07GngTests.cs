@@ -46,11 +46,14 @@ namespace Instruments.Tests
                 Assert.Equal((-100e6, 100e6), (frequencies.MinFrequency, frequencies.MaxFrequency));
                 gng.SetCovarianceMatrix(ChannelId.Channel2, new[] { new[] { new Complex(1, 0), new Complex(0.5, 0.1) }, new[] { new Complex(0.5, -0.1), new Complex(1, 0) } });
                 Assert.Equal(new Complex(0.5, -0.1), gng.GetCovarianceMatrix(ChannelId.Channel2)[1][0]);
+                gng.Source_SetConfiguration(new[] { new PatternNoise { Channel = ChannelId.Channel2, RfFrequency = 1.8e9, PowerDbm = -40, Bandwidth = AWGNBandwidth.Bw100Mhz, Pattern = new byte[] { 1 }, Timer = new TimeCounter { Packet = 3, Sample = 4 } } });
+                Assert.Equal(-40.0, gng.Source_GetConfiguration(ChannelId.Channel2).PowerDbm);
 
                 // -120 dBm/Hz over 20 MHz: the PSD window moves with the bandwidth.
-                Assert.Equal(new[] { "4", "2500000000", "-2000000", "20", "-120", "1", "-83.010299956639813", "(1,0.5,0.5,1),(0,0.2,-0.2,0)", "0,\"No error\"" },
+                Assert.Equal(new[] { "4", "2500000000", "-2000000", "20", "-120", "1", "-83.010299956639813", "3,4", "(1,0.5,0.5,1),(0,0.2,-0.2,0)", "0,\"No error\"" },
                     service.Scpi("OUTP:GNG4:MAP 4;:SOUR:GNG4:RFFR 2.5e9;:SOUR:GNG4:FREQ -2e6;:SOUR:GNG4:BWID 20;:SOUR:GNG4:PSD -120;:OUTP:GNG4:STAT 1",
                         "OUTP:GNG4:MAP?;:SOUR:GNG4:RFFR?;:SOUR:GNG4:FREQ?;:SOUR:GNG4:BWID?;:SOUR:GNG4:PSD?;:OUTP:GNG4:STAT?;:SOUR:GNG4:PSD:MAX?",
+                        "SOUR:GNG4:PNO:TIME:TECH 3,4;TECH?",
                         "SOUR:COVM (1,0.5,0.5,1),(0,0.2,-0.2,0)", "SOUR:COVM?", "SYST:ERR?"));
                 Assert.Equal("0", service.Scpi("SYST:GNG:RES", "OUTP:GNG4:MAP?").Single());
             }

@@ -155,6 +155,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
 					Bandwidth = Utils.DoubleToAWGNBandwidth(genChannel.Bandwidth),
 					FrequencyOffset = genChannel.FrequencyOffset,
 					RfFrequency = genChannel.Frequency,
+					PowerDbm = genChannel.Power,
 					CDelay = (uint)genChannel.NoiseCDelay,
 					RestartPeriod = (uint)genChannel.NoiseRestartPeriod,
 					Timer = timerTechSample,

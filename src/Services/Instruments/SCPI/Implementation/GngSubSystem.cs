@@ -243,7 +243,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.SCPI.Implementation
         [ScpiNodeMapping("SOURce:GNG{0}:PNOise:TECHnology?")]
         public string NoiseTechSamplePacketQuery(int gngIndex)
         {
-            var (sample, packet) = this.model.GetTxChannel(gngIndex).GetNoiseTechSamplePacket();
+            var (packet, sample) = this.model.GetTxChannel(gngIndex).GetNoiseTechSamplePacket();
             return $"{sample},{packet}";
         }
 
