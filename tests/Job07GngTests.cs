@@ -78,6 +78,9 @@ namespace Instruments.Tests
                 gng.SwitchOn(new[] { ChannelId.Channel5 });
                 Assert.Contains("out of valid range", Assert.ThrowsAny<FaultException>(() => gng.Source_SetConfiguration(new[]
                     { new GngSource { Channel = ChannelId.Channel5, RfFrequency = 7e9, PowerDbm = -50, Bandwidth = AWGNBandwidth.Bw9_00Mhz } })).Message);
+                // The bandwidth is in MHz, its half is added in Hz: 5.99 GHz + 200 MHz is past the 6 GHz connector.
+                Assert.Contains("BW/2 200000000)", Assert.ThrowsAny<FaultException>(() => gng.Source_SetConfiguration(new[]
+                    { new GngSource { Channel = ChannelId.Channel5, RfFrequency = 5.99e9, PowerDbm = -50, Bandwidth = AWGNBandwidth.Bw400Mhz } })).Message);
                 Assert.Contains("Channel 6 is not connected", Assert.ThrowsAny<FaultException>(() => gng.SwitchOn(new[] { ChannelId.Channel6 })).Message);
             }
             finally

@@ -231,7 +231,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model
             PropertyChanging?.Invoke(this, e);
         }
 
-        protected void ValidateFrequencyRange(double frequency, double frequencyOffset, double bandwidth, [CallerMemberName] string propertyName = null)
+        protected virtual void ValidateFrequencyRange(double frequency, double frequencyOffset, double bandwidth, [CallerMemberName] string propertyName = null)
         {
             if (!double.IsNaN(frequency) && !double.IsNegativeInfinity(frequency))
             {

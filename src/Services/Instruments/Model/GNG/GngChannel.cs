@@ -222,5 +222,11 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.GNG
                 psd = Power - Math.Log10(bandwidth * 1e6) * 10;
             base.OnPropertyChanged(e);
         }
+
+        // The bandwidth is held in MHz; the range check works in Hz.
+        protected override void ValidateFrequencyRange(double frequency, double frequencyOffset, double bandwidth, string propertyName = null)
+        {
+            base.ValidateFrequencyRange(frequency, frequencyOffset, bandwidth * 1e6, propertyName);
+        }
     }
 }
