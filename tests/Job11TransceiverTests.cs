@@ -74,15 +74,16 @@ namespace Instruments.Tests
         {
             var replies = service.Scpi("INST:DEF CELL10,(10,11);INST:DEF CELL110,(110)", "INP:UL10:CONN (10,11),(1,2)",
                 "INP:UL10:RFFR 1.9GHZ;FREQ -2000;EIP -20", "INP:CDEL 40", "INP:CDEL?", "INP:UL10:CONN?",
-                "INP:UL10:EIP:CONN?", "INP:UL:FILT? CELL10", "INST:DEF? CELL110", "SYST:ERR?");
-            Assert.Equal(new[] { "40", "(1,2)", "(1,2),(-20,-20)", "None", "(110)", "0,\"No error\"" }, replies);
+                "INP:UL10:EIP:CONN?", "INP:UL:FILT? CELL10", "INST:DEF? CELL110", "SYST:ERR?",
+                "INP:UL10:EIP:CONN (2,1),(-30,-25)", "INP:UL10:EIP:CONN?", "SYST:ERR?");
+            Assert.Equal(new[] { "40", "(1,2)", "(1,2),(-20,-20)", "None", "(110)", "0,\"No error\"", "(1,2),(-25,-25)", "0,\"No error\"" }, replies);
 
             var ts = service.Wcf<ITs>();
             var cell = ts.InputCell_GetDefinedCell(InputCellId.Cell10);
             Assert.True(cell.IsDefined);
             Assert.Equal(1.9e9, cell.RfFrequency);
             Assert.Equal(-2000, cell.FrequencyOffset);
-            Assert.Equal(-20, cell.EIP);
+            Assert.Equal(-25, cell.EIP);
             Assert.Equal(new[] { ConnectorId.Connector1, ConnectorId.Connector2 }, cell.Streams.Select(s => s.ConnectorId).ToArray());
             Assert.Contains(ts.InputCell_GetDefinedCells(), c => c.Id == InputCellId.Cell110 && c.Streams.Single().Id == InputStreamId.Stream110);
             Assert.DoesNotContain(InputStreamId.Stream110, ts.InputCell_GetAvailableStreams());

@@ -253,7 +253,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.TS
                 {
                     // The signal whose target connector matches each connector gives the channel
                     // of the stream whose power is set; connectors and EIPs are paired by index.
-                    var sign = Pool.Find<TsRxSignal>(x => x.TargetConnector.Id == connectors[i]);
+                    var sign = Pool.Find<TsRxSignal>(x => x.TargetConnector?.Id == connectors[i]);
                     Streams.Find(x => x.Channel == sign.Channel).Power = EIPs[i];
                 }
             }
