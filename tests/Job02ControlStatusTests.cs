@@ -27,7 +27,8 @@ namespace Instruments.Tests
             var available = configuration.GetAvailableConnectors().ToList();
             Assert.Equal(24.25e9, available.Single(c => c.Id == ConnectorId.mmWave1).MinFreq);
             Assert.Equal(5, available.Single(c => c.Id == ConnectorId.Connector5).MaxPower);
-            Assert.DoesNotContain(available, c => c.Id == ConnectorId.Connector7 || c.Id == ConnectorId.ChannelCard1);
+            Assert.DoesNotContain(available, c => c.Id == ConnectorId.Connector7);
+            Assert.Contains(available, c => c.Id == ConnectorId.ChannelCard1);
 
             ConnectorId[] Sources(ConnectorId id) => configuration.GetSourceConnectors(id).Select(c => c.Id).ToArray();
             Assert.Equal(new[] { ConnectorId.Connector5 }, Sources(ConnectorId.Connector5)); // Tx only
@@ -76,8 +77,8 @@ namespace Instruments.Tests
         [Fact]
         public void ControlSubsystemOverScpi()
         {
-            Assert.Equal(new[] { "4", "Normal", "1", "0", "1", "3.1", "-108,\"Parameter not allowed;CIU channel card 3 is not supported\"", "0,\"No error\"" },
-                service.Scpi("*CLS", "CTRL:MMW:NUMB?",
+            Assert.Equal(new[] { "4", "2", "Normal", "1", "0", "1", "3.1", "-108,\"Parameter not allowed;CIU channel card 3 is not supported\"", "0,\"No error\"" },
+                service.Scpi("*CLS", "CTRL:MMW:NUMB?", "CTRL:CIU:NUMB?",
                     "CTRL:MMW4:MODe NORM", "CTRL:MMW4:MODe?",
                     "CTRL:MMW4:TEMP:COMP 1", "CTRL:MMW4:TEMPerature:COMPensation?", "CTRL:MMW4:TEMP:COMP 0",
                     "CTRL:CIU1:CHC1:CAL 0", "CTRL:CIU1:CHCard1:CALibration?", "CTRL:CIU1:CHC1:CAL 1",
