@@ -150,12 +150,18 @@ namespace Instruments.Tests
                 control.HeadsPowerOff();
             }
             Assert.Equal(ComponentState.Unknown, status.GetStatus("RRH"));
+            // Unsubscribed, the client hears nothing of a later power-on.
+            while (events.Received.TryDequeue(out _)) { }
+            control.HeadsPowerOn();
+            Assert.False(SpinWait.SpinUntil(() => !events.Received.IsEmpty, 2000));
+            control.HeadsPowerOff();
 
             var notifications = service.Wcf<IPlatformServicesNotifications>(new PlatformEvents());
             notifications.Subscribe();
             notifications.Unsubscribe();
         }
 
+        [CallbackBehavior(ConcurrencyMode = ConcurrencyMode.Multiple, UseSynchronizationContext = false)]
         private sealed class StatusEvents : IStatusEvents
         {
             public readonly ConcurrentQueue<string> Received = new ConcurrentQueue<string>();

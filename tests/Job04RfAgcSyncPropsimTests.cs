@@ -63,8 +63,13 @@ namespace Instruments.Tests
             Assert.False(rf.IsConnectorEnabled(ConnectorId.Connector11, Direction.Out));
             Assert.True(System.Threading.SpinWait.SpinUntil(() => { lock (events.Got) return events.Got.Contains("Connector11/Transmit"); }, 10000));
             rf.UnsubscribeToConnectorStateChange();
+            lock (events.Got) events.Got.Clear();
 
+            // Unsubscribed, the client hears nothing of a noise channel switched on on Connector12.
+            gng.SetMapping(ChannelId.Channel106, ConnectorId.Connector12);
+            try { gng.SwitchOn(new[] { ChannelId.Channel106 }); } catch (FaultException) { }
             Assert.Equal(new[] { "0,\"No error\"", "0,\"No error\"" }, service.Scpi("RF:SIGN:DIS 11", "SYST:ERR?", "SYST:RF:RES", "SYST:ERR?"));
+            Assert.False(System.Threading.SpinWait.SpinUntil(() => { lock (events.Got) return events.Got.Count > 0; }, 1000));
         }
 
         [Fact]

@@ -16,7 +16,7 @@ namespace Instruments.Tests
         public void GngOnPowerChange(int channel) => Received.Add("GNG " + channel);
         public void OnTriggerGenerated(TrigConnector connector) { }
         public void TSOnPowerChange(OutputCellId cellId) { }
-        public void AwgOnPowerChange(ChannelId channel) { }
+        public void AwgOnPowerChange(ChannelId channel) => Received.Add("AWG " + channel);
         public void OnCaptureReady(CaptureData data) { }
         public void OnConnectorStateChange(ConnectorId connector, Direction direction) { }
 
@@ -52,6 +52,8 @@ namespace Instruments.Tests
                 cw.SwitchOn(new[] { ChannelId.Channel1, ChannelId.Channel101 });
 
                 Assert.Equal(new[] { "CW Channel1", "CW Channel101" }, events.Take(2));
+                // Unsubscribed, the client hears nothing of the changes below.
+                subscriber.UnsubscribesToPowerAdjustedChange();
                 Assert.Equal(ConnectorId.Connector10, cw.GetMapping(ChannelId.Channel101));
                 var tone = cw.GetToneConfiguration(ChannelId.Channel101);
                 Assert.Equal((2e9, -1e6, -30.0), (tone.RfFrequency, tone.FrequencyOffset, tone.PowerDbm));
@@ -64,6 +66,7 @@ namespace Instruments.Tests
                     service.Scpi("OUTP:CW3:MAP 3;:SOUR:CW3:RFFR 1.5e9;:SOUR:CW3:FREQ 1e6;:SOUR:CW3:POW -40;:OUTP:CW3:STAT ON",
                         "OUTP:CW3:MAP?;:SOUR:CW3:RFFR?;:SOUR:CW3:FREQ?;:SOUR:CW3:POW?;:OUTP:CW3:STAT?;:SOUR:CW3:FREQ:MAX?;:SOUR:CW3:POW:MAX?", "SYST:ERR?"));
                 Assert.Equal("0", service.Scpi("SYST:CW:RES", "OUTP:CW3:MAP?").Single());
+                Assert.False(events.Received.TryTake(out _, 1000));
             }
             finally
             {

@@ -33,6 +33,8 @@ namespace Instruments.Tests
                 gng.SwitchOn(new[] { ChannelId.Channel2, ChannelId.Channel102 });
 
                 Assert.Equal(new[] { "GNG 102", "GNG 2" }, events.Take(2));
+                // Unsubscribed, the client hears nothing of the changes below.
+                subscriber.UnsubscribesToPowerAdjustedChange();
                 Assert.Equal(ConnectorId.Connector11, gng.GetMapping(ChannelId.Channel102));
                 var source = gng.Source_GetConfiguration(ChannelId.Channel102);
                 Assert.Equal((3.5e9, -60.0, AWGNBandwidth.Bw200Mhz), (source.RfFrequency, source.PowerDbm, source.Bandwidth));
@@ -56,6 +58,7 @@ namespace Instruments.Tests
                         "SOUR:GNG4:PNO:TIME:TECH 3,4;TECH?",
                         "SOUR:COVM (1,0.5,0.5,1),(0,0.2,-0.2,0)", "SOUR:COVM?", "SYST:ERR?"));
                 Assert.Equal("0", service.Scpi("SYST:GNG:RES", "OUTP:GNG4:MAP?").Single());
+                Assert.False(events.Received.TryTake(out _, 1000));
             }
             finally
             {

@@ -49,14 +49,18 @@ namespace Instruments.Tests
             awg.SetTechnologyPacketSamplePeriod(ChannelId.Channel3, 4, 7);
             Assert.Equal("4, 7", service.Query("TRIG:AWG3:TPER?"));
 
+            var events = new PowerEvents();
+            var subscriber = service.Wcf<IAwg>(events);
+            subscriber.SubscribesToPowerAdjustedChange();
             awg.SwitchOn(channels);
             Assert.True(awg.GetState(ChannelId.Channel102));
+            Assert.Equal(new[] { "AWG Channel102", "AWG Channel3" }, events.Take(2));
+            // Unsubscribed, the client hears nothing of a later power change.
+            subscriber.UnsubscribesToPowerAdjustedChange();
+            service.Scpi("SOUR:AWG3:POW -35");
+            Assert.False(events.Received.TryTake(out _, 1000));
             awg.SwitchOff(channels);
             Assert.False(awg.GetState(ChannelId.Channel3));
-
-            var events = service.Wcf<IAwg>(new Callbacks());
-            events.SubscribesToPowerAdjustedChange();
-            events.UnsubscribesToPowerAdjustedChange();
             awg.UnloadSignal(ChannelId.Channel3);
 
             // A second-unit channel can't reach a first-unit connector.
@@ -126,16 +130,5 @@ namespace Instruments.Tests
                 service.Scpi("SYST1:BBIQ?", "SYST1:ANT 4;TADV 12;MADD:LOC 00:11:22:33:44:55", "SYST1:ANT?", "SYST1:TADV?", "SYST1:MADD:LOC?",
                     "SYST2:ANT 2;MADD:REM AA:BB:CC:DD:EE:FF", "SYST2:ANT?", "SYST2:MADD:REM?", "SYST5:ANT 3", "SYST:ERR?", "SYST1:BBIQ:RES", "SYST:ERR?"));
         }
-    }
-
-    public class Callbacks : IPlatformServiceEvents
-    {
-        public void OnTriggerGenerated(TrigConnector connector) { }
-        public void GngOnPowerChange(int channel) { }
-        public void TSOnPowerChange(OutputCellId cellId) { }
-        public void CwOnPowerChange(ChannelId channel) { }
-        public void AwgOnPowerChange(ChannelId channel) { }
-        public void OnCaptureReady(CaptureData data) { }
-        public void OnConnectorStateChange(ConnectorId connector, Direction direction) { }
     }
 }

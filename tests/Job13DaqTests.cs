@@ -67,6 +67,9 @@ namespace Instruments.Tests
             Assert.Equal(new[] { 5007UL, 2UL }, data.Select(d => d.StartTime));
             Assert.Equal(4000, new FileInfo(Path.Combine(service.Folder, data[0].IqFilePath)).Length);
             Assert.Single(data[1].Gains);
+            // Unsubscribed, the client hears nothing of a later capture.
+            daq.Initiate(new[] { RxChannelId.Channel3 }, 1);
+            Assert.False(events.Received.TryTake(out _, 1000));
 
             daq.DisableChannel(new[] { RxChannelId.Channel3, RxChannelId.Channel103 });
             daq.AbortAll(1);

@@ -78,6 +78,8 @@ namespace Instruments.Tests
 
                 ttg.SwitchOn(new[] { TrigConnector.TrigA2, TrigConnector.TrigB4 }, 0, 1);
                 Assert.Equal(new[] { "TrigA2", "TrigA4" }, events.Take(2));
+                // Unsubscribed, the client hears nothing of the triggers switched on below.
+                subscriber.UnsubscribesToTriggerGenerated();
 
                 Assert.Equal(new[] { "2000", "20", "10,960", "0" }, service.Scpi(
                     "TTG:TRG2:TIM:PER 2000,0,1", "TTG:TRG2:TIM:PER? 0,1", "TTG:TRG3:PTO:DEL? 0,2",
@@ -89,6 +91,7 @@ namespace Instruments.Tests
                 ttg.SwitchOn(new[] { TrigConnector.TrigA6 }, 0, 1);
                 ttg.ResetUnitId(0);
                 Assert.False(ttg.GetState(TrigConnector.TrigA6, 0, 1));
+                Assert.False(events.Received.TryTake(out _, 1000));
             }
             finally
             {

@@ -62,8 +62,11 @@ namespace Instruments.Tests
             Assert.Equal(7, internalCompensation.CSetCorrectionDataGet(8, CorrectionSet.CSET4).Single().Gain);
             Assert.DoesNotContain(CorrectionSet.CSET4, external.PortDefinedCSetsGet(8));
 
+            // Unsubscribed, the client hears nothing of the reset.
+            while (events.Changes.TryTake(out change, 500)) { }
             external.UnsubscribesToCorrectionSetChange();
-            service.Scpi("CAL:EXT:PORT8:RES", "CAL:INT:PORT8:RES", "CAL:EXT:STAT OFF");
+            service.Scpi("CAL:EXT:PORT8:CSET1:RES", "CAL:EXT:PORT8:RES", "CAL:INT:PORT8:RES", "CAL:EXT:STAT OFF");
+            Assert.False(events.Changes.TryTake(out change, 1000));
             Assert.Empty(external.PortDefinedCSetsGet(8));
             Assert.False(external.GetSystemState());
         }

@@ -42,7 +42,9 @@ namespace Keysight.InstrumentServices.Common
 
     /// <summary>
     /// Keeps the WCF callback channels of subscribed clients and sends each of them a
-    /// notification; a client whose channel is closed or faulted is dropped.
+    /// notification; a client whose channel is closed or faulted is dropped. A callback is
+    /// matched by the session of its channel: Mono gives a new callback proxy for every message
+    /// of one session.
     /// </summary>
     public class WcfEventDispatcher<T> : IDisposable where T : class
     {
@@ -55,7 +57,13 @@ namespace Keysight.InstrumentServices.Common
 
         public bool Contains(T client)
         {
-            lock (clients) { return clients.Contains(client); }
+            lock (clients) { return clients.Any(c => Same(c, client)); }
+        }
+
+        private static bool Same(T a, T b)
+        {
+            var sessionId = (a as IContextChannel)?.SessionId;
+            return ReferenceEquals(a, b) || (sessionId != null && sessionId == (b as IContextChannel)?.SessionId);
         }
 
         public void SubscribeClient(T client)
@@ -67,7 +75,7 @@ namespace Keysight.InstrumentServices.Common
 
             lock (clients)
             {
-                if (!clients.Contains(client))
+                if (!clients.Any(c => Same(c, client)))
                 {
                     clients.Add(client);
                 }
@@ -76,7 +84,7 @@ namespace Keysight.InstrumentServices.Common
 
         public void UnsubscribeClient(T client)
         {
-            lock (clients) { clients.Remove(client); }
+            lock (clients) { clients.RemoveAll(c => Same(c, client)); }
         }
 
         /// <summary>Drops every subscribed client.</summary>

@@ -375,9 +375,13 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
             this.awgMode[channel] = mode;
         }
         
+        /// <summary>
+        /// The board reports the channel whose output power it adjusted.
+        /// </summary>
         public void SetPower(int channel, double power)
         {
             this.power[channel] = power;
+            PowerAdjusted?.Invoke(this, channel);
         }
 
         public void SetRfFrequency(int channel, double rfFrequency)
