@@ -150,7 +150,9 @@ namespace Instruments.Tests
                 control.HeadsPowerOff();
             }
             Assert.Equal(ComponentState.Unknown, status.GetStatus("RRH"));
-            // Unsubscribed, the client hears nothing of a later power-on.
+            // Unsubscribed, the client hears nothing of a later power-on (after the callbacks sent
+            // before the unsubscribe have come).
+            Thread.Sleep(500);
             while (events.Received.TryDequeue(out _)) { }
             control.HeadsPowerOn();
             Assert.False(SpinWait.SpinUntil(() => !events.Received.IsEmpty, 2000));

@@ -63,6 +63,8 @@ namespace Instruments.Tests
             Assert.False(rf.IsConnectorEnabled(ConnectorId.Connector11, Direction.Out));
             Assert.True(System.Threading.SpinWait.SpinUntil(() => { lock (events.Got) return events.Got.Contains("Connector11/Transmit"); }, 10000));
             rf.UnsubscribeToConnectorStateChange();
+            // Callbacks sent before the unsubscribe may still be on their way.
+            System.Threading.Thread.Sleep(500);
             lock (events.Got) events.Got.Clear();
 
             // Unsubscribed, the client hears nothing of a noise channel switched on on Connector12.
