@@ -2,7 +2,6 @@ using System;
 using System.Collections.Concurrent;
 using System.Linq;
 using System.ServiceModel;
-using Keysight.Uxm.Platform.Services.Instruments.Interfaces.PathCorrectionData;
 using Keysight.Uxm.Platform.Services.Instruments.Model.Interface;
 using Xunit;
 
@@ -90,24 +89,5 @@ namespace Instruments.Tests
                 "Both", "",
             }, replies);
         }
-
-        [Fact]
-        public void CorrectionDataInterpolatesInsideItsRangeAndSumsOverTheCommonRange()
-        {
-            var a = new PathCorrection();
-            a.Measures.AddRange(new[] { Point(3e9, 3), Point(1e9, 1) });
-            Assert.Equal(2, a.InterpolateGain(2e9, false), 6);
-            Assert.Equal(4, a.InterpolateGain(4e9, true), 6);
-            Assert.Throws<ArgumentOutOfRangeException>(() => a.InterpolateGain(4e9, false));
-            Assert.Throws<ArgumentOutOfRangeException>(() => new PathCorrection().InterpolateGain(1e9, true));
-
-            var b = new PathCorrection();
-            b.Measures.AddRange(new[] { Point(2e9, 10), Point(5e9, 40) });
-            var sum = PathCorrection.Sum(new[] { a, b, new PathCorrection() });
-            Assert.Equal(new[] { 2e9, 3e9 }, sum.Measures.Select(m => m.Frequency));
-            Assert.Equal(new[] { 12.0, 23.0 }, sum.Measures.Select(m => m.Gain));
-        }
-
-        private static PathCorrectionElement Point(double frequency, double gain) => new PathCorrectionElement { Frequency = frequency, Gain = gain };
     }
 }

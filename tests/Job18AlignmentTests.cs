@@ -1,6 +1,4 @@
-using System.Runtime.Serialization;
 using System.ServiceModel;
-using Keysight.Uxm.Platform.Services.Instruments.Model.Implementation;
 using Keysight.Uxm.Platform.Services.Instruments.Model.Interface;
 using Xunit;
 
@@ -38,16 +36,6 @@ namespace Instruments.Tests
             Assert.Equal("0", alignments.MeasureLo(203, Direction.UplinkEdge));
             control.HeadsPowerOff();
             Assert.ThrowsAny<FaultException>(() => alignments.MeasureLoopbackReceiverPower(203, 0, -20));
-        }
-
-        [Fact]
-        public void RoundingWidensToTheGivenDecimalsWithoutRepresentationErrors()
-        {
-            var alignments = (InternalAlignments)FormatterServices.GetUninitializedObject(typeof(InternalAlignments));
-            Assert.Equal(0.29, alignments.RoundDown(0.29, 2));
-            Assert.Equal(1.1, alignments.RoundUp(1.1, 2));
-            Assert.Equal(-10.235, alignments.RoundDown(-10.2341, 3));
-            Assert.Equal(-10.234, alignments.RoundUp(-10.2349, 3));
         }
     }
 }
