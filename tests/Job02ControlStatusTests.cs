@@ -129,14 +129,15 @@ namespace Instruments.Tests
         public void StatusObserversReportHeadsAndCiuAndDeliverChangesToSubscribers()
         {
             var events = new StatusEvents();
-            var status = service.Wcf<IExtInstrumentStatus>(events);
+            var status = service.Wcf<IExtInstrumentStatus>();
             Assert.Equal(new[] { "CIU1" }, status.GetReporters("CIU"));
             Assert.Equal(new[] { "RRH1", "RRH2", "RRH3", "RRH4" }, status.GetReporters("RRH"));
             Assert.Null(status.GetReporters("RRH1"));
             Assert.ThrowsAny<FaultException>(() => status.GetStatus("RRH9"));
 
             var control = service.Wcf<IControl>();
-            status.SubscribeToStatusChanges("RRH");
+            var subscriber = service.Wcf<IExtInstrumentStatus>(events);
+            subscriber.SubscribeToStatusChanges("RRH");
             try
             {
                 control.HeadsPowerOn();
@@ -146,7 +147,7 @@ namespace Instruments.Tests
             }
             finally
             {
-                status.UnsubscribeFromStatusChanges("RRH");
+                subscriber.UnsubscribeFromStatusChanges("RRH");
                 control.HeadsPowerOff();
             }
             Assert.Equal(ComponentState.Unknown, status.GetStatus("RRH"));
@@ -157,10 +158,6 @@ namespace Instruments.Tests
             control.HeadsPowerOn();
             Assert.False(SpinWait.SpinUntil(() => !events.Received.IsEmpty, 2000));
             control.HeadsPowerOff();
-
-            var notifications = service.Wcf<IPlatformServicesNotifications>(new PlatformEvents());
-            notifications.Subscribe();
-            notifications.Unsubscribe();
         }
 
         [CallbackBehavior(ConcurrencyMode = ConcurrencyMode.Multiple, UseSynchronizationContext = false)]
@@ -168,17 +165,6 @@ namespace Instruments.Tests
         {
             public readonly ConcurrentQueue<string> Received = new ConcurrentQueue<string>();
             public void OnStatusChanged(string componentName, ComponentState state) => Received.Enqueue(componentName + "=" + state);
-        }
-
-        private sealed class PlatformEvents : IPlatformServiceEvents
-        {
-            public void OnTriggerGenerated(TrigConnector connector) { }
-            public void GngOnPowerChange(int channel) { }
-            public void TSOnPowerChange(OutputCellId cellId) { }
-            public void CwOnPowerChange(ChannelId channel) { }
-            public void AwgOnPowerChange(ChannelId channel) { }
-            public void OnCaptureReady(CaptureData data) { }
-            public void OnConnectorStateChange(ConnectorId connector, Direction direction) { }
         }
     }
 }

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.ServiceModel;
 using Keysight.Uxm.Platform.Services.Instruments.Model.Interface;
@@ -28,21 +27,13 @@ namespace Instruments.Tests
 
         public Job04RfAgcSyncPropsimTests(DebugService service) { this.service = service; }
 
-        // Mono's duplex client can't read a fault and leaves the channel dead, so each error gets its own channel.
-        private void RfFails(Action<IRF> call)
-        {
-            var binding = ServiceFixture.Binding();
-            binding.SendTimeout = TimeSpan.FromSeconds(3);
-            var rf = service.Keep(new DuplexChannelFactory<IRF>(new InstanceContext(new RfEvents()), binding, new EndpointAddress(service.Address("IRF"))).CreateChannel());
-            Assert.ThrowsAny<Exception>(() => call(rf));
-        }
-
         [Fact]
         public void RfReadsEipAppliesFlatnessAndInversionAndReportsConnectorState()
         {
             var events = new RfEvents();
-            var rf = service.Wcf<IRF>(events);
-            rf.SubscribesToConnectorStateChange();
+            var subscriber = service.Wcf<IRF>(events);
+            subscriber.SubscribesToConnectorStateChange();
+            var rf = service.Wcf<IRF>();
             Assert.Equal(double.NegativeInfinity, rf.GetConnectorEIP(ConnectorId.mmWave1));
             Assert.Equal(11, rf.GetSpectralFlatness(ConnectorId.mmWave1, 28e9, 10e6, 1, Direction.Out).Count);
             rf.ApplySpectralFlatness(ConnectorId.mmWave1, 28e9, 10e6, 1, Direction.Out);
@@ -53,23 +44,23 @@ namespace Instruments.Tests
             rf.ApplySpectrumInversion(ConnectorId.Connector12);
             rf.DeactivateSpectrumInversion(ConnectorId.Connector4);
 
-            // A noise channel on Connector11 (the simulated RF board can't finish a switch-on, but the signal is on).
+            // A noise channel on Connector11.
             var gng = service.Wcf<IGng>();
             gng.SetMapping(ChannelId.Channel105, ConnectorId.Connector11);
-            try { gng.SwitchOn(new[] { ChannelId.Channel105 }); } catch (FaultException) { }
+            gng.SwitchOn(new[] { ChannelId.Channel105 });
             Assert.True(rf.IsConnectorEnabled(ConnectorId.Connector11, Direction.Both));
             Assert.False(rf.IsConnectorEnabled(ConnectorId.Connector11, Direction.In));
             rf.DisableSignals(ConnectorId.Connector11, Direction.Out);
             Assert.False(rf.IsConnectorEnabled(ConnectorId.Connector11, Direction.Out));
             Assert.True(System.Threading.SpinWait.SpinUntil(() => { lock (events.Got) return events.Got.Contains("Connector11/Transmit"); }, 10000));
-            rf.UnsubscribeToConnectorStateChange();
+            subscriber.UnsubscribeToConnectorStateChange();
             // Callbacks sent before the unsubscribe may still be on their way.
             System.Threading.Thread.Sleep(500);
             lock (events.Got) events.Got.Clear();
 
             // Unsubscribed, the client hears nothing of a noise channel switched on on Connector12.
             gng.SetMapping(ChannelId.Channel106, ConnectorId.Connector12);
-            try { gng.SwitchOn(new[] { ChannelId.Channel106 }); } catch (FaultException) { }
+            gng.SwitchOn(new[] { ChannelId.Channel106 });
             Assert.Equal(new[] { "0,\"No error\"", "0,\"No error\"" }, service.Scpi("RF:SIGN:DIS 11", "SYST:ERR?", "SYST:RF:RES", "SYST:ERR?"));
             Assert.False(System.Threading.SpinWait.SpinUntil(() => { lock (events.Got) return events.Got.Count > 0; }, 1000));
         }
@@ -77,9 +68,10 @@ namespace Instruments.Tests
         [Fact]
         public void RfRefusesEipOfBoardConnectorsAndFlatnessOfConnectorsWithoutData()
         {
-            RfFails(rf => rf.GetConnectorEIP(ConnectorId.Connector1));
-            RfFails(rf => rf.ApplySpectralFlatness(ConnectorId.mmWave5, 28e9, 10e6, 1, Direction.Out));
-            RfFails(rf => rf.ApplySpectralFlatness(ConnectorId.IF_1, 28e9, 10e6, 1, Direction.Out));
+            var rf = service.Wcf<IRF>();
+            Assert.Contains("Only IF or MMW are supported", Assert.ThrowsAny<FaultException>(() => rf.GetConnectorEIP(ConnectorId.Connector1)).Message);
+            Assert.Contains("mmWave5 has no Out path", Assert.ThrowsAny<FaultException>(() => rf.ApplySpectralFlatness(ConnectorId.mmWave5, 28e9, 10e6, 1, Direction.Out)).Message);
+            Assert.Contains("Invalid RRH connector IF_1", Assert.ThrowsAny<FaultException>(() => rf.ApplySpectralFlatness(ConnectorId.IF_1, 28e9, 10e6, 1, Direction.Out)).Message);
         }
 
         [Fact]

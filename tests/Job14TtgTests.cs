@@ -1,7 +1,9 @@
+using System;
 using System.Collections.Concurrent;
 using System.Linq;
 using System.ServiceModel;
 using Keysight.Uxm.Platform.Services.Instruments.Model.Interface;
+using Keysight.Uxm.Platform.Services.Instruments.Model.Interface.Faults;
 using Xunit;
 
 namespace Instruments.Tests
@@ -37,8 +39,11 @@ namespace Instruments.Tests
             ttg.SwitchOff(new[] { TrigConnector.TrigA5 }, 1, 1);
             Assert.False(ttg.GetState(TrigConnector.TrigA5, 1, 1));
             Assert.True(ttg.GetState(TrigConnector.TrigA6, 1, 1));
-            // Blanking is looked up from the connector (unit 1 for connector 10).
+            // Blanking is looked up from the connector (unit 1 for connector 10); a connector with no
+            // board connector behind it has no unit and is refused.
             ttg.SetConnectorBlankingState(ConnectorId.Connector10, true);
+            Assert.Equal(typeof(InvalidOperationException).FullName,
+                Assert.Throws<FaultException<PlatformSvcFault>>(() => ttg.SetConnectorBlankingState(ConnectorId.IF_1, true)).Detail.ExceptionType);
         }
 
         [Fact]

@@ -31,8 +31,9 @@ namespace Instruments.Tests
         public void CorrectionSetsLoadApplyReportAndCallBack()
         {
             var events = new Events();
-            var external = service.Wcf<IExternalCompensation>(events);
-            external.SubscribesToCorrectionSetChange();
+            var subscriber = service.Wcf<IExternalCompensation>(events);
+            subscriber.SubscribesToCorrectionSetChange();
+            var external = service.Wcf<IExternalCompensation>();
 
             var replies = service.Scpi("CAL:EXT:PORT8:RES", "CAL:EXT:STAT ON",
                 "CAL:EXT:PORT8:CSET1:DATA \"1e9,1,0,3e9,3,0\"", "CAL:EXT:PORT8:CSET1:DIR OUTP",
@@ -63,7 +64,7 @@ namespace Instruments.Tests
 
             // Unsubscribed, the client hears nothing of the reset.
             while (events.Changes.TryTake(out change, 500)) { }
-            external.UnsubscribesToCorrectionSetChange();
+            subscriber.UnsubscribesToCorrectionSetChange();
             service.Scpi("CAL:EXT:PORT8:CSET1:RES", "CAL:EXT:PORT8:RES", "CAL:INT:PORT8:RES", "CAL:EXT:STAT OFF");
             Assert.False(events.Changes.TryTake(out change, 1000));
             Assert.Empty(external.PortDefinedCSetsGet(8));
