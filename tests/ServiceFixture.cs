@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.ServiceModel;
 using System.Text;
 using System.Threading;
@@ -27,6 +28,8 @@ namespace Instruments.Tests
             "IComponentsInformation", "IExtInstrumentStatus",
         };
 
+        // The started programs, for the check after each test.
+        private static readonly List<ServiceFixture> Started = new List<ServiceFixture>();
         private readonly Process process;
         private readonly StringBuilder output = new StringBuilder();
         public readonly string Folder;
@@ -68,13 +71,25 @@ namespace Instruments.Tests
             while (true)
             {
                 if (process.HasExited) throw new InvalidOperationException("The program stopped:\n" + Output);
+                if (DateTime.UtcNow > deadline) throw new TimeoutException("The program did not start in 180 s:\n" + Output);
                 try
                 {
                     using (var client = new TcpClient()) { client.Connect(IPAddress.Loopback, SocketPort); }
                     break;
                 }
-                catch (SocketException) when (DateTime.UtcNow < deadline) { Thread.Sleep(200); }
+                catch (SocketException) { Thread.Sleep(200); }
             }
+            lock (Started) Started.Add(this);
+        }
+
+        /// <summary>Throws with its output when the started program of this fixture type has stopped.</summary>
+        public static void ThrowIfStopped(Type fixture)
+        {
+            ServiceFixture stopped;
+            lock (Started) stopped = Started.FirstOrDefault(f => f.GetType() == fixture && f.process.HasExited);
+            if (stopped == null) return;
+            stopped.process.WaitForExit(); // the output read to its end
+            throw new InvalidOperationException($"The program stopped (exit code {stopped.process.ExitCode}):\n" + stopped.Output);
         }
 
         public string Output { get { lock (output) return output.ToString(); } }
@@ -124,6 +139,7 @@ namespace Instruments.Tests
 
         public void Dispose()
         {
+            lock (Started) Started.Remove(this);
             try { if (!process.HasExited) process.Kill(); process.WaitForExit(5000); } catch (InvalidOperationException) { }
             try { Directory.Delete(Folder, true); } catch (IOException) { }
         }
@@ -164,9 +180,17 @@ namespace Instruments.Tests
 
     public sealed class BoardService : ServiceFixture { public BoardService() : base(false) { } }
 
-    [Xunit.CollectionDefinition("debug")]
+    /// <summary>After each test of a collection: a test that ran while its program stopped fails with the program's output.</summary>
+    public sealed class ProgramRunsAttribute : Xunit.Sdk.BeforeAfterTestAttribute
+    {
+        private readonly Type fixture;
+        public ProgramRunsAttribute(Type fixture) { this.fixture = fixture; }
+        public override void After(MethodInfo test) => ServiceFixture.ThrowIfStopped(fixture);
+    }
+
+    [Xunit.CollectionDefinition("debug"), ProgramRuns(typeof(DebugService))]
     public sealed class DebugCollection : Xunit.ICollectionFixture<DebugService> { }
 
-    [Xunit.CollectionDefinition("board")]
+    [Xunit.CollectionDefinition("board"), ProgramRuns(typeof(BoardService))]
     public sealed class BoardCollection : Xunit.ICollectionFixture<BoardService> { }
 }
