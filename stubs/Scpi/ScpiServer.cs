@@ -37,6 +37,7 @@ namespace Keysight.InstrumentServices.Common.ScpiService
         private readonly CommunicationCodeGenerator codes = new CommunicationCodeGenerator();
         private readonly List<TcpListener> listeners = new List<TcpListener>();
         private readonly List<TcpClient> clients = new List<TcpClient>();
+        private readonly ScpiTree tree = new ScpiTree();
         private volatile bool disposed;
 
         public ScpiServer(string deviceName, IScpiTreeBuilder[] handlers, int serverPort, int socketPort, int telnetPort)
@@ -46,7 +47,7 @@ namespace Keysight.InstrumentServices.Common.ScpiService
             AddCommonCommands();
             foreach (var handler in this.handlers)
             {
-                handler.AddCommands(Tree);
+                handler.AddCommands(tree);
             }
 
             if (serverPort > 0)
@@ -68,16 +69,11 @@ namespace Keysight.InstrumentServices.Common.ScpiService
 
         public string DeviceName { get; }
 
-        public ScpiTree Tree { get; } = new ScpiTree();
-
         /// <summary>Where the socket port listens (null when not opened).</summary>
         public IPEndPoint SocketEndPoint { get; }
 
         /// <summary>Where the telnet port listens (null when not opened).</summary>
         public IPEndPoint TelnetEndPoint { get; }
-
-        /// <summary>Runs one message (';'-separated commands) and returns the query replies.</summary>
-        public IList<string> Execute(string message) => Execute(new Session(), message);
 
         public void Dispose()
         {
@@ -92,13 +88,11 @@ namespace Keysight.InstrumentServices.Common.ScpiService
 
         private void AddCommonCommands()
         {
-            Tree.AddNodeToRoot("*RST").Command = new ScpiCommand(action: new CommandUIAction(new Action(ResetHandlers)));
-            Tree.AddNodeToRoot("*CLS").Command = new ScpiCommand(action: new CommandUIAction(new Action(errors.Clear)));
-            Tree.AddNodeToRoot("*OPC").Query = new ScpiQuery(action: new CommandUIAction(new Func<int>(() => 1)));
-            var error = Tree.AddNodeToRoot("SYSTem").AddChild("ERRor");
+            tree.AddNodeToRoot("*RST").Command = new ScpiCommand(action: new CommandUIAction(new Action(ResetHandlers)));
+            tree.AddNodeToRoot("*CLS").Command = new ScpiCommand(action: new CommandUIAction(new Action(errors.Clear)));
+            tree.AddNodeToRoot("*OPC").Query = new ScpiQuery(action: new CommandUIAction(new Func<int>(() => 1)));
+            var error = tree.AddNodeToRoot("SYSTem").AddChild("ERRor");
             error.AddChild("NEXT", null, new ScpiQuery(action: new CommandUIAction(new Func<string>(NextError)))).IsOptional = true;
-            error.AddChild("COUNt", null, new ScpiQuery(action: new CommandUIAction(new Func<int>(() => errors.Count))));
-            error.AddChild("ALL", null, new ScpiQuery(action: new CommandUIAction(new Func<string>(AllErrors))));
         }
 
         private void ResetHandlers()
@@ -132,13 +126,6 @@ namespace Keysight.InstrumentServices.Common.ScpiService
             var next = errors[0];
             errors.RemoveAt(0);
             return next;
-        }
-
-        private string AllErrors()
-        {
-            var all = errors.Count == 0 ? codes.FormatError(0, "No error") : string.Join(",", errors);
-            errors.Clear();
-            return all;
         }
 
         private void AddError(InstrumentException error)
@@ -210,11 +197,11 @@ namespace Keysight.InstrumentServices.Common.ScpiService
             if (!absolute && session.Prefix.Length > 0)
             {
                 var relative = session.Prefix.Concat(tokens).ToArray();
-                node = Match(Tree.Root, relative, 0, isQuery, values, ref error);
+                node = Match(tree.Root, relative, 0, isQuery, values, ref error);
                 tokens = node != null ? relative : tokens;
             }
 
-            node = node ?? Match(Tree.Root, tokens, 0, isQuery, values, ref error);
+            node = node ?? Match(tree.Root, tokens, 0, isQuery, values, ref error);
             if (node == null)
             {
                 throw new InstrumentException(error, header + (isQuery ? "?" : ""));

@@ -27,8 +27,6 @@ namespace Keysight.InstrumentServices.Common
 
         public static double GetDouble(string key) => Parse(key, v => double.Parse(v, NumberStyles.Float, CultureInfo.InvariantCulture));
 
-        public static bool GetBool(string key) => Parse(key, bool.Parse);
-
         private static T Parse<T>(string key, Func<string, T> parse)
         {
             var value = GetString(key);

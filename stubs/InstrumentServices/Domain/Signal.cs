@@ -113,14 +113,6 @@ namespace Keysight.InstrumentServices.Common.Domain
         /// <summary>The named compensation gain in dB, 0 when it is not set.</summary>
         public double GetCompensation(string name) => compensations.TryGetValue(name, out var gain) ? gain : 0;
 
-        public void RemoveCompensation(string name)
-        {
-            if (compensations.Remove(name))
-            {
-                ConfigurationNeeded = true;
-            }
-        }
-
         /// <summary>Clears the change indicators once a generator has applied them.</summary>
         public virtual void ClearIndicators()
         {

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.ServiceModel;
-using Keysight.InstrumentServices.Common.StatusReporting.Messages;
 
 namespace Keysight.InstrumentServices.Common.StatusReporting
 {
@@ -87,7 +86,6 @@ namespace Keysight.InstrumentServices.Common.StatusReporting
     /// <summary>A named component state; setting a new state raises StatusChanged.</summary>
     public class StatusReporter : IStatusReporter
     {
-        private readonly List<string> errors = new List<string>();
         private ComponentState state;
 
         public StatusReporter(string name, IStatusReporterManager manager)
@@ -113,23 +111,10 @@ namespace Keysight.InstrumentServices.Common.StatusReporting
             }
         }
 
-        public List<string> Errors
-        {
-            get { lock (errors) { return errors.ToList(); } }
-        }
+        /// <summary>No component of this program reports an error, so the queue stays empty.</summary>
+        public List<string> Errors => new List<string>();
 
         public event StatusChangedEventHandler StatusChanged;
-
-        /// <summary>Adds an error to the queue and puts the reporter in the Error state.</summary>
-        public void ReportError(string message)
-        {
-            lock (errors)
-            {
-                errors.Add(new StatusMessage(StatusReporterName, ComponentState.Error, message).ToString());
-            }
-
-            CurrentState = ComponentState.Error;
-        }
 
         /// <summary>Registers this reporter with its manager.</summary>
         public void Register() => Manager?.AddReporter(this);
@@ -251,7 +236,10 @@ namespace Keysight.InstrumentServices.Common.StatusReporting
 
 namespace Keysight.InstrumentServices.Common.StatusReporting.Messages
 {
-    /// <summary>One entry of a reporter's error queue.</summary>
+    /// <summary>
+    /// One entry of a reporter's error queue. No reporter here reports one; the start's using
+    /// line names this namespace.
+    /// </summary>
     public class StatusMessage
     {
         public StatusMessage(string component, ComponentState state, string text)

@@ -19,10 +19,8 @@ namespace Keysight.InstrumentServices.Abstractions.WcfServices
     /// </summary>
     public static class WcfUtils
     {
-        private static int hostsCreated;
-
         /// <summary>Hosts created so far (the next host takes basePort + this).</summary>
-        public static int HostsCreated => hostsCreated;
+        private static int hostsCreated;
 
         /// <summary>
         /// A host whose instances are resolved from the container as the contract type, each time
