@@ -131,7 +131,7 @@ namespace Keysight.Uxm.Platform.Boards
 
         public void SetInputRfbConfig(UInt32 connId, double att, Bandwidth bw, FrequencyPath path)
         {
-			// Only two bandwidths are encoded. Any Bandwidth value other than BW_100Mhz is sent as
+			// Only two bandwidths are encoded. Any Bandwidth value other than Bw100MHz is sent as
 			// 800.
 			int dBw = bw == Bandwidth.Bw100MHz ? 100 : 800;
 

@@ -56,7 +56,10 @@ namespace Keysight.Uxm.Platform.Services.Instruments
                 OpenTimeout = new TimeSpan(0, 0, 1),
                 SendTimeout = new TimeSpan(0, 0, 5)
             };
-            binding.ReliableSession?.InactivityTimeout = new TimeSpan(0, 1, 0);
+            if (binding.ReliableSession != null)
+            {
+                binding.ReliableSession.InactivityTimeout = new TimeSpan(0, 1, 0);
+            }
             binding.Security.Transport.ProtectionLevel = System.Net.Security.ProtectionLevel.EncryptAndSign;
             binding.Security.Transport.ClientCredentialType = TcpClientCredentialType.Windows;
             binding.Security.Message.ClientCredentialType = MessageCredentialType.UserName;

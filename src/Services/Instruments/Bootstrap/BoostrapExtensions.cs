@@ -338,8 +338,8 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap
                 new InterceptionBehavior<InternalAlignmentsErrorManagement>());
 
             // Both the interface and the implementation are interface types here, so resolving
-            // this needs IPlatformServicesNotificationsManager to have a concrete registration
-            // elsewhere.
+            // this needs IPlatformServicesNotificationsManager to have a concrete registration:
+            // the next line gives it.
             container.RegisterType<IPlatformServicesNotifications, IPlatformServicesNotificationsManager>(new ContainerControlledLifetimeManager());
             container.RegisterType<IPlatformServicesNotificationsManager, PlatformServicesNotificationsManager>(new ContainerControlledLifetimeManager());
 
