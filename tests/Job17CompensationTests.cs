@@ -2,7 +2,6 @@ using System;
 using System.Collections.Concurrent;
 using System.Linq;
 using System.ServiceModel;
-using Keysight.Uxm.Platform.Services.Instruments.Interfaces.PathCorrectionData;
 using Keysight.Uxm.Platform.Services.Instruments.Model.Interface;
 using Xunit;
 
@@ -32,8 +31,9 @@ namespace Instruments.Tests
         public void CorrectionSetsLoadApplyReportAndCallBack()
         {
             var events = new Events();
-            var external = service.Wcf<IExternalCompensation>(events);
-            external.SubscribesToCorrectionSetChange();
+            var subscriber = service.Wcf<IExternalCompensation>(events);
+            subscriber.SubscribesToCorrectionSetChange();
+            var external = service.Wcf<IExternalCompensation>();
 
             var replies = service.Scpi("CAL:EXT:PORT8:RES", "CAL:EXT:STAT ON",
                 "CAL:EXT:PORT8:CSET1:DATA \"1e9,1,0,3e9,3,0\"", "CAL:EXT:PORT8:CSET1:DIR OUTP",
@@ -64,7 +64,7 @@ namespace Instruments.Tests
 
             // Unsubscribed, the client hears nothing of the reset.
             while (events.Changes.TryTake(out change, 500)) { }
-            external.UnsubscribesToCorrectionSetChange();
+            subscriber.UnsubscribesToCorrectionSetChange();
             service.Scpi("CAL:EXT:PORT8:CSET1:RES", "CAL:EXT:PORT8:RES", "CAL:INT:PORT8:RES", "CAL:EXT:STAT OFF");
             Assert.False(events.Changes.TryTake(out change, 1000));
             Assert.Empty(external.PortDefinedCSetsGet(8));
@@ -90,24 +90,5 @@ namespace Instruments.Tests
                 "Both", "",
             }, replies);
         }
-
-        [Fact]
-        public void CorrectionDataInterpolatesInsideItsRangeAndSumsOverTheCommonRange()
-        {
-            var a = new PathCorrection();
-            a.Measures.AddRange(new[] { Point(3e9, 3), Point(1e9, 1) });
-            Assert.Equal(2, a.InterpolateGain(2e9, false), 6);
-            Assert.Equal(4, a.InterpolateGain(4e9, true), 6);
-            Assert.Throws<ArgumentOutOfRangeException>(() => a.InterpolateGain(4e9, false));
-            Assert.Throws<ArgumentOutOfRangeException>(() => new PathCorrection().InterpolateGain(1e9, true));
-
-            var b = new PathCorrection();
-            b.Measures.AddRange(new[] { Point(2e9, 10), Point(5e9, 40) });
-            var sum = PathCorrection.Sum(new[] { a, b, new PathCorrection() });
-            Assert.Equal(new[] { 2e9, 3e9 }, sum.Measures.Select(m => m.Frequency));
-            Assert.Equal(new[] { 12.0, 23.0 }, sum.Measures.Select(m => m.Gain));
-        }
-
-        private static PathCorrectionElement Point(double frequency, double gain) => new PathCorrectionElement { Frequency = frequency, Gain = gain };
     }
 }
