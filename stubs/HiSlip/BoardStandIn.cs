@@ -21,10 +21,13 @@ namespace Keysight.HiSlip.Client
     ///   with that key as its argument ("header? key") answers the rest.
     /// - A query answers what was set; a header never set answers "0". A query with an argument
     ///   answers only what was set for that key ("0" when none was).
+    /// - What the board does beside keeping a setting is in two tables, read from the board
+    ///   classes' parsers: Also (a command that sets a header its query reads) and Resets (the
+    ///   board's reset reply to a query of what no command has set, or of fields no command sets).
+    ///   A measurement query answers from what was set or its reset value: nothing is measured.
     /// - *OPC? answers 1, *IDN? names this stand-in, SYST:ERR? answers the oldest queued error or
     ///   0,"No error". *RST forgets every setting, *CLS empties the error queue. A unit without a
     ///   header queues -100,"Command error".
-    /// - Online false makes the board unreachable: sessions to it then fail.
     /// </summary>
     public sealed class BoardStandIn
     {
@@ -32,18 +35,38 @@ namespace Keysight.HiSlip.Client
         private readonly Dictionary<string, string> settings = new Dictionary<string, string>();
         private readonly Queue<string> errors = new Queue<string>();
 
+        // A per-channel timer trigger of the DAQ board also sets the timer that its query reads
+        // (the query names no channel).
+        private static readonly (Regex Command, string Sets)[] Also =
+        {
+            (new Regex(@"^TRIG:TIM:(PER|EVEN):CHAN [^,]*,(.*)$"), "TRIG:TIM:$1 $2"),
+        };
+
+        // The board's reply to a query of what no command has set ("0" when none is listed). A
+        // setting with fewer fields than that reply is completed by the reply's later fields.
+        private static readonly (Regex Query, Func<BoardStandIn, Match, string> Reply)[] Resets =
+        {
+            // PLLs off; the frequency above which they must be on is a board constant that no
+            // command sets: 0 Hz, as the simulated RF board of debug mode gives.
+            (new Regex(@"^RAD:STAT:PLLS$"), (board, m) => "0,0"),
+            // A TTG trigger time never set: system counter 0.
+            (new Regex(@"^TTG:TRG\d+:(TIM|GSIG):TIME$"), (board, m) => "SYST,0"),
+            // A format board's external trigger never configured: cell mask 0, trigger mask 0.
+            (new Regex(@"^EXT:TRIG\d+:CONF$"), (board, m) => "0,0"),
+            // The uplink gain of each stream of the cell, which the board computes: 0 dB.
+            (new Regex(@"^INP:UL(\d+):GAIN$"), (board, m) => board.PerStream("INST:DEF UL" + m.Groups[1].Value, "0")),
+        };
+
         private BoardStandIn(string host, int port, string device)
         {
             Host = host;
             Port = port;
             Device = device;
-            Online = true;
         }
 
         public string Host { get; }
         public int Port { get; }
         public string Device { get; }
-        public bool Online { get; set; }
 
         /// <summary>Every session and monitor to the same host, port and device shares one stand-in.</summary>
         public static BoardStandIn Get(string host, int port, string device)
@@ -104,8 +127,15 @@ namespace Keysight.HiSlip.Client
                 case "*IDN": return $"HiSLIP board stand-in,{Device},{Host}:{Port},0";
                 case "SYST:ERR": return errors.Count > 0 ? errors.Dequeue() : "0,\"No error\"";
             }
+            var rule = Resets.FirstOrDefault(r => r.Query.IsMatch(header));
+            var reset = rule.Reply == null ? "0" : rule.Reply(this, rule.Query.Match(header));
             var key = parameters.Length == 0 ? header : header + " " + Split(parameters, ',')[0].Trim();
-            return settings.TryGetValue(key, out var value) ? value : "0";
+            if (!settings.TryGetValue(key, out var value))
+            {
+                return reset;
+            }
+            var fields = Split(value, ',');
+            return string.Join(",", fields.Concat(Split(reset, ',').Skip(fields.Count)));
         }
 
         private void Set(string header, string parameters)
@@ -122,6 +152,19 @@ namespace Keysight.HiSlip.Client
             {
                 settings[header + " " + values[0]] = string.Join(",", values.Skip(1));
             }
+            foreach (var rule in Also.Where(r => r.Command.IsMatch(header + " " + settings[header])))
+            {
+                var unit = rule.Command.Replace(header + " " + settings[header], rule.Sets);
+                Set(unit.Substring(0, unit.IndexOf(' ')), unit.Substring(unit.IndexOf(' ') + 1));
+            }
+        }
+
+        /// <summary>"(streams),(value,…)": the streams of a cell's definition, each with the value.</summary>
+        private string PerStream(string definition, string value)
+        {
+            settings.TryGetValue(definition, out var cell);
+            var streams = Regex.Match(cell ?? "", @"\(([^)]*)\)").Groups[1].Value.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+            return $"({string.Join(",", streams)}),({string.Join(",", streams.Select(s => value))})";
         }
 
         private static string Normalise(string header)

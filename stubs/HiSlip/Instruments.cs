@@ -28,9 +28,8 @@ namespace Keysight.HiSlip.Client.Instruments
     /// <summary>
     /// HiSLIP session to a board stand-in. A message on a session not yet connected connects it
     /// first. After each message the board's error queue is read: a queued error throws
-    /// SCPIException (InstrumentError, its number as ErrorCode). An unreachable board throws
-    /// HiSlipException on Connect and SCPIException (CommunicationError) on a message. The reply
-    /// of the in-process board is immediate, so a timeout never runs out.
+    /// SCPIException (InstrumentError, its number as ErrorCode). The reply of the in-process board
+    /// is immediate, so a timeout never runs out.
     /// </summary>
     public class SynchronizedInstrument : ISynchronizedInstrument, ICloneable
     {
@@ -53,18 +52,11 @@ namespace Keysight.HiSlip.Client.Instruments
         public string Device => board.Device;
         public bool Connected { get; private set; }
 
-        /// <summary>Error reason used when the board cannot be reached.</summary>
-        protected virtual SCPIDriverError UnreachableReason => SCPIDriverError.CommunicationError;
-
         /// <summary>Opens the session; with a register model, its enable masks are written to the board.</summary>
         public void Connect()
         {
             lock (session)
             {
-                if (!board.Online)
-                {
-                    throw new HiSlipException($"Cannot connect to {board.Device} on {board.Host}:{board.Port}");
-                }
                 Connected = true;
                 foreach (var register in model?.Registers ?? new InstrumentRegister[0])
                 {
@@ -114,11 +106,6 @@ namespace Keysight.HiSlip.Client.Instruments
                 {
                     Connect();
                 }
-                if (!board.Online)
-                {
-                    Connected = false;
-                    throw new SCPIException(UnreachableReason, 0, $"{board.Device} on {board.Host} is not reachable");
-                }
                 var reply = board.Execute(message);
                 var error = board.Execute("SYST:ERR?");
                 var code = int.Parse(error.Substring(0, error.IndexOf(',')), CultureInfo.InvariantCulture);
@@ -137,8 +124,6 @@ namespace Keysight.HiSlip.Client.Instruments
         public CclSyncInstrument(string address, string device) : base(address, 4880, device)
         {
         }
-
-        protected override SCPIDriverError UnreachableReason => SCPIDriverError.LegacyConnectionError;
     }
 
     /// <summary>

@@ -109,7 +109,7 @@ namespace Keysight.HiSlip.Client.Instruments
         public event EventHandler<InstrumentRegisterModel> OnRegisterChange;
         public event EventHandler Disconnected;
 
-        public TimeSpan PollInterval { get; set; } = TimeSpan.FromMilliseconds(100);
+        public TimeSpan PollInterval { get; } = TimeSpan.FromMilliseconds(100);
 
         public bool IsMonitoring => timer != null;
 
@@ -127,7 +127,7 @@ namespace Keysight.HiSlip.Client.Instruments
                 }
                 catch (Exceptions.HiSlipException)
                 {
-                    // An unreachable board is reported by the first poll.
+                    // A board that fails the read is reported by the first poll.
                 }
                 timer = new Timer(_ => Poll(), null, PollInterval, PollInterval);
             }
