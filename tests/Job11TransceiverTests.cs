@@ -75,8 +75,11 @@ namespace Instruments.Tests
             var replies = service.Scpi("INST:DEF CELL10,(10,11);INST:DEF CELL110,(110)", "INP:UL10:CONN (10,11),(1,2)",
                 "INP:UL10:RFFR 1.9GHZ;FREQ -2000;EIP -20", "INP:CDEL 40", "INP:CDEL?", "INP:UL10:CONN?",
                 "INP:UL10:EIP:CONN?", "INP:UL:FILT? CELL10", "INST:DEF? CELL110", "SYST:ERR?",
-                "INP:UL10:EIP:CONN (2,1),(-30,-25)", "INP:UL10:EIP:CONN?", "SYST:ERR?");
-            Assert.Equal(new[] { "40", "(1,2)", "(1,2),(-20,-20)", "None", "(110)", "0,\"No error\"", "(1,2),(-25,-25)", "0,\"No error\"" }, replies);
+                "INP:UL10:EIP:CONN (2,1),(-30,-25)", "INP:UL10:EIP:CONN?", "SYST:ERR?",
+                "INP:UL10:PHAS (10,11),(30,60)", "SYST:ERR?", "INP:UL10:PHAS?");
+            // Each connector reads its own stream's EIP. The simulated TS refuses a phase, which is then not kept.
+            Assert.Equal(new[] { "40", "(1,2)", "(1,2),(-20,-20)", "None", "(110)", "0,\"No error\"", "(1,2),(-25,-30)", "0,\"No error\"",
+                "203,\"Device not compatible;Specified method is not supported.\"", "(10,11),(0,0)" }, replies);
 
             var ts = service.Wcf<ITs>();
             var cell = ts.InputCell_GetDefinedCell(InputCellId.Cell10);
@@ -84,6 +87,8 @@ namespace Instruments.Tests
             Assert.Equal(1.9e9, cell.RfFrequency);
             Assert.Equal(-2000, cell.FrequencyOffset);
             Assert.Equal(-25, cell.EIP);
+            ts.InputCell_SetEIPByConnector(InputCellId.Cell10, new[] { ConnectorId.Connector1, ConnectorId.Connector2 }, new[] { -12.0, -18 });
+            Assert.Equal(new[] { -12.0, -18 }, ts.InputCell_GetEIPByConnector(InputCellId.Cell10).Select(e => e.Eip));
             Assert.Equal(new[] { ConnectorId.Connector1, ConnectorId.Connector2 }, cell.Streams.Select(s => s.ConnectorId).ToArray());
             Assert.Contains(ts.InputCell_GetDefinedCells(), c => c.Id == InputCellId.Cell110 && c.Streams.Single().Id == InputStreamId.Stream110);
             Assert.DoesNotContain(InputStreamId.Stream110, ts.InputCell_GetAvailableStreams());
@@ -103,13 +108,15 @@ namespace Instruments.Tests
             // is refused until its cell is deleted, and a stream of the other unit never fits.
             var replies = service.Scpi("INST:DEF DL12,(20);INST:DEF CELL12,(12)", "INST:DEF DL13,(20)", "SYST:ERR?",
                 "INST:DEF DL14,(120)", "SYST:ERR?", "INST:DEL DL12", "INST:DEF? CELL12", "INST:DEF? DL12",
-                "INST:DEF DL13,(20)", "INST:DEF? DL13", "INST:DEL CELL13", "SYST:ERR?", "INST:DEL DL13;INST:DEL CELL12", "SYST:ERR?");
+                "INST:DEF DL13,(20)", "INST:DEF? DL13", "INST:DEL CELL13", "SYST:ERR?", "INST:DEL DL13;INST:DEL CELL12", "SYST:ERR?",
+                "INST:DEF DL13,(20);INST:DEF CELL12,(12)", "SYST:ERR?", "INST:DEL DL13;INST:DEL CELL12");
             Assert.Equal(new[]
             {
                 "-108,\"Parameter not allowed;DL Stream 20 is not available in the system.\"",
                 "-108,\"Parameter not allowed;Cell 14 is not compatible with the given streams 52\"",
                 "(12)", "", "(20)",
                 "-108,\"Parameter not allowed;Cell 13 not defined\"",
+                "0,\"No error\"",
                 "0,\"No error\"",
             }, replies);
         }

@@ -53,6 +53,19 @@ namespace Instruments.Tests
             var trigger = Assert.IsType<TimeTrigger>(ttg.GetConfiguration(TrigConnector.TrigA5, 1, 1));
             Assert.Equal("10 5 1000 0", $"{trigger.Delay} {trigger.Width} {trigger.Period} {trigger.Time.SystemCounter}");
 
+            // GNG power events subscribe through the board's register monitor; the phase-noise timer reads back as set.
+            var subscriber = service.Wcf<IGng>(new PowerEvents());
+            subscriber.SubscribesToPowerAdjustedChange();
+            subscriber.UnsubscribesToPowerAdjustedChange();
+            Assert.Equal(new[] { "3,4" }, service.Scpi("SOUR:GNG1:PNO:TIME:TECH 3,4", "SOUR:GNG1:PNO:TIME:TECH?"));
+
+            // Uplink stream phases reach the board and read back, over WCF and SCPI.
+            ts.InputCell_Define(InputCellId.Cell4, new[] { InputStreamId.Stream7, InputStreamId.Stream8 }, 20e6);
+            ts.InputCell_SetPhase(InputCellId.Cell4, new[] { InputStreamId.Stream7, InputStreamId.Stream8 }, new[] { 30.0, 60 });
+            Assert.Equal(new[] { 30.0, 60 }, ts.InputCell_GetPhase(InputCellId.Cell4, new[] { InputStreamId.Stream7, InputStreamId.Stream8 }));
+            Assert.Equal(new[] { "(7,8),(45,60)" }, service.Scpi("INP:UL4:PHAS (7),(45)", "INP:UL4:PHAS?"));
+            ts.InputCell_Delete(InputCellId.Cell4);
+
             // Fading profiles are refused.
             Assert.ThrowsAny<FaultException>(() => service.Wcf<IFading>().ConfigureProfile(
                 new[] { new EmulationProfile { CellId = OutputCellId.Cell1, Model = EmulationModel.EPA5, Correlation = Correlation.Low } }, 5, 1));

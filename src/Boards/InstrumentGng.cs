@@ -42,14 +42,11 @@ namespace Keysight.Uxm.Platform.Boards
 
         protected static TraceSource Logger = TraceManager.Create("GNG");
 
-        /// <summary>
-        /// EventSource is never assigned by the constructor shown here. Adding a handler to an
-        /// event dereferences it.
-        /// </summary>
         private readonly IInstrumentMonitor EventSource;
 
-        public InstrumentGng(ISynchronizedInstrument instrument) : base(instrument)
+        public InstrumentGng(ISynchronizedInstrument instrument, IInstrumentMonitor monitor) : base(instrument)
         {
+            EventSource = monitor;
         }
 
         public Complex[,] GetCovarianceMatrix()
@@ -365,10 +362,7 @@ namespace Keysight.Uxm.Platform.Boards
 
         public void SetPNoiseTechnologyTimer(int channel, int packet, int sample)
         {
-            // The arguments are sent as sample first, then packet. This is the reverse of the
-            // parameter order, and also the reverse of how GetPNoiseTechnologyTimer assigns its
-            // parsed words.
-            Instrument.Command($"SOUR:GNG{channel}:PNO:TIME:TECH {sample}, {packet}");
+            Instrument.Command($"SOUR:GNG{channel}:PNO:TIME:TECH {packet}, {sample}");
         }
 
         #region SCPI Status

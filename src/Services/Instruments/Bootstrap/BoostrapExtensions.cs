@@ -368,7 +368,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap
             container.RegisterInstrument<IInstrumentFading, InstrumentFading>(amc8Address, "hislipFading", null);
             container.RegisterInstrument<IInstrumentAWG2, InstrumentAWG>(amc8Address, "hislipAWG", InstrumentAWG.RegisterModel);
             container.RegisterInstrument<IInstrumentTs2, InstrumentTs>(amc8Address, "hislipTS", InstrumentTs.AndromedaRegisterModel);
-            container.RegisterInstrument<IInstrumentGng2, InstrumentGng>(amc8Address, "hislipGng", null);
+            container.RegisterInstrument<IInstrumentGng2, InstrumentGng>(amc8Address, "hislipGng", InstrumentGng.RegisterModel);
 
             container.RegisterInstrument<IInstrumentCw2, InstrumentCw>(amc8Address, "hislipCW", InstrumentCw.RegisterModel);
             container.RegisterInstrument<IInstrumentPm2, InstrumentPm>(amc8Address, "hislipPM", InstrumentPm.AndromedaRegisterModel);

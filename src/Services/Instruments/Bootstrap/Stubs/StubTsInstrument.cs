@@ -179,8 +179,6 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
         {
             // If this Add throws for a duplicate id, the bandwidth is not recorded either.
             ULDefined.Add(cellId, streams);
-            // The bandwidth Add can still throw on its own: DeleteInputCell removes only the
-            // stream definition, so a deleted and re-added cell collides here.
             ulBw.Add(cellId, bandwidth);
         }
 
@@ -199,8 +197,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
         }
 
         /// <summary>
-        /// Same Add rules as the input side: duplicate ids throw, and DeleteOutputCell leaves the
-        /// bandwidth entry behind.
+        /// Same Add rules as the input side: duplicate ids throw.
         /// </summary>
         public void DefineOutputCell(int cellId, int[] streams, double bandwidth)
         {
@@ -223,12 +220,12 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
         }
 
         /// <summary>
-        /// Removing an id that is not defined is a no-op; bandwidth, state and mapping for the cell
-        /// are kept.
+        /// Removing an id that is not defined is a no-op; state and mapping for the cell are kept.
         /// </summary>
         public void DeleteInputCell(int cellId)
         {
             ULDefined.Remove(cellId);
+            ulBw.Remove(cellId);
         }
 
         public void DeleteOutputAoA(int aoaDl)
@@ -239,6 +236,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
         public void DeleteOutputCell(int cellId)
         {
             DLDefined.Remove(cellId);
+            dlBw.Remove(cellId);
         }
 
         public void Disconnect()

@@ -337,12 +337,10 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
             var cell = ULModel[cellId];
             foreach (var stream in cell.Streams)
             {
-                // Every connector entry gets the same cell-wide EIP, not a value of its own per
-                // connector.
                 result.Add(new EipByConnector()
                 {
                     Connector = (ConnectorId)stream.Connector,
-                    Eip = cell.GetEIP()
+                    Eip = stream.Power
                 });
             }
             return result;
@@ -467,6 +465,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
         /// <param name="phase">Phase of the cell</param>      
         public void InputCell_SetPhase(InputCellId cellId, InputStreamId[] streamsId, double[] phase)
         {
+            ULModel[cellId].SetPhases(streamsId.GetInternalIndex().ToList(), phase.ToList());
         }
 
         /// <summary>

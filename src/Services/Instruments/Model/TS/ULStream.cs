@@ -73,10 +73,11 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.TS
 
             set
             {
-                // Phase is kept only in this object and sent nowhere; values equal by
-                // MathUtils.Equals leave it unchanged.
+                // Values equal by MathUtils.Equals are not sent; a phase the generator refuses is
+                // not kept.
                 if (!MathUtils.Equals(this.phase, value))
                 {
+                    Generator.SetPhase(signal.Cell, new[] { signal.Channel }, new[] { value });
                     phase = value;
                 }
             }

@@ -125,6 +125,9 @@ namespace Keysight.Uxm.Platform.Services.Instruments.SCPI.Implementation
         public void InputPhaseCmd(int cellId, string streams, string phases)
         {
             SCPIUtils.ValidateCellArgument(cellId);
+            ULModel[cellId].SetPhases(
+                Utils.GetInternalIndex(SCPIUtils.StringToList(streams), 16).ToList(),
+                SCPIUtils.StringToDoubleList(phases).ToList());
         }
 
         /// <summary>
@@ -136,7 +139,9 @@ namespace Keysight.Uxm.Platform.Services.Instruments.SCPI.Implementation
         public string InputPhaseQuery(int cellId)
         {
             SCPIUtils.ValidateCellArgument(cellId);
-            return "";
+            var ulCell = ULModel[cellId];
+            return SCPIUtils.EnumListToString(ulCell.Streams.Select(x => Utils.FromInternalIndex(x.Channel, 16))) + "," +
+                   SCPIUtils.ListToString(ulCell.Streams.Select(x => ((ULStream)x).Phase).ToList());
         }
 
         /// <summary>
@@ -280,13 +285,11 @@ namespace Keysight.Uxm.Platform.Services.Instruments.SCPI.Implementation
             var uplinkCell = ULModel[cellId];
             foreach (var stream in uplinkCell.Streams)
             {
-                // Every connector is reported with the cell-wide EIP, not with a value stored for
-                // that connector.
                 eip.Add(new EipByConnector
                 {
 
                     Connector = (Model.Interface.ConnectorId)stream.Connector,
-                    Eip = uplinkCell.GetEIP()
+                    Eip = stream.Power
                 });
             }
 
