@@ -2,6 +2,7 @@ namespace Keysight.Uxm.Platform.Boards
 {
     using System;
     using System.Diagnostics;
+    using System.Globalization;
     using Keysight.HiSlip.Client.Instruments;
     using Keysight.InstrumentServices.Abstractions;
     using Keysight.InstrumentServices.Common;
@@ -62,7 +63,8 @@ namespace Keysight.Uxm.Platform.Boards
         }
 
         /// <summary>
-        /// Backing delegate for PowerAdjusted; when it becomes null the monitor is stopped.
+        /// Backing delegate for PowerAdjusted; when it becomes null and BoardDisconnected has no
+        /// subscribers, the monitor is stopped.
         /// </summary>
         private event EventHandler<int> privatePowerAdjusted;
 
@@ -73,11 +75,15 @@ namespace Keysight.Uxm.Platform.Boards
         {
             add
             {
-                // The register handler is hooked only when the monitor is not already running. If
-                // BoardDisconnected started it first, power-adjust notifications are never wired.
-                if (!this.EventSource.IsMonitoring)
+                // The register handler is hooked once, on the first power subscriber, whether or
+                // not BoardDisconnected already started the monitor.
+                if (this.privatePowerAdjusted == null)
                 {
                     this.EventSource.OnRegisterChange += this.onAWGRegisterChange;
+                }
+
+                if (!this.EventSource.IsMonitoring)
+                {
                     this.EventSource.StartMonitoring();
                 }
 
@@ -89,13 +95,15 @@ namespace Keysight.Uxm.Platform.Boards
             remove
             {
                 this.privatePowerAdjusted -= value;
-                // Monitoring stops only once the last power subscriber leaves. This also stops
-                // disconnect notifications for any BoardDisconnected subscribers still attached.
-                if (this.privatePowerAdjusted == null && this.EventSource.IsMonitoring)
+                // The last power subscriber detaches the register handler; monitoring stops only
+                // when no BoardDisconnected subscribers are attached either.
+                if (this.privatePowerAdjusted == null)
                 {
-                    // onAWGRegisterChange stays attached to OnRegisterChange here; only monitoring
-                    // is stopped.
-                    this.EventSource.StopMonitoring();
+                    this.EventSource.OnRegisterChange -= this.onAWGRegisterChange;
+                    if (this.privateOnDisconnected == null && this.EventSource.IsMonitoring)
+                    {
+                        this.EventSource.StopMonitoring();
+                    }
                 }
             }
         }
@@ -129,11 +137,11 @@ namespace Keysight.Uxm.Platform.Boards
                 this.privateOnDisconnected -= value;
 
                 // The last subscriber to leave detaches the forwarder and stops the shared
-                // monitor, even if PowerAdjusted still has subscribers.
+                // monitor, unless PowerAdjusted still has subscribers.
                 if (this.privateOnDisconnected == null)
                 {
                     this.EventSource.Disconnected -= this.onBoardDisconnected;
-                    if (this.EventSource.IsMonitoring)
+                    if (this.privatePowerAdjusted == null && this.EventSource.IsMonitoring)
                     {
                         this.EventSource.StopMonitoring();
                     }
@@ -186,9 +194,9 @@ namespace Keysight.Uxm.Platform.Boards
             // unchanged. Infinity is still sent.
             if (!double.IsNaN(frequency))
             {
-                // The double is formatted with the current culture; a comma decimal separator
-                // would change the command text.
-                this.Instrument.Command($"SOUR:AWG{channel}:FREQ {frequency}");
+                // The double is formatted with the invariant culture, so the decimal separator is
+                // always a point.
+                this.Instrument.Command($"SOUR:AWG{channel}:FREQ {frequency.ToString(CultureInfo.InvariantCulture)}");
             }
         }
 
@@ -204,7 +212,7 @@ namespace Keysight.Uxm.Platform.Boards
             // NaN means no change, as in SetFrequencyOffset.
             if (!double.IsNaN(rfFrequency))
             {
-                this.Instrument.Command($"SOUR:AWG{channel}:RFFR {rfFrequency}");
+                this.Instrument.Command($"SOUR:AWG{channel}:RFFR {rfFrequency.ToString(CultureInfo.InvariantCulture)}");
             }
         }
 
@@ -221,7 +229,7 @@ namespace Keysight.Uxm.Platform.Boards
             // GetMaxPower here.
             if (!double.IsNaN(power))
             {
-                this.Instrument.Command($"SOUR:AWG{channel}:POW {power}");
+                this.Instrument.Command($"SOUR:AWG{channel}:POW {power.ToString(CultureInfo.InvariantCulture)}");
             }
         }
 
@@ -255,7 +263,7 @@ namespace Keysight.Uxm.Platform.Boards
             // NaN means no change.
             if (!double.IsNaN(backoff))
             {
-                this.Instrument.Command($"SOUR:AWG{channel}:POW:BACK {backoff}");
+                this.Instrument.Command($"SOUR:AWG{channel}:POW:BACK {backoff.ToString(CultureInfo.InvariantCulture)}");
             }
         }
 
@@ -439,10 +447,9 @@ namespace Keysight.Uxm.Platform.Boards
         public AwgSamplingFrequency GetSampleFrequency(int channel)
         {
             AwgSamplingFrequency result;
-            // The reply is multiplied by 1000 and its text is parsed as an enum value, so it must
-            // land on an exact defined value. Example: 30.72 gives "30720", but float error can
-            // give "30719.999999999996" and fail.
-            var success = Enum.TryParse((this.Instrument.Query($"SOUR:AWG{channel}:FS?").StringToDouble() * 1000).ToString(), out result);
+            // The reply is multiplied by 1000, rounded to a whole number, and its text is parsed
+            // as an enum value, so it must match a defined value. Example: 30.72 gives "30720".
+            var success = Enum.TryParse(Math.Round(this.Instrument.Query($"SOUR:AWG{channel}:FS?").StringToDouble() * 1000).ToString(CultureInfo.InvariantCulture), out result);
 
             if (!success)
             {
@@ -457,7 +464,7 @@ namespace Keysight.Uxm.Platform.Boards
         {
             // Inverse of GetSampleFrequency: the enum value divided by 1000. Example: 30720 sends
             // 30.72.
-            this.Instrument.Command($"SOUR:AWG{channel}:FS {(int)fs / 1000.0}");
+            this.Instrument.Command($"SOUR:AWG{channel}:FS {((int)fs / 1000.0).ToString(CultureInfo.InvariantCulture)}");
         }
 
         private void onBoardDisconnected(object sender, EventArgs e)
