@@ -245,12 +245,12 @@ namespace Keysight.Uxm.Platform.Boards
         }
 
         /// <summary>
-        /// This reads the same TRIGger? reply as GetTriggerType and parses it as a level mode, so
+        /// This reads the TRIGger:LEVel:MODe? reply and parses it as a level mode, so
         /// it succeeds only when that reply names a TriggerLevelMode member.
         /// </summary>
         public TriggerLevelMode GetTriggerLevelMode()
         {
-            if (!Enum.TryParse<TriggerLevelMode>(Instrument.Query("ANALYZ:SETup:TRIGger?"), out var triggerLevelModeType))
+            if (!Enum.TryParse<TriggerLevelMode>(Instrument.Query("ANALYZer:SETup:TRIGger:LEVel:MODe?"), out var triggerLevelModeType))
                 throw new ArgumentException("Trigger Level mode type cannot be parsed");
 
             return triggerLevelModeType;
