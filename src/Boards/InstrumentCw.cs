@@ -2,6 +2,7 @@ namespace Keysight.Uxm.Platform.Boards
 {
     using System;
     using System.Diagnostics;
+    using System.Globalization;
     using Keysight.HiSlip.Client.Instruments;
     using Keysight.InstrumentServices.Abstractions;
     using Keysight.InstrumentServices.Common;
@@ -66,11 +67,15 @@ namespace Keysight.Uxm.Platform.Boards
         {
             add
             {
-                // onCwRegisterChange is hooked only when the monitor is idle. If BoardDisconnected
-                // started it first, power events are never wired.
-                if (!this.EventSource.IsMonitoring)
+                // onCwRegisterChange is hooked once, on the first power subscriber, whether or not
+                // BoardDisconnected already started the monitor.
+                if (this.privatePowerAdjusted == null)
                 {
                     this.EventSource.OnRegisterChange += this.onCwRegisterChange;
+                }
+
+                if (!this.EventSource.IsMonitoring)
+                {
                     this.EventSource.StartMonitoring();
                 }
 
@@ -80,11 +85,15 @@ namespace Keysight.Uxm.Platform.Boards
             remove
             {
                 this.privatePowerAdjusted -= value;
-                // Stopping here also silences BoardDisconnected subscribers; the register handler
-                // stays attached.
-                if (this.privatePowerAdjusted == null && this.EventSource.IsMonitoring)
+                // The last power subscriber detaches the register handler; the monitor stops only
+                // when no BoardDisconnected subscribers remain.
+                if (this.privatePowerAdjusted == null)
                 {
-                    this.EventSource.StopMonitoring();
+                    this.EventSource.OnRegisterChange -= this.onCwRegisterChange;
+                    if (this.privateOnDisconnected == null && this.EventSource.IsMonitoring)
+                    {
+                        this.EventSource.StopMonitoring();
+                    }
                 }
             }
         }
@@ -118,11 +127,11 @@ namespace Keysight.Uxm.Platform.Boards
                 this.privateOnDisconnected -= value;
 
                 // The last disconnect subscriber detaches the forwarder and stops the monitor,
-                // even if PowerAdjusted is still subscribed.
+                // unless PowerAdjusted is still subscribed.
                 if (this.privateOnDisconnected == null)
                 {
                     this.EventSource.Disconnected -= this.onBoardDisconnected;
-                    if (this.EventSource.IsMonitoring)
+                    if (this.privatePowerAdjusted == null && this.EventSource.IsMonitoring)
                     {
                         this.EventSource.StopMonitoring();
                     }
@@ -188,7 +197,7 @@ namespace Keysight.Uxm.Platform.Boards
             // NaN means leave unchanged; the value is not clamped to the Min/Max offset queries.
             if (!double.IsNaN(freq))
             {
-                this.Instrument.Command($"SOUR:CW{channel}:FREQ {freq}");
+                this.Instrument.Command($"SOUR:CW{channel}:FREQ {freq.ToString(CultureInfo.InvariantCulture)}");
             }
         }
 
@@ -198,7 +207,7 @@ namespace Keysight.Uxm.Platform.Boards
             // NaN means no change.
             if (!double.IsNaN(rfFrequency))
             {
-                this.Instrument.Command($"SOUR:CW{channel}:RFFR {rfFrequency}");
+                this.Instrument.Command($"SOUR:CW{channel}:RFFR {rfFrequency.ToString(CultureInfo.InvariantCulture)}");
             }
         }
 
@@ -214,7 +223,7 @@ namespace Keysight.Uxm.Platform.Boards
             // NaN means no change; the level is not clamped to GetMinPower or GetMaxPower.
             if (!double.IsNaN(power))
             {
-                this.Instrument.Command($"SOUR:CW{channel}:POW {power}");
+                this.Instrument.Command($"SOUR:CW{channel}:POW {power.ToString(CultureInfo.InvariantCulture)}");
             }
         }
 
