@@ -71,7 +71,7 @@ namespace Keysight.Uxm.Platform.Boards
         {
             add
             {
-                if (!EventSource.IsMonitoring) EventSource.StartMonitoring();
+                StartMonitoring();
                 // Checked before adding, because privateOnDisconnected is still null only for the
                 // first subscriber.
                 if (privateOnDisconnected == null) EventSource.Disconnected += onBoardDisconnected;
@@ -80,12 +80,12 @@ namespace Keysight.Uxm.Platform.Boards
             remove
             {
                 privateOnDisconnected -= value;
-                // Null once the last subscriber is removed. Only then does monitoring stop, which
-                // also stops capture-ready notifications, since they share the same monitor.
+                // Null once the last subscriber is removed. Only then does monitoring stop, and
+                // only when no capture-ready subscribers share the same monitor.
                 if (privateOnDisconnected == null)
                 {
                     EventSource.Disconnected -= onBoardDisconnected;
-                    if (EventSource.IsMonitoring) EventSource.StopMonitoring();
+                    if (privateOnCaptureReady == null) StopMonitoring();
                 }
             }
         }
@@ -105,9 +105,9 @@ namespace Keysight.Uxm.Platform.Boards
             {
                 privateOnCaptureReady -= value;
                 Logger.Info($"Removed Instrument DAQ OnCaptureReady, TotalCount == {privateOnCaptureReady?.GetInvocationList().Length}");
-                // With no capture-ready subscribers left, the register-change handler is dropped
-                // so the monitor does not keep polling for nobody.
-                if (privateOnCaptureReady == null) StopMonitoring();
+                // With no capture-ready or disconnect subscribers left, the register-change handler
+                // is dropped so the monitor does not keep polling for nobody.
+                if (privateOnCaptureReady == null && privateOnDisconnected == null) StopMonitoring();
             }
         }
 
@@ -124,7 +124,8 @@ namespace Keysight.Uxm.Platform.Boards
         public override void Reset()
         {
             // The handlers are removed through the public remove accessor, so monitoring stops
-            // after the last one goes. Only the first pass of the loop finds any handlers; later
+            // after the last one goes unless disconnect subscribers remain. Only the first pass of
+            // the loop finds any handlers; later
             // passes just clear the flags.
             for (int i = 0; i < 4; i++)
             {
@@ -294,14 +295,14 @@ namespace Keysight.Uxm.Platform.Boards
             packetPeriod = 0;
             activationPeriodCounter = 0;
             eventSystemCounter = 0;
-            if (!string.IsNullOrEmpty(triggerConfig[0]))
+            if (triggerConfig.Length > 0 && !string.IsNullOrEmpty(triggerConfig[0]))
             {
                 var buffPeriodConfig = triggerConfig[0].Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                 uint.TryParse(buffPeriodConfig[0], out sample);
                 uint.TryParse(buffPeriodConfig[1], out packetPeriod);
                 uint.TryParse(buffPeriodConfig[2], out activationPeriodCounter);
             }
-            if (!string.IsNullOrEmpty(triggerConfig[1]))
+            if (triggerConfig.Length > 1 && !string.IsNullOrEmpty(triggerConfig[1]))
             {
                 ulong.TryParse(triggerConfig[1], out eventSystemCounter);
             }
@@ -321,7 +322,7 @@ namespace Keysight.Uxm.Platform.Boards
             packetPeriod = 0;
             activationPeriodCounter = 0;
 
-            if (string.IsNullOrEmpty(triggerConfig[0]))
+            if (triggerConfig.Length == 0 || string.IsNullOrEmpty(triggerConfig[0]))
             {
                 return false;
             }
@@ -341,7 +342,7 @@ namespace Keysight.Uxm.Platform.Boards
                 Instrument.Query("TRIG:TIM:EVEN?")
                     .Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
 
-            if (string.IsNullOrEmpty(triggerConfig[0]))
+            if (triggerConfig.Length == 0 || string.IsNullOrEmpty(triggerConfig[0]))
             {
                 return false;
             }
@@ -356,7 +357,7 @@ namespace Keysight.Uxm.Platform.Boards
 
         public void SetSingleEventTriggerConfig(ulong systemCounter)
         {
-            Instrument.Command($"TRIG:TIM:EVEN, {systemCounter}");
+            Instrument.Command($"TRIG:TIM:EVEN {systemCounter}");
         }
 
         public void SetSingleEventTriggerConfig(int channel, ulong systemCounter)
@@ -397,7 +398,7 @@ namespace Keysight.Uxm.Platform.Boards
             var buff = Instrument.Query(string.Format("CONF:CHAN? {0}", channel));
             // An empty reply means the channel is disabled. It is reported as size 0 on
             // RF_CARRIER.
-            if (buff == "")
+            if (buff.Replace("\"", string.Empty) == "")
             {
                 size = 0;
                 bw = InputPort.RF_CARRIER;
