@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using Keysight.HiSlip.Client.Instruments;
@@ -40,7 +41,7 @@ namespace Keysight.Uxm.Platform.Boards
             string directionWithConnector = CompensationConnector(connector, direction);
 
 
-            Instrument.Command($"EQualizer:EXTInstr:Update {directionWithConnector}, {centralfreq}, ({string.Join(",", frequencies)}), ({string.Join(",", response.Values)})");
+            Instrument.Command($"EQualizer:EXTInstr:Update {directionWithConnector}, {centralfreq.ToString(CultureInfo.InvariantCulture)}, ({string.Join(",", frequencies)}), ({string.Join(",", response.Values.Select(v => v.ToString(CultureInfo.InvariantCulture)))})");
         }
 
         /// <summary>
