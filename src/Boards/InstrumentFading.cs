@@ -98,9 +98,9 @@ namespace Keysight.Uxm.Platform.Boards
         /// <param name="frequency">The Doppler frequency in hertz.</param>
         public void SetDopplerFrequency(double frequency)
         {
-            // The double is formatted with the current culture. Where the decimal separator is a
-            // comma, 1.5 is sent as "1,5", and the instrument reads that as two arguments.
-            Instrument.Command($"EMUL:DOPPler {frequency}");
+            // The double is formatted with the invariant culture, so 1.5 is always sent as "1.5"
+            // whatever the decimal separator of the current culture.
+            Instrument.Command(System.FormattableString.Invariant($"EMUL:DOPPler {frequency}"));
         }
 
         /// <summary>
@@ -132,7 +132,7 @@ namespace Keysight.Uxm.Platform.Boards
         {
             // Input and output are typed as double, so they are sent as whatever the double
             // formats to. Whole values such as 3 print as "3".
-            Instrument.Command($"EMUL:SMATrix {input},{output},{real},{imag}");
+            Instrument.Command(System.FormattableString.Invariant($"EMUL:SMATrix {input},{output},{real},{imag}"));
         }
 
         /// <summary>
