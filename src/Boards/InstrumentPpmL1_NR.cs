@@ -116,7 +116,8 @@ namespace Keysight.Uxm.Platform.Boards
             }
             catch (Keysight.HiSlip.Client.Scpi.SCPIException)
             {
-                Logger.Warning($"Instrument {Address} is not connected");
+                Logger.Warning($"Instrument {Address} rejected command {command}");
+                throw;
             }
             catch (Exception)
             {
