@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Reflection;
 using Keysight.HiSlip.Client.Instruments;
 using Keysight.Ccl.Api.UI.Scpi;
@@ -21,7 +22,7 @@ namespace Keysight.Uxm.Platform.Boards
 		{
 			// Connector and EIP lists go inside parentheses as two SCPI arrays, with the EIPs
 			// formatted to 3 decimals. Both arrays are expected to pair up by index.
-			string scpi = string.Format("RF:AGC:UL{0}:CONF {1},{2},({3}),({4})", cellId, EIPMax, EIPMin, Utils.ArrayToString(connectors), Utils.DoubleToString(EIPs, 3));
+			string scpi = string.Format(CultureInfo.InvariantCulture, "RF:AGC:UL{0}:CONF {1},{2},({3}),({4})", cellId, EIPMax, EIPMin, Utils.ArrayToString(connectors), Utils.DoubleToString(EIPs, 3));
 			Instrument.Command(scpi);
 		}
 
