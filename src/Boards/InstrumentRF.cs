@@ -16,10 +16,10 @@ namespace Keysight.Uxm.Platform.Boards
 	public class InstrumentRF : InstrumentBase, IInstrumentRf2
 	{
 		/// <summary>
-		/// This cache is static, so the first version read is shared by every InstrumentRF
-		/// instance, even on other instruments.
+		/// This cache is per instance, so each InstrumentRF keeps the version read from its
+		/// own instrument.
 		/// </summary>
-		private static RfmHardwareVersion? versionCache;
+		private RfmHardwareVersion? versionCache;
 
 		public InstrumentRF(ISynchronizedInstrument instrument) : base(instrument)
 		{
@@ -55,9 +55,9 @@ namespace Keysight.Uxm.Platform.Boards
 
 		public void SetRxFreq(double freq)
 		{
-			// The frequency is interpolated with the current culture and always sent in MHz, so
+			// The frequency is interpolated with the invariant culture and always sent in MHz, so
 			// callers pass MHz values.
-			Instrument.Command($"INP:FREQ {freq} Mhz");
+			Instrument.Command(FormattableString.Invariant($"INP:FREQ {freq} Mhz"));
 		}
 
 		public void SetConfigMode(Antenna antenna, ConfMode confMode)
@@ -315,7 +315,7 @@ namespace Keysight.Uxm.Platform.Boards
 		{
 			get
 			{
-				// The version is queried once per process, and all later reads return the cached
+				// The version is queried once per instance, and all later reads return the cached
 				// value.
 				if (versionCache != null)
 				{
