@@ -274,7 +274,7 @@ namespace Keysight.Uxm.Platform.Boards
         /// </summary>
         public void SetAwgSampleFrequency(SeqSamplingFrequency awgSamplingFreq)
         {
-            Instrument.Command($"SOURce:AWG:SETup:FS {(double)awgSamplingFreq / 1000}");
+            Instrument.Command(FormattableString.Invariant($"SOURce:AWG:SETup:FS {(double)awgSamplingFreq / 1000}"));
         }
         #endregion
     }
