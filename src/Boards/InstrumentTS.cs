@@ -75,9 +75,8 @@ namespace Keysight.Uxm.Platform.Boards
                    EventSource.OnRegisterChange += onTsRegisterChange;
                 privatePowerAdjusted += value;
             }
-            // The register handler is unhooked and monitoring stopped only once the last handler
-            // is gone. Monitoring is shared with BoardDisconnected, so removing the last power
-            // handler stops monitoring even while disconnect handlers are still attached.
+            // The register handler is unhooked once the last handler is gone. Monitoring is shared
+            // with BoardDisconnected, so it is stopped only when no disconnect handlers remain.
             remove
             {
                 privatePowerAdjusted -= value;
@@ -85,7 +84,7 @@ namespace Keysight.Uxm.Platform.Boards
                 {
                     EventSource.OnRegisterChange -= onTsRegisterChange;
 
-                    if(EventSource.IsMonitoring)
+                    if(EventSource.IsMonitoring && privateOnDisconnected == null)
                         EventSource.StopMonitoring();
                 }
             }
@@ -113,8 +112,8 @@ namespace Keysight.Uxm.Platform.Boards
                 privateOnDisconnected += value;
             }
 
-            // Removing the last disconnect handler stops the shared monitor, which also silences
-            // PowerAdjusted notifications.
+            // Removing the last disconnect handler stops the shared monitor only when no
+            // PowerAdjusted handlers remain.
             remove
             {
                 privateOnDisconnected -= value;
@@ -123,7 +122,7 @@ namespace Keysight.Uxm.Platform.Boards
                     EventSource.Disconnected -= onBoardDisconnected;
 
 
-                    if(EventSource.IsMonitoring)
+                    if(EventSource.IsMonitoring && privatePowerAdjusted == null)
                         EventSource.StopMonitoring();
                 }
             }
@@ -937,9 +936,9 @@ namespace Keysight.Uxm.Platform.Boards
             {
                 return new string[0];
             }
-            // Only ',', '(' and ')' are separators, so names may keep surrounding spaces or quotes
-            // and then fail the enum parse in the IsDefined checks.
-            return response.Split(Separators, StringSplitOptions.RemoveEmptyEntries);
+            // Quotes are removed and ',', '(' and ')' are separators, so names may keep surrounding
+            // spaces, which the enum parse in the IsDefined checks tolerates.
+            return response.Replace("\"", string.Empty).Split(Separators, StringSplitOptions.RemoveEmptyEntries);
         }
 
         /// <summary>
