@@ -336,6 +336,7 @@ namespace Keysight.Uxm.Platform.Boards
                 this.privateTriggerGenerated -= value;
                 if (this.privateTriggerGenerated == null)
                 {
+                    this.EventSource.OnRegisterChange -= this.onTtgRegisterChange;
                     if (this.EventSource.IsMonitoring)
                     {
                         this.EventSource.StopMonitoring();
