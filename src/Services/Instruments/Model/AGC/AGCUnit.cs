@@ -137,9 +137,8 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.AGC
 					// Steps accumulate: a stored compensation of 2 followed by a step of -0.5
 					// leaves 1.5.
 					cell.AddCompensation(AgcCompensation, cell.GetCompensation(AgcCompensation) + EIPStep);
-					// This adds the first matching signal's target connector once per changed
-					// signal, not the target of the signal just changed.
-					changedSignals.Add(signals.First().TargetConnector);
+					// This adds the target connector of the signal just changed.
+					changedSignals.Add(cell.TargetConnector);
 					Logger.Debug($"{cell.ToString()} : Apply AGC compensation {cell.GetCompensation(AgcCompensation)} to {cell.Cell}");
 				}
 				SignalPool[Direction.SYSTEM_RX].ReconfigureSignals(changedSignals);
@@ -175,7 +174,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.AGC
 			//change the enable State
 			CellEnabled.AddOrUpdate(cellId, false, (c, x) =>
 			{
-				Instrument.AGC_EnableCell(c);
+				Instrument.AGC_DisableCell(Utils.GetUXMCompensatedIndex(c, 16));
 				return false;
 			});
 
@@ -235,7 +234,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.AGC
 
 		private List<Connector> _CellDisableSystem(int cellId)
 		{
-			Instrument.AGC_DisableCell(cellId);
+			Instrument.AGC_DisableCell(Utils.GetUXMCompensatedIndex(cellId, 16));
 			var signalsToChange = new List<Connector>();
 			// The cast to InputCellId selects signals by cell, with no filter on their active
 			// state.
