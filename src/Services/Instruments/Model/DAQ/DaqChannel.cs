@@ -44,6 +44,10 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.DAQ
         /// The counters
         /// </summary>
         private TechnologyCounters counters = null;
+        /// <summary>
+        /// The enabled state set while a link is configured
+        /// </summary>
+        private bool? linkedEnabled;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="DaqChannel"/> class.
@@ -138,11 +142,11 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.DAQ
         /// <value><c>true</c> if enabled; otherwise, <c>false</c>.</value>
         public override bool Enabled
         {
-            get => base.Enabled;
+            get => this.Link is null ? base.Enabled : this.linkedEnabled ?? base.Enabled;
             set
             {
-                // When linked, only the generator is told and base.Enabled is not changed, so the
-                // getter keeps its old value.
+                // When linked, only the generator is told and base.Enabled is not changed; the
+                // state is kept locally for the getter.
                 if (this.Link is null)
                 {
                     base.Enabled = value;
@@ -162,6 +166,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.DAQ
                     {
                         this.generator.DisableChannel(this.Channel);
                     }
+                    this.linkedEnabled = value;
                 }
             }
         }
@@ -385,6 +390,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.DAQ
             this.samples = this.signal.Samples;
             this.rate = this.signal.Rate;
             this.link = this.signal.Link;
+            this.linkedEnabled = null;
         }
 
         /// <summary>
