@@ -54,6 +54,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.GNG
                     signal.Bandwidth = value;
                     generator.SetBandwidth(Channel, value);
                     bandwidth = value;
+                    psd = Power - Math.Log10(bandwidth * 1e6) * 10;
                     OnPropertyChanged("Bandwidth");
                 }
             }
