@@ -267,7 +267,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
         {
             // Connector ids are compared as integers because the signal's connector id and the
             // client connector are different enum types.
-            return signalPool.FindAll(s => (s.State == true) && ((int)s.TargetConnector.Id == (int)connector)).Any();
+            return signalPool.FindAll(s => (s.State == true) && (s.TargetConnector != null) && ((int)s.TargetConnector.Id == (int)connector)).Any();
         }
         
         /// <summary>
@@ -280,8 +280,8 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
             Domain.Connector destinationConnector = null;
 
             // Streaming signals stay enabled but are muted to negative infinity, with their power
-            // saved first. Other signals are switched off. A stream that is already muted would
-            // overwrite its saved power with negative infinity.
+            // saved first. Other signals are switched off. A stream that is already muted keeps
+            // its previously saved power.
             foreach (var signal in signalPool.FindAll(s => (s.State == true) && (s.TargetConnector?.Id == (Domain.ConnectorId)connector)))
             {
                 destinationConnector = signal.TargetConnector;
@@ -289,7 +289,10 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
                 if (signal is TsSignal stream)
                 {
                     // save stream psd power and then disable it
-                    streamPowers[stream] = stream.TargetPower;
+                    if (!double.IsNegativeInfinity(stream.TargetPower))
+                    {
+                        streamPowers[stream] = stream.TargetPower;
+                    }
                     stream.TargetPower = double.NegativeInfinity;
                 }
                 else
