@@ -136,7 +136,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Interceptors
 			if (obj is IEnumerable list && !(obj is string))
 				sb.AppendItem(list);
 			else
-				sb.Append(obj.ToString());
+				sb.Append(obj?.ToString());
 			return sb;
 		}
 
