@@ -160,10 +160,10 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.TS
         {
             this.generators[id].Reset();
             
-            // Every cell with an id up to (id + 1) * 16 is selected, which includes the cells of
-            // lower units too; for id 1 that bound is 32. The list is materialised first because
+            // Every cell with an id above id * 16 and up to (id + 1) * 16 is selected; for id 1
+            // that range is 17 to 32. The list is materialised first because
             // the loop removes items from Cells.
-            var cellListInThisUnit = this.Cells.Where(x => x.Id <= (id + 1) * 16).ToList();
+            var cellListInThisUnit = this.Cells.Where(x => x.Id > id * 16 && x.Id <= (id + 1) * 16).ToList();
             foreach (var cell in cellListInThisUnit)
             {
                 // The streams are copied before cell.Reset, which clears them, so they can still
