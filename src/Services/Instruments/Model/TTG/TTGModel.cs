@@ -56,9 +56,9 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.TTG
 
         private void Dcb_TriggerGenerated(object sender, int e)
         {
-            // Throws NullReferenceException if a DCB raises while nobody has subscribed to
+            // Ignored if a DCB raises while nobody has subscribed to
             // TriggerGenerated.
-            TriggerGenerated.Invoke(sender, e);
+            TriggerGenerated?.Invoke(sender, e);
         }
 
         public bool EnableEvents
