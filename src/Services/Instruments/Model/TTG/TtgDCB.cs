@@ -408,9 +408,11 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.TTG
                 throw new ArgumentException("Format External trigger cannot be connected to connectors differents than B1 and B2 in the DCB 2");
             }
 
-            // The result is ignored here. If the connection failed, FormatInstrument can still be
-            // an unconnected or null instance, and the calls below run against it.
-            CheckInstrumentConnection(formatTrigger.Technology);
+            // If the connection fails, nothing is configured and the trigger is rejected.
+            if (!CheckInstrumentConnection(formatTrigger.Technology))
+            {
+                throw new ArgumentException($"Format External trigger cannot be configured because the {formatTrigger.Technology} format instrument is not connected");
+            }
 
             // First throws if the configuration has no connectors, before the format instrument is
             // touched.
