@@ -439,9 +439,9 @@ namespace Keysight.Uxm.Platform.Services.Instruments.SCPI.Implementation
 
                 if(timeCounter.PsPartition != null)
                 {
-                    var sample = timeCounter.PsPartition.Sample & 0xFFFFFFFF;
-                    var packet = (uint)(((long)timeCounter.PsPartition.Packet << 32) & 0xFFFF);
-                    var partitionSize = (uint)timeCounter.PsPartition.PartitionSize << 16;
+                    var sample = (ulong)(timeCounter.PsPartition.Sample & 0xFFFFFFFF);
+                    var packet = ((ulong)timeCounter.PsPartition.Packet & 0xFFFF) << 32;
+                    var partitionSize = (ulong)timeCounter.PsPartition.PartitionSize << 48;
                     return $"{partitionSize | packet | sample}";
                 }
             }
