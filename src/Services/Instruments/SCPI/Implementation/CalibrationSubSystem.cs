@@ -125,7 +125,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.SCPI.Implementation
 			// Data is a flat list of frequency, gain and phase triplets. Empty entries such as
 			// doubled commas are dropped before parsing, and any token that is not a number makes
 			// double.Parse throw.
-			double[] parts = data.Split(new char[] { ',' }, System.StringSplitOptions.RemoveEmptyEntries).Select(s => double.Parse(s)).ToArray();
+			double[] parts = data.Split(new char[] { ',' }, System.StringSplitOptions.RemoveEmptyEntries).Select(s => double.Parse(s, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
 			List<CorrectionData> correctionData = new List<CorrectionData>();
 			// Each pass consumes three values. "1e9,0.5,10,2e9,0.4,12" gives two items. A count
 			// that is not a multiple of three throws an index exception on the last partial
@@ -233,7 +233,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.SCPI.Implementation
 		{
 			// Uses the same triplet parsing as the external DATA command, so a change to the
 			// format must be made in both places.
-			double[] parts = data.Split(new char[] { ',' }, System.StringSplitOptions.RemoveEmptyEntries).Select(s => double.Parse(s)).ToArray();
+			double[] parts = data.Split(new char[] { ',' }, System.StringSplitOptions.RemoveEmptyEntries).Select(s => double.Parse(s, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
 			List<CorrectionData> correctionData = new List<CorrectionData>();
 			for (int index = 0; index < parts.Length;)
 			{
