@@ -125,10 +125,8 @@ namespace Keysight.Uxm.Platform.Services.Instruments.SCPI.Implementation
 
         public string DisableCaptureQuery(int channel)
         {
-            // The answer is "0" whenever a sample count is set, whatever the Enabled flag says.
-            // DisableCaptureCmd does not change Samples, so a disabled channel can still answer
-            // "0".
-            if (0 != this.model.GetRxChannel<DaqChannel>(channel).Samples)
+            // The answer is "0" while the channel is enabled and "1" once it is disabled.
+            if (this.model.GetRxChannel<DaqChannel>(channel).Enabled)
                 return "0";
 
             return "1";
