@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Numerics;
 using Keysight.InstrumentServices.Common.Domain;
@@ -61,8 +62,8 @@ namespace Keysight.Uxm.Platform.Services.Instruments.SCPI.Implementation
             var imagValues = imagMatrix.Split(separators, StringSplitOptions.RemoveEmptyEntries);
             this.model.CovarianceMatrix = new Complex[,]
             {
-                { new Complex(double.Parse(realValues[0]), double.Parse(imagValues[0])), new Complex(double.Parse(realValues[1]), double.Parse(imagValues[1]))},
-                { new Complex(double.Parse(realValues[2]), double.Parse(imagValues[2])), new Complex(double.Parse(realValues[3]), double.Parse(imagValues[3]))}
+                { new Complex(double.Parse(realValues[0], CultureInfo.InvariantCulture), double.Parse(imagValues[0], CultureInfo.InvariantCulture)), new Complex(double.Parse(realValues[1], CultureInfo.InvariantCulture), double.Parse(imagValues[1], CultureInfo.InvariantCulture))},
+                { new Complex(double.Parse(realValues[2], CultureInfo.InvariantCulture), double.Parse(imagValues[2], CultureInfo.InvariantCulture)), new Complex(double.Parse(realValues[3], CultureInfo.InvariantCulture), double.Parse(imagValues[3], CultureInfo.InvariantCulture))}
             };
         }
 
@@ -77,8 +78,8 @@ namespace Keysight.Uxm.Platform.Services.Instruments.SCPI.Implementation
             {
                 for (int j = 0; j < matrix.GetLength(1); j++)
                 {
-                    realMatrix = realMatrix + matrix[i, j].Real + ",";
-                    imagMatrix = imagMatrix + matrix[i, j].Imaginary + ",";
+                    realMatrix = realMatrix + matrix[i, j].Real.ToString(CultureInfo.InvariantCulture) + ",";
+                    imagMatrix = imagMatrix + matrix[i, j].Imaginary.ToString(CultureInfo.InvariantCulture) + ",";
                 }
             }
 
