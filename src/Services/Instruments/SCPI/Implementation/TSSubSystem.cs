@@ -791,7 +791,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.SCPI.Implementation
         /// <param name="frequency">the frequency</param>
         /// <param name="sampleCounter">the sample </param>
         /// <param name="packetCounter">the packet counter</param>
-        [ScpiNodeMapping("SOURce:DL{0}:FREQuency:TECHnology {1}, {2}, 3")]
+        [ScpiNodeMapping("SOURce:DL{0}:FREQuency:TECHnology {1}, {2}, {3}")]
         public void SourceFREQuencyTechCmd(int cellId, double frequency, double sampleCounter, double packetCounter)
         {
             SCPIUtils.ValidateCellArgument(cellId);
@@ -1019,13 +1019,13 @@ namespace Keysight.Uxm.Platform.Services.Instruments.SCPI.Implementation
                 // Each cell is deleted in its signal model before it is removed from the
                 // collection, for both links. The external trigger and spectral flatness are then
                 // reset once for all cells.
-                foreach (var cell in DLModel.Cells)
+                foreach (var cell in DLModel.Cells.ToList())
                 {
                     DLModel[cell.Id].Delete();
                     DLModel.RemoveCell(cell.Id);
                 }
 
-                foreach (var cell in ULModel.Cells)
+                foreach (var cell in ULModel.Cells.ToList())
                 {
                     ULModel[cell.Id].Delete();
                     ULModel.RemoveCell(cell.Id);
