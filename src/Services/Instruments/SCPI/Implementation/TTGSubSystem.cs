@@ -161,14 +161,14 @@ namespace Keysight.Uxm.Platform.Services.Instruments.SCPI.Implementation
         }
 
         /// <inheritdoc cref="ITTGSubsystem.MeasOutWidthCmd"/>
-        [ScpiNodeMapping("TTG:TRG{0}:MTOut:CMODe {1}, {2}, {3}")]
+        [ScpiNodeMapping("TTG:TRG{0}:MTOut:WIDTh {1}, {2}, {3}")]
         public void MeasOutWidthCmd(int trigger, int width, int unit, int dcb)
         {
             this.model[unit, dcb].SetMtOutWidth(trigger, width);
         }
 
         /// <inheritdoc cref="ITTGSubsystem.MeasOutWidthQuery"/>
-        [ScpiNodeMapping("TTG:TRG{0}:MTOut:CMODe? {1}, {2}")]
+        [ScpiNodeMapping("TTG:TRG{0}:MTOut:WIDTh? {1}, {2}")]
         public int MeasOutWidthQuery(int trigger, int unit, int dcb)
         {
             var config = this.model[unit, dcb].GetConfiguration(trigger);
