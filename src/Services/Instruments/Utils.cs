@@ -65,7 +65,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments
 
         /// <summary>
         /// Infinities map to instrument tokens NINF and INF. Other values are rounded to dec places
-        /// and formatted with the current culture, not the invariant one.
+        /// and formatted with the invariant culture.
         /// </summary>
         internal static string DoubleToString(double power, int dec = 3)
         {
@@ -78,7 +78,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments
                 return "INF";
             }
 
-            return Math.Round(power, dec).ToString();
+            return Math.Round(power, dec).ToString(CultureInfo.InvariantCulture);
         }
 
         /// <summary>
@@ -100,7 +100,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments
                 }
                 else
                 {
-                    list.Add(Math.Round(element, dec).ToString());
+                    list.Add(Math.Round(element, dec).ToString(CultureInfo.InvariantCulture));
                 }
             }
 
@@ -282,10 +282,10 @@ namespace Keysight.Uxm.Platform.Services.Instruments
                 case Direction.Downlink:
                     //We are mapping various byte streams to a single cell so we need to have the same behaviour as the HW
                     //The HW treats A23 and B23 as the same object and interleaves its streams.
-                    return CheckCompatibility(GetInternalIndex((OutputCellId)cellId), GetInternalIndex(streamsId), 32);
+                    return CheckCompatibility(GetInternalIndex((OutputCellId)cellId), GetInternalIndex(streamsId, 32), 32);
                 case Direction.Uplink:
                     //In the case of the analyzers, there is a direct correspondence.
-                    return CheckCompatibility(GetInternalIndex((InputCellId)cellId), GetInternalIndex(streamsId), 16);
+                    return CheckCompatibility(GetInternalIndex((InputCellId)cellId), GetInternalIndex(streamsId, 16), 16);
                 default:
                     throw new ArgumentException("Invalid direction");
             }
