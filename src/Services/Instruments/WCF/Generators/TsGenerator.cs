@@ -155,9 +155,9 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
                         // SetPowerTimer. Otherwise it is applied immediately.
                         if (firstSignal.TimerCounter != null)
                         {
-                            // uxmIndex is already compensated here, and SetPowerTimer compensates
-                            // its cellId argument again.
-                            this.SetPowerTimer(uxmIndex, uxmStreams, power, maxAllowedPower, firstSignal.TimerCounter);
+                            // SetPowerTimer compensates its cellId argument itself, so the raw
+                            // cell id is passed.
+                            this.SetPowerTimer(firstSignal.Cell, uxmStreams, power, maxAllowedPower, firstSignal.TimerCounter);
                         }
                         else
                         {
@@ -221,10 +221,10 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
                         // count as one.
                         var uxmConnectors = rxSignals.Select(c => c.SourceConnector.Id).Distinct().ToArray().GetUXMCompensatedConnectors().ToArray();
 
-                        // Powers are paired with connectors by position, and extra powers are
-                        // dropped. For example, connectors [1, 1, 2] give two connectors, and only
-                        // the first two powers are used.
-                        var eips = rxSignals.Select(x => x.SourcePower).Take(uxmConnectors.Length).ToArray();
+                        // Each connector takes the power of its first signal, and later powers on
+                        // the same connector are dropped. For example, connectors [1, 1, 2] give
+                        // two connectors, with the first and third powers.
+                        var eips = rxSignals.GroupBy(x => x.SourceConnector.Id).Select(g => g.First().SourcePower).Take(uxmConnectors.Length).ToArray();
 
                         this.Instrument.SetInputEip(uxmIndex, uxmConnectors, eips);
                     }
@@ -257,8 +257,8 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
         /// <param name="client">The client.</param>
         public void SubscribesToPowerAdjustedChange(IPlatformServiceEvents client)
         {
-            this.Instrument.PowerAdjusted -= (s, v) => this.tsEventDispatcher.DispatchOnTsPowerChange((OutputCellId)v);
-            this.Instrument.PowerAdjusted += (s, v) => this.tsEventDispatcher.DispatchOnTsPowerChange((OutputCellId)v);
+            this.Instrument.PowerAdjusted -= this.OnPowerAdjusted;
+            this.Instrument.PowerAdjusted += this.OnPowerAdjusted;
 
             // The dispatcher forwards each PowerAdjusted notification, cast to OutputCellId, to
             // every subscribed client.
@@ -271,8 +271,16 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
         /// <param name="client">The client.</param>
         public void UnsubscribesToPowerAdjustedChange(IPlatformServiceEvents client)
         {
-            this.Instrument.PowerAdjusted -= (s, v) => this.tsEventDispatcher.DispatchOnTsPowerChange((OutputCellId)v);
             this.tsEventDispatcher.UnsubscribeClient(client);
+            if (this.tsEventDispatcher.ClientCount == 0)
+            {
+                this.Instrument.PowerAdjusted -= this.OnPowerAdjusted;
+            }
+        }
+
+        private void OnPowerAdjusted(object sender, int cell)
+        {
+            this.tsEventDispatcher.DispatchOnTsPowerChange((OutputCellId)cell);
         }
 
         /// <summary>
@@ -622,7 +630,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
             switch (direction)
             {
                 case Direction.Downlink:
-                    this.Instrument.GetInputAoADefinition(objAoAId, out freq);
+                    this.Instrument.GetOutputAoADefinition(objAoAId, out freq);
                     break;
                 case Direction.Uplink:
                     this.Instrument.GetInputAoADefinition(objAoAId, out freq);
