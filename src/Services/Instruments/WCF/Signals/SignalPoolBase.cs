@@ -956,12 +956,13 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Signals
                         .ToList()
                         .Any(s => s.SourceFrequency > this.unitPllState[unit].Item1);
 
-                if (this.unitPllState[unit].Item2 != newState)
+                var unitConnector = this.GetSignalsPerGenerator(unit).FirstOrDefault(s => s.SourceConnector != null)?.SourceConnector;
+
+                if (this.unitPllState[unit].Item2 != newState && unitConnector != null)
                 {
-                    // The PLL state is written to the instrument of the connector being
-                    // configured, not looked up per unit. The cache is then updated so the same
-                    // change is not sent again.
-                    this.RFModel.FromConnectorId(connector.Id).InstrumentRf.SetPllsPowerState(newState);
+                    // The PLL state is written to the instrument of a source connector used by
+                    // this unit. The cache is then updated so the same change is not sent again.
+                    this.RFModel.FromConnectorId(unitConnector.Id).InstrumentRf.SetPllsPowerState(newState);
                     this.unitPllState[unit] = new Tuple<uint, bool>(this.unitPllState[unit].Item1, newState);
                     Logger.Debug($"UnitId:{unit} PLL power on state changed to {newState}");
                 }
