@@ -83,7 +83,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Signals
         public override void ClearIndicators()
         {
             base.ClearIndicators();
-            // TimerCounterChanged is not reset here, so once set it stays true.
+            TimerCounterChanged = false;
             DigitalPowerChanged = false;
         }
 
