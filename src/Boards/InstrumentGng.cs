@@ -394,12 +394,12 @@ namespace Keysight.Uxm.Platform.Boards
         {
             add
             {
-                // The register handler is attached only when the monitor is not already running. A
-                // monitor that BoardDisconnected has already started never gets this handler
-                // attached.
+                // The register handler is attached once, on the first power subscriber, whether or
+                // not BoardDisconnected already started the monitor.
+                if (privatePowerAdjusted == null)
+                    EventSource.OnRegisterChange += onGngRegisterChange;
                 if (!EventSource.IsMonitoring)
                 {
-                    EventSource.OnRegisterChange += onGngRegisterChange;
                     EventSource.StartMonitoring();
                 }
                 privatePowerAdjusted += value;
@@ -407,12 +407,14 @@ namespace Keysight.Uxm.Platform.Boards
             remove
             {
                 privatePowerAdjusted -= value;
-                // The if with no braces governs the nested if below, so monitoring stops only when
-                // the last handler is removed. The register handler itself is never detached.
+                // The last handler detaches the register handler; monitoring stops only when no
+                // BoardDisconnected subscribers remain either.
                 if (privatePowerAdjusted == null)
-
-                    if (EventSource.IsMonitoring)
+                {
+                    EventSource.OnRegisterChange -= onGngRegisterChange;
+                    if (EventSource.IsMonitoring && privateOnDisconnected == null)
                         EventSource.StopMonitoring();
+                }
             }
         }
 
@@ -463,12 +465,12 @@ namespace Keysight.Uxm.Platform.Boards
             remove
             {
                 privateOnDisconnected -= value;
-                // When the last subscriber leaves, the handler is unhooked and monitoring stops.
-                // Any other monitor users are also affected.
+                // When the last subscriber leaves, the handler is unhooked and monitoring stops,
+                // unless PowerAdjusted still has subscribers.
                 if (privateOnDisconnected == null)
                 {
                     EventSource.Disconnected -= onBoardDisconnected;
-                    if (EventSource.IsMonitoring)
+                    if (EventSource.IsMonitoring && privatePowerAdjusted == null)
                         EventSource.StopMonitoring();
                 }
             }
