@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 
 using Keysight.Uxm.Platform.Boards.Interfaces;
@@ -86,7 +87,7 @@ namespace Keysight.Uxm.Platform.Boards
         {
             var result = Instrument.Query($"ANALYZ:SEQuence:LIST:FREQuencies? ").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 
-            return Array.ConvertAll<string, double>(result, double.Parse);
+            return Array.ConvertAll<string, double>(result, s => double.Parse(s, CultureInfo.InvariantCulture));
             
         }
 
@@ -94,7 +95,7 @@ namespace Keysight.Uxm.Platform.Boards
         {
             var result = Instrument.Query($"ANALYZ:SEQuence:LIST:POWers? ").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 
-            return Array.ConvertAll<string, double>(result, double.Parse);
+            return Array.ConvertAll<string, double>(result, s => double.Parse(s, CultureInfo.InvariantCulture));
         }
 
         public uint GetSequenceSize()
@@ -127,7 +128,7 @@ namespace Keysight.Uxm.Platform.Boards
         {
             var result = Instrument.Query($"ANALYZ:SEQuence:LIST:TIMes? ").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 
-            return Array.ConvertAll(result, double.Parse);
+            return Array.ConvertAll(result, s => double.Parse(s, CultureInfo.InvariantCulture));
         }
 
         /// <summary>
@@ -286,7 +287,7 @@ namespace Keysight.Uxm.Platform.Boards
         /// </summary>
         public void SetTriggerLevel(double level)
         {
-            Instrument.Command($"ANALYZ:SETup:TRIGger:LEVel {level}");
+            Instrument.Command(FormattableString.Invariant($"ANALYZ:SETup:TRIGger:LEVel {level}"));
         }
         public void SetTriggerLevelMode(TriggerLevelMode mode)
         {
@@ -303,7 +304,7 @@ namespace Keysight.Uxm.Platform.Boards
         /// </summary>
         public void SetAcqSampleFrequency(SeqSamplingFrequency fs)
         {
-            Instrument.Command($"ANALYZ:ACQ:SETup:FS {(double)fs / 1000}");
+            Instrument.Command(FormattableString.Invariant($"ANALYZ:ACQ:SETup:FS {(double)fs / 1000}"));
         }
 
         /// <summary>

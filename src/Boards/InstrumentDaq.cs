@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.Linq;
 using Keysight.HiSlip.Client.Instruments;
 using Keysight.InstrumentServices.Common.Domain;
@@ -208,15 +209,15 @@ namespace Keysight.Uxm.Platform.Boards
             opt.Add(string.Format("TRIG:SOUR:CHAN {0},{1}", channel, source.ToString()));
             if (!Double.IsNaN(armDelay))
             {
-                opt.Add($":TRIG:ARM:CHAN {channel},{armDelay}");
+                opt.Add(FormattableString.Invariant($":TRIG:ARM:CHAN {channel},{armDelay}"));
             }
             if (!Double.IsNaN(preTrigger))
             {
-                opt.Add($":TRIG:PRET:CHAN {channel},{preTrigger}");
+                opt.Add(FormattableString.Invariant($":TRIG:PRET:CHAN {channel},{preTrigger}"));
             }
             if (!Double.IsNaN(delay))
             {
-                opt.Add($":TRIG:DEL:CHAN {channel},{delay}");
+                opt.Add(FormattableString.Invariant($":TRIG:DEL:CHAN {channel},{delay}"));
             }
             string allOpt = String.Join(";", opt);
             Instrument.Command(allOpt);
@@ -224,17 +225,17 @@ namespace Keysight.Uxm.Platform.Boards
 
         public void SetTriggerCaptureArmDelay(int channel, double armDelay)
         {
-            Instrument.Command($"TRIG:ARM:CHAN {channel},{armDelay}");
+            Instrument.Command(FormattableString.Invariant($"TRIG:ARM:CHAN {channel},{armDelay}"));
         }
 
         public void SetTriggerCaptureDelay(int channel, double delay)
         {
-            Instrument.Command($"TRIG:DEL:CHAN {channel},{delay}");
+            Instrument.Command(FormattableString.Invariant($"TRIG:DEL:CHAN {channel},{delay}"));
         }
 
         public void SetTriggerCapturePretrigger(int channel, double pretrigger)
         {
-            Instrument.Command($"TRIG:PRET:CHAN {channel},{pretrigger}");
+            Instrument.Command(FormattableString.Invariant($"TRIG:PRET:CHAN {channel},{pretrigger}"));
         }
 
         public void SetTriggerSource(int channel, TtgSource source)
@@ -390,7 +391,7 @@ namespace Keysight.Uxm.Platform.Boards
         {
             // The SampleRate value is divided by 1000 for the instrument. Example: a value of
             // 122880 is sent as 122.88.
-            Instrument.Command(String.Format("CONF:CHAN:ENAB {0},{1},{2},{3}", channel, samples, "RF_INPUT", (int)rate / 1000.0));
+            Instrument.Command(String.Format(CultureInfo.InvariantCulture, "CONF:CHAN:ENAB {0},{1},{2},{3}", channel, samples, "RF_INPUT", (int)rate / 1000.0));
         }
 
         public void GetChannelConfig(int channel, out int size, out InputPort bw)
@@ -439,7 +440,7 @@ namespace Keysight.Uxm.Platform.Boards
 
         public void SetChannelEip(int channel, double eip)
         {
-            Instrument.Command(string.Format("CONF:CHAN:EIP {0}, {1}", channel, eip));
+            Instrument.Command(string.Format(CultureInfo.InvariantCulture, "CONF:CHAN:EIP {0}, {1}", channel, eip));
         }
 
         public double GetChannelEip(int channel)
@@ -449,7 +450,7 @@ namespace Keysight.Uxm.Platform.Boards
 
         public void SetChannelFrequencyOffset(int channel, double frequency)
         {
-            Instrument.Command(string.Format("CONF:CHAN:FREQ {0},{1}", channel, frequency));
+            Instrument.Command(string.Format(CultureInfo.InvariantCulture, "CONF:CHAN:FREQ {0},{1}", channel, frequency));
         }
 
         public double GetChannelFrequencyOffset(int channel)
@@ -459,7 +460,7 @@ namespace Keysight.Uxm.Platform.Boards
 
         public void SetChannelRfFrequency(int channel, double rfFrequency)
         {
-            Instrument.Command(string.Format("CONF:CHAN:RFFR {0}, {1}", channel, rfFrequency));
+            Instrument.Command(string.Format(CultureInfo.InvariantCulture, "CONF:CHAN:RFFR {0}, {1}", channel, rfFrequency));
         }
 
         public double GetChannelRfFrequency(int channel)
@@ -511,7 +512,7 @@ namespace Keysight.Uxm.Platform.Boards
 
         public void EnableChannel(int channel, int samples, double rate)
         {
-            Instrument.Command($"CONF:CHAN:ENAB {channel},{samples},{"RF_INPUT"},{rate/1000.0}");
+            Instrument.Command(FormattableString.Invariant($"CONF:CHAN:ENAB {channel},{samples},{"RF_INPUT"},{rate/1000.0}"));
         }
 
         /// <summary>
@@ -547,15 +548,15 @@ namespace Keysight.Uxm.Platform.Boards
 
             if (!Double.IsNaN(EIP))
             {
-                channelOptions.Add(string.Format("EIP {0},{1}", channel, EIP));
+                channelOptions.Add(string.Format(CultureInfo.InvariantCulture, "EIP {0},{1}", channel, EIP));
             }
             if (!Double.IsNaN(freqOffset))
             {
-                channelOptions.Add(string.Format("FREQ {0},{1}", channel, freqOffset));
+                channelOptions.Add(string.Format(CultureInfo.InvariantCulture, "FREQ {0},{1}", channel, freqOffset));
             }
             if (!Double.IsNaN(rfFreq))
             {
-                channelOptions.Add(string.Format("RFFR {0},{1}", channel, rfFreq));
+                channelOptions.Add(string.Format(CultureInfo.InvariantCulture, "RFFR {0},{1}", channel, rfFreq));
             }
 
             // Nothing is sent when all three arguments are NaN.

@@ -4,6 +4,7 @@ using Keysight.Uxm.Platform.Logging;
 using Keysight.Uxm.Platform.Services.Instruments;
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.Linq;
 using System.Numerics;
 using System.Runtime.CompilerServices;
@@ -65,8 +66,8 @@ namespace Keysight.Uxm.Platform.Boards
             // element [1,0] takes tokens 2 and 6.
             var Mc = new Complex[2, 2]
             {
-                { new Complex((double.Parse(covariance[0])), (double.Parse(covariance[4]))) , new Complex((double.Parse(covariance[1])),(double.Parse(covariance[5])))},
-                { new Complex((double.Parse(covariance[2])), (double.Parse(covariance[6]))), new Complex((double.Parse(covariance[3])),(double.Parse(covariance[7])))}
+                { new Complex((double.Parse(covariance[0], CultureInfo.InvariantCulture)), (double.Parse(covariance[4], CultureInfo.InvariantCulture))) , new Complex((double.Parse(covariance[1], CultureInfo.InvariantCulture)),(double.Parse(covariance[5], CultureInfo.InvariantCulture)))},
+                { new Complex((double.Parse(covariance[2], CultureInfo.InvariantCulture)), (double.Parse(covariance[6], CultureInfo.InvariantCulture))), new Complex((double.Parse(covariance[3], CultureInfo.InvariantCulture)),(double.Parse(covariance[7], CultureInfo.InvariantCulture)))}
             };
 
             return Mc;
@@ -127,7 +128,7 @@ namespace Keysight.Uxm.Platform.Boards
         /// <param name="bandwidth">GNG Bandwidth in MHz</param>
         public void SetBandwidth(int channel, double bandwidth)
         {
-            Instrument.Command($"SOUR:GNG{channel}:BWID {bandwidth}");
+            Instrument.Command(FormattableString.Invariant($"SOUR:GNG{channel}:BWID {bandwidth}"));
         }
 
         /// <summary>
@@ -157,7 +158,7 @@ namespace Keysight.Uxm.Platform.Boards
         /// <param name="freq">GNG frequency offset in Hz</param>
         public void SetFrequencyOffset(int channel, double freq)
         {
-            Instrument.Command($"SOUR:GNG{channel}:FREQ {freq}");
+            Instrument.Command(FormattableString.Invariant($"SOUR:GNG{channel}:FREQ {freq}"));
         }
 
         /// <summary>
@@ -187,7 +188,7 @@ namespace Keysight.Uxm.Platform.Boards
         /// <param name="PsdDbm">PSD in dBm</param>
         public void SetRfPsd(int channel, double PsdDbm)
         {
-            Instrument.Command($"SOUR:GNG{channel}:PSD {PsdDbm}");
+            Instrument.Command(FormattableString.Invariant($"SOUR:GNG{channel}:PSD {PsdDbm}"));
         }
 
         /// <summary>
@@ -231,8 +232,8 @@ namespace Keysight.Uxm.Platform.Boards
             {
                 for (int col = 0; col < covariance.GetLength(1); col++)
                 {
-                    realPart += covariance[row, col].Real + ",";
-                    imagPart += covariance[row, col].Imaginary + ",";
+                    realPart += covariance[row, col].Real.ToString(CultureInfo.InvariantCulture) + ",";
+                    imagPart += covariance[row, col].Imaginary.ToString(CultureInfo.InvariantCulture) + ",";
                 }
             }
             // Removes the trailing comma left by the loop. An empty matrix sends "(),()".
@@ -284,7 +285,7 @@ namespace Keysight.Uxm.Platform.Boards
 
         public void SetRfFrequency(int channel, double RfFrequency)
         {
-            Instrument.Command($"SOUR:GNG{channel}:RFFR {RfFrequency}");
+            Instrument.Command(FormattableString.Invariant($"SOUR:GNG{channel}:RFFR {RfFrequency}"));
         }
 
         public double GetRfFrequency(int channel)

@@ -51,7 +51,7 @@ namespace Keysight.Uxm.Platform.Boards
             var meas = Instrument.Query($"MEASure:POWer? {channel}");
             // Only the first comma-separated field is parsed. double.Parse uses the current
             // culture, so a "." decimal point may fail under a locale that uses a comma.
-            return double.Parse(meas.Split(',')[0]);
+            return double.Parse(meas.Split(',')[0], System.Globalization.CultureInfo.InvariantCulture);
         }
 
         /// <summary>
@@ -79,7 +79,7 @@ namespace Keysight.Uxm.Platform.Boards
         /// <param name="eip">eip radiated power in dBm</param>
         public void PowerChannelEIP(int channel, double eip)
         {
-            Instrument.Command($"MEASure:POWer:CHANnel:EIP {channel},{eip}");
+            Instrument.Command(FormattableString.Invariant($"MEASure:POWer:CHANnel:EIP {channel},{eip}"));
         }
 
         /// <summary>
@@ -100,7 +100,7 @@ namespace Keysight.Uxm.Platform.Boards
         /// <param name="freq">frequency in Hz </param>
         public void PowerChannelFrequency(int channel, double freq)
         {
-            Instrument.Command($"MEASure:POWer:CHANnel:FREQuency {channel},{freq}");
+            Instrument.Command(FormattableString.Invariant($"MEASure:POWer:CHANnel:FREQuency {channel},{freq}"));
         }
 
         /// <summary>
@@ -164,7 +164,7 @@ namespace Keysight.Uxm.Platform.Boards
         /// <param name="freq">RF frequency in Hz</param>
         public void PowerChannelRFFreq(int channel, double freq)
         {
-            Instrument.Command($"MEASure:POWer:CHANnel:RFFRequency {channel},{freq}");
+            Instrument.Command(FormattableString.Invariant($"MEASure:POWer:CHANnel:RFFRequency {channel},{freq}"));
         }
 
         /// <summary>
@@ -211,7 +211,7 @@ namespace Keysight.Uxm.Platform.Boards
         /// <param name="freq">Frequency in Hz</param>
         public void PowerFrequency(double freq)
         {
-            Instrument.Command($"MEASure:POWer:FREQuency {freq}");
+            Instrument.Command(FormattableString.Invariant($"MEASure:POWer:FREQuency {freq}"));
         }
 
         /// <summary>
@@ -221,7 +221,7 @@ namespace Keysight.Uxm.Platform.Boards
         public void PowerLength(double length)
         {
             // Length is a double, so a fractional value is sent as written.
-            Instrument.Command($"MEASure:POWer:LENGth {length}");
+            Instrument.Command(FormattableString.Invariant($"MEASure:POWer:LENGth {length}"));
         }
 
         /// <summary>

@@ -30,7 +30,7 @@ namespace Keysight.Uxm.Platform.Boards
 
         public void ConfigurePowerBasedCapture(double power)
         {
-            Instrument.Command($"CAPTure:POWer:THOLd {power}");
+            Instrument.Command(FormattableString.Invariant($"CAPTure:POWer:THOLd {power}"));
         }
 
         public void ConfigureCaptureTrigger(int triggerMask, int cellMask)
@@ -152,11 +152,11 @@ namespace Keysight.Uxm.Platform.Boards
         }
         public void ConfigurePowerBasedExternalTrigger(int id, double power)
         {
-            Instrument.Command($"EXTernal:TRIGger{id}:POWer:THOLd {power}");
+            Instrument.Command(FormattableString.Invariant($"EXTernal:TRIGger{id}:POWer:THOLd {power}"));
         }
         public void ConfigureEVMBasedExternalTrigger(int id, double evm)
         {
-            Instrument.Command($"EXTernal:TRIGger{id}:EVM:THOLd {evm}");
+            Instrument.Command(FormattableString.Invariant($"EXTernal:TRIGger{id}:EVM:THOLd {evm}"));
         }
         public void ConfigureChannelExternalTrigger(int id, string channel)
         {

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Reflection;
 using Keysight.HiSlip.Client.Instruments;
 using Keysight.Ccl.Api.UI.Scpi;
@@ -45,12 +46,12 @@ namespace Keysight.Uxm.Platform.Boards
 			string res = Instrument.Query($"INPut{(int) antenna}:GAIN?");
 			if (res == "NINF" || res == "NINFinity")
 				return double.NegativeInfinity;
-			return Convert.ToDouble(res);
+			return Convert.ToDouble(res, CultureInfo.InvariantCulture);
 		}
 
 		public void SetEIP(Antenna antenna, double power)
 		{
-			Instrument.Command($"INP{(int) antenna}:EIP:IMM {power}");
+			Instrument.Command(FormattableString.Invariant($"INP{(int) antenna}:EIP:IMM {power}"));
 		}
 
 		public void SetRxFreq(double freq)
@@ -83,7 +84,7 @@ namespace Keysight.Uxm.Platform.Boards
 
 		public void SetTxFreq(double freq)
 		{
-			Instrument.Command($"OUTP:FREQ {freq} Mhz");
+			Instrument.Command(FormattableString.Invariant($"OUTP:FREQ {freq} Mhz"));
 		}
 
 		public void DisableRFTransceivers()
@@ -93,7 +94,7 @@ namespace Keysight.Uxm.Platform.Boards
 
 		public void SetOuputFreqRaw(UInt32 connId, double Freq, FrequencyPath path)
         {
-			string scpi = string.Format("OUTPut{0}:FREQuency:RAW {1},{2}", connId, Freq, path.ToString().ToUpper());
+			string scpi = string.Format(CultureInfo.InvariantCulture, "OUTPut{0}:FREQuency:RAW {1},{2}", connId, Freq, path.ToString().ToUpper());
 			Instrument.Command(scpi);
 		}
 
@@ -101,19 +102,19 @@ namespace Keysight.Uxm.Platform.Boards
         {
 			string scpi = string.Format("OUTPut{0}:FREQuency?", connId);
 			string res = Instrument.Query(scpi);
-			freq = Convert.ToDouble(res.Trim());
+			freq = Convert.ToDouble(res.Trim(), CultureInfo.InvariantCulture);
 		}
 
         public double GetOutputGain(UInt32 connId)
         {
 			string scpi = string.Format("OUTPut{0}:GAIN?", connId);
 			string res = Instrument.Query(scpi);
-			return Double.Parse(res);
+			return Double.Parse(res, CultureInfo.InvariantCulture);
 		}
 
         public void SetOutputGain(UInt32 connId, double value)
         {
-			string scpi = string.Format("OUTPut{0}:GAIN {1}", connId, value);
+			string scpi = string.Format(CultureInfo.InvariantCulture, "OUTPut{0}:GAIN {1}", connId, value);
 			Instrument.Command(scpi);
 		}
 
@@ -121,7 +122,7 @@ namespace Keysight.Uxm.Platform.Boards
         {
 			string scpi = string.Format("INPut{0}:RFB:CONFiguration:LOWL?", connId);
 			string[] res = Instrument.Query(scpi).Split(',');
-			att = Double.Parse(res[0].Trim());
+			att = Double.Parse(res[0].Trim(), CultureInfo.InvariantCulture);
 			// Any bandwidth reply other than "100" maps to 800 MHz.
 			bw = res[1].Trim() == "100" ? Bandwidth.Bw100MHz : Bandwidth.Bw800MHz;
 			// The path text is parsed case-insensitively, because setters send it upper-cased
@@ -135,25 +136,25 @@ namespace Keysight.Uxm.Platform.Boards
 			// 800.
 			int dBw = bw == Bandwidth.Bw100MHz ? 100 : 800;
 
-			string scpi = string.Format("INPut{0}:RFB:CONFiguration:LOWL {1},{2},{3}", connId, att, dBw, path.ToString().ToUpper());
+			string scpi = string.Format(CultureInfo.InvariantCulture, "INPut{0}:RFB:CONFiguration:LOWL {1},{2},{3}", connId, att, dBw, path.ToString().ToUpper());
 			Instrument.Command(scpi);
 		}
 
         public void SetInputFreqRaw(UInt32 connId, double freq, FrequencyPath path)
         {
-			string scpi = string.Format("INPut{0}:FREQuency:RAW {1},{2}", connId, freq, path.ToString().ToUpper());
+			string scpi = string.Format(CultureInfo.InvariantCulture, "INPut{0}:FREQuency:RAW {1},{2}", connId, freq, path.ToString().ToUpper());
 			Instrument.Command(scpi);
 		}
 
         public double GetExpectedInputPower(UInt32 connId)
         {
 			string scpi = string.Format("INPut{0}:EIP?", connId);
-			return Double.Parse(Instrument.Query(scpi));
+			return Double.Parse(Instrument.Query(scpi), CultureInfo.InvariantCulture);
 		}
 
         public void SetExpectedInputPower(UInt32 connId, double value)
         {
-			string scpi = string.Format("INPut{0}:EIP {1}", connId, value);
+			string scpi = string.Format(CultureInfo.InvariantCulture, "INPut{0}:EIP {1}", connId, value);
 			Instrument.Command(scpi);
 		}
 
@@ -200,8 +201,8 @@ namespace Keysight.Uxm.Platform.Boards
 			// Proto1 front ends take two attenuators, so att3 is dropped there. Later hardware
 			// takes all three.
 			string scpi = RfVersion == RfmHardwareVersion.Proto1
-				? string.Format("INPut:RFIO:FRONtend{0}:CONFiguration {1},{2},{3}", rxFrontEndId, path.ToString().ToUpper(), att1, att2)
-				: string.Format("INPut:RFIO:FRONtend{0}:CONFiguration {1},{2},{3},{4}", rxFrontEndId, path.ToString().ToUpper(), att1, att2, att3)	;
+				? string.Format(CultureInfo.InvariantCulture, "INPut:RFIO:FRONtend{0}:CONFiguration {1},{2},{3}", rxFrontEndId, path.ToString().ToUpper(), att1, att2)
+				: string.Format(CultureInfo.InvariantCulture, "INPut:RFIO:FRONtend{0}:CONFiguration {1},{2},{3},{4}", rxFrontEndId, path.ToString().ToUpper(), att1, att2, att3)	;
 
 			Instrument.Command(scpi);
         }
@@ -213,12 +214,12 @@ namespace Keysight.Uxm.Platform.Boards
 			// versions att3 is reported as 0.
 			string[] res = Instrument.Query(scpi).Split(new [] {','});
 			path = (PowerPath)Enum.Parse(typeof(PowerPath), res[0].Trim(), true);
-			att1 = Double.Parse(res[1].Trim());
-			att2 = Double.Parse(res[2].Trim());
+			att1 = Double.Parse(res[1].Trim(), CultureInfo.InvariantCulture);
+			att2 = Double.Parse(res[2].Trim(), CultureInfo.InvariantCulture);
 			att3 = 0.00;
 			// RfVersion is read here, so the first call may issue a hardware query.
 			if (RfVersion == RfmHardwareVersion.Proto2)
-				att3 = Double.Parse(res[3].Trim());
+				att3 = Double.Parse(res[3].Trim(), CultureInfo.InvariantCulture);
         }
 
         /// <summary>
@@ -246,7 +247,7 @@ namespace Keysight.Uxm.Platform.Boards
 
         public void SetOutputRfbConfig(uint dacId, double att1, double att2, double att3, FrequencyPath path)
         {
-			string scpi = string.Format("OUTPut{0}:RFB:CONFiguration:LOWL {1},{2},{3},{4}", dacId, att1, att2, att3, path.ToString().ToUpper());
+			string scpi = string.Format(CultureInfo.InvariantCulture, "OUTPut{0}:RFB:CONFiguration:LOWL {1},{2},{3},{4}", dacId, att1, att2, att3, path.ToString().ToUpper());
             Instrument.Command(scpi);
         }
 
@@ -254,33 +255,33 @@ namespace Keysight.Uxm.Platform.Boards
         {
 			string scpi = string.Format("OUTPut{0}:RFB:CONFiguration:LOWL?", dacId);
 			string[] res = Instrument.Query(scpi).Split(',');
-			att1 = Double.Parse(res[0].Trim());
-			att2 = Double.Parse(res[1].Trim());
-			att3 = Double.Parse(res[2].Trim());
+			att1 = Double.Parse(res[0].Trim(), CultureInfo.InvariantCulture);
+			att2 = Double.Parse(res[1].Trim(), CultureInfo.InvariantCulture);
+			att3 = Double.Parse(res[2].Trim(), CultureInfo.InvariantCulture);
 			path = (FrequencyPath)Enum.Parse(typeof(FrequencyPath), res[3].Trim(), true);
 		}
 
         public void GetInputFrequency(uint adcId, out double freq)
         {
 			string scpi = string.Format("INPut{0}:FREQuency?", adcId);
-			freq = Double.Parse(Instrument.Query(scpi));
+			freq = Double.Parse(Instrument.Query(scpi), CultureInfo.InvariantCulture);
         }
 
         public void SetInputFrequencyRaw(uint adcId, double freq, FrequencyPath path)
         {
-			string scpi = string.Format("INPut{0}:FREQuency:RAW {1},{2}", adcId, freq, path.ToString().ToUpper());
+			string scpi = string.Format(CultureInfo.InvariantCulture, "INPut{0}:FREQuency:RAW {1},{2}", adcId, freq, path.ToString().ToUpper());
 			Instrument.Command(scpi);
         }
 
         public double GetOutputDigitalGain(uint dacId)
         {
 			string scpi = string.Format("OUTPut{0}:DIGital:DSF:CONF?", dacId);
-			return Double.Parse(Instrument.Query(scpi));
+			return Double.Parse(Instrument.Query(scpi), CultureInfo.InvariantCulture);
         }
 
         public void SetOutputDigitalGain(uint dacId, double value)
         {
-			string scpi = string.Format("OUTPut{0}:DIGital:DSF:CONF {1}", dacId, value);
+			string scpi = string.Format(CultureInfo.InvariantCulture, "OUTPut{0}:DIGital:DSF:CONF {1}", dacId, value);
 			Instrument.Command(scpi);
         }
 
@@ -345,7 +346,7 @@ namespace Keysight.Uxm.Platform.Boards
             var res = Instrument.Query("RADio:STATe:PLLs?").Split(',');
             state = res[0].Trim() == "1";
             var freq = res[1].Trim();
-            frequency = Convert.ToUInt32(Convert.ToDouble(freq));
+            frequency = Convert.ToUInt32(Convert.ToDouble(freq, CultureInfo.InvariantCulture));
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 
 using Keysight.Uxm.Platform.Boards.Interfaces;
@@ -102,7 +103,7 @@ namespace Keysight.Uxm.Platform.Boards
         {
             var result = Instrument.Query($"SOURCe:SEQuence:LIST:FREQuencies? ").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 
-            return Array.ConvertAll<string, double>(result, double.Parse);
+            return Array.ConvertAll<string, double>(result, s => double.Parse(s, CultureInfo.InvariantCulture));
 
         }
 
@@ -110,7 +111,7 @@ namespace Keysight.Uxm.Platform.Boards
         {
             var result = Instrument.Query($"SOURCe:SEQuence:LIST:POWers? ").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 
-            return Array.ConvertAll<string, double>(result, double.Parse);
+            return Array.ConvertAll<string, double>(result, s => double.Parse(s, CultureInfo.InvariantCulture));
         }
         public uint GetSequenceSize()
         {
@@ -141,7 +142,7 @@ namespace Keysight.Uxm.Platform.Boards
         {
             var result = Instrument.Query($"SOURCe:SEQuence:LIST:TIMes? ").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 
-            return Array.ConvertAll(result, double.Parse);
+            return Array.ConvertAll(result, s => double.Parse(s, CultureInfo.InvariantCulture));
         }
 
         public uint GetSequenceTimeTransition()

@@ -7,6 +7,7 @@ using Keysight.Uxm.Platform.Services.Instruments;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.Linq;
 
 namespace Keysight.Uxm.Platform.Boards
@@ -638,7 +639,7 @@ namespace Keysight.Uxm.Platform.Boards
             {
                 // NaN means "leave unchanged", so no command is sent. The frequency is formatted
                 // with the current culture, not Decimals.
-                Instrument.Command(string.Format("INP:UL{0}:RFFR {1}", cell, frequency));
+                Instrument.Command(string.Format(CultureInfo.InvariantCulture, "INP:UL{0}:RFFR {1}", cell, frequency));
             }
         }
 
@@ -650,7 +651,7 @@ namespace Keysight.Uxm.Platform.Boards
         public double GetInputRfFrequency(int cell)
         {
             // double.Parse uses the current culture, unlike Utils.StringToDouble used elsewhere.
-            return double.Parse(Instrument.Query(string.Format("INP:UL{0}:RFFR?", cell)));
+            return double.Parse(Instrument.Query(string.Format("INP:UL{0}:RFFR?", cell)), CultureInfo.InvariantCulture);
         }
 
         /// <summary>
@@ -662,7 +663,7 @@ namespace Keysight.Uxm.Platform.Boards
         {
             if (!double.IsNaN(frequency))
             {
-                Instrument.Command($"SOUR:DL{cell}:RFFR {frequency}");
+                Instrument.Command(FormattableString.Invariant($"SOUR:DL{cell}:RFFR {frequency}"));
             }
         }
 
@@ -673,7 +674,7 @@ namespace Keysight.Uxm.Platform.Boards
         /// <returns>RfFrequency</returns>
         public double GetOutputRfFrequency(int cell)
         {
-            return double.Parse(Instrument.Query(string.Format("SOUR:DL{0}:RFFR?", cell)));
+            return double.Parse(Instrument.Query(string.Format("SOUR:DL{0}:RFFR?", cell)), CultureInfo.InvariantCulture);
         }
 
         /// <summary>
@@ -687,7 +688,7 @@ namespace Keysight.Uxm.Platform.Boards
         {
             if (!double.IsNaN(freq))
             {
-                Instrument.Command($"INP:UL{cell}:RFFR:SYST {freq}, {systemCounter}");
+                Instrument.Command(FormattableString.Invariant($"INP:UL{cell}:RFFR:SYST {freq}, {systemCounter}"));
             }
         }
 
@@ -702,7 +703,7 @@ namespace Keysight.Uxm.Platform.Boards
         {
             if (!double.IsNaN(freq))
             {
-                Instrument.Command($"SOUR:DL{cell}:RFFR:SYST {freq}, {systemCounter}");
+                Instrument.Command(FormattableString.Invariant($"SOUR:DL{cell}:RFFR:SYST {freq}, {systemCounter}"));
             }
         }
 
@@ -713,7 +714,7 @@ namespace Keysight.Uxm.Platform.Boards
         /// <returns>offset frequency</returns>
         public double GetInputFrequency(int cell)
         {
-            return double.Parse(Instrument.Query(string.Format("INPut:UL{0}:FREQ?", cell)));
+            return double.Parse(Instrument.Query(string.Format("INPut:UL{0}:FREQ?", cell)), CultureInfo.InvariantCulture);
         }
 
 
@@ -724,7 +725,7 @@ namespace Keysight.Uxm.Platform.Boards
         /// <returns>offset frequency</returns>
         public double GetOutputFrequency(int cell)
         {
-            return double.Parse(Instrument.Query($"SOUR:DL{cell}:FREQ?"));
+            return double.Parse(Instrument.Query($"SOUR:DL{cell}:FREQ?"), CultureInfo.InvariantCulture);
         }
 
         /// <summary>
@@ -736,7 +737,7 @@ namespace Keysight.Uxm.Platform.Boards
         {
             if (!double.IsNaN(freq))
             {
-                Instrument.Command($"INPut:UL{cell}:FREQ {freq}");
+                Instrument.Command(FormattableString.Invariant($"INPut:UL{cell}:FREQ {freq}"));
             }
         }
 
@@ -749,7 +750,7 @@ namespace Keysight.Uxm.Platform.Boards
         {
             if (!double.IsNaN(freq))
             {
-                Instrument.Command($"SOUR:DL{cell}:FREQ {freq}");
+                Instrument.Command(FormattableString.Invariant($"SOUR:DL{cell}:FREQ {freq}"));
             }
         }
 
@@ -761,7 +762,7 @@ namespace Keysight.Uxm.Platform.Boards
         /// <param name="systemCounter">FPGA system counter.</param>
         public void SetOutputFrequencySystemCounter(int cell, double freq, ulong systemCounter)
         {
-            Instrument.Command($"SOUR:DL{cell}:FREQ:SYST {freq}, {systemCounter}");
+            Instrument.Command(FormattableString.Invariant($"SOUR:DL{cell}:FREQ:SYST {freq}, {systemCounter}"));
         }
 
         /// <summary>
@@ -775,7 +776,7 @@ namespace Keysight.Uxm.Platform.Boards
         {
             // The sample counter is sent before the packet counter, which is the reverse of the
             // parameter order and of SetOutputPowerPacketSampleCounter.
-            Instrument.Command($"SOUR:DL{cell}:FREQ:TECH {freq}, {sampleCounter}, {packetCounter}");
+            Instrument.Command(FormattableString.Invariant($"SOUR:DL{cell}:FREQ:TECH {freq}, {sampleCounter}, {packetCounter}"));
         }
 
         /// <summary>
@@ -786,7 +787,7 @@ namespace Keysight.Uxm.Platform.Boards
         /// <param name="sampleCounter">FPGA sample counter.</param>
         public void SetOutputFrequencySampleCounter(int cell, double freq, uint sampleCounter)
         {
-            Instrument.Command($"SOUR:DL{cell}:FREQ:TECH {freq}, {sampleCounter}");
+            Instrument.Command(FormattableString.Invariant($"SOUR:DL{cell}:FREQ:TECH {freq}, {sampleCounter}"));
         }
 
         /// <summary>
@@ -804,7 +805,7 @@ namespace Keysight.Uxm.Platform.Boards
                 Instrument.Command(string.Format("INPut:UL{0}:PHAS ({1}),({2})",
                                cell,
                                Utils.ArrayToString(streams),
-                               string.Join(",", phases)));
+                               string.Join(",", phases.Select(v => v.ToString(CultureInfo.InvariantCulture)))));
             }
         }
 
@@ -819,7 +820,7 @@ namespace Keysight.Uxm.Platform.Boards
             var response = Instrument.Query(string.Format("INPut:UL{0}:PHAS?", cell));
             // The last group holds the phases and the group before it holds the stream ids, paired
             // by position.
-            var phases = Array.ConvertAll(response.Substring(response.LastIndexOf('(')).Split(Separators, StringSplitOptions.RemoveEmptyEntries), double.Parse);
+            var phases = Array.ConvertAll(response.Substring(response.LastIndexOf('(')).Split(Separators, StringSplitOptions.RemoveEmptyEntries), s => double.Parse(s, CultureInfo.InvariantCulture));
             var streams = Array.ConvertAll(response.Substring(response.IndexOf('('), response.LastIndexOf('(')).Split(Separators, StringSplitOptions.RemoveEmptyEntries), Utils.StringToInt);
             for (var index = 0; index < streams.Length; index++)
             {
@@ -836,7 +837,7 @@ namespace Keysight.Uxm.Platform.Boards
         public double[] GetInputStreamPhase(int cell)
         {
             var response = Instrument.Query(string.Format("INPut:UL{0}:PHAS?", cell));
-            var phases = Array.ConvertAll(response.Substring(response.LastIndexOf('(')).Split(Separators, StringSplitOptions.RemoveEmptyEntries), double.Parse);
+            var phases = Array.ConvertAll(response.Substring(response.LastIndexOf('(')).Split(Separators, StringSplitOptions.RemoveEmptyEntries), s => double.Parse(s, CultureInfo.InvariantCulture));
 
             return phases;
         }
@@ -848,7 +849,7 @@ namespace Keysight.Uxm.Platform.Boards
         /// <returns>current backoff used.</returns>
         public double GetBackoff(int cell)
         {
-            return double.Parse(Instrument.Query(string.Format("SOUR:DL{0}:POW:BACK?", cell)));
+            return double.Parse(Instrument.Query(string.Format("SOUR:DL{0}:POW:BACK?", cell)), CultureInfo.InvariantCulture);
         }
 
         /// <summary>
@@ -858,7 +859,7 @@ namespace Keysight.Uxm.Platform.Boards
         /// <param name="backoff">The nominal power value.db of backoff.</param>
         public void SetBackoff(int cell, double backoff)
         {
-            Instrument.Command(string.Format("SOUR:DL{0}:POW:BACK {1}", cell, backoff));
+            Instrument.Command(string.Format(CultureInfo.InvariantCulture, "SOUR:DL{0}:POW:BACK {1}", cell, backoff));
         }
 
         /// <summary>
@@ -1194,7 +1195,7 @@ namespace Keysight.Uxm.Platform.Boards
         {
             var response = Instrument.Query(string.Format("SOUR:DL{0}:POW:MIN?", cell));
             // Only the first value of the last group is returned, i.e. the first stream's power.
-            return double.Parse(response.Substring(response.LastIndexOf('(')).Split(Separators, StringSplitOptions.RemoveEmptyEntries)[0]);
+            return double.Parse(response.Substring(response.LastIndexOf('(')).Split(Separators, StringSplitOptions.RemoveEmptyEntries)[0], CultureInfo.InvariantCulture);
         }
 
         /// <summary>
@@ -1205,7 +1206,7 @@ namespace Keysight.Uxm.Platform.Boards
         public double GetMaxPower(int cell)
         {
             var response = Instrument.Query(string.Format("SOUR:DL{0}:POW:MAX?", cell));
-            return double.Parse(response.Substring(response.LastIndexOf('(')).Split(Separators, StringSplitOptions.RemoveEmptyEntries)[0]);
+            return double.Parse(response.Substring(response.LastIndexOf('(')).Split(Separators, StringSplitOptions.RemoveEmptyEntries)[0], CultureInfo.InvariantCulture);
         }
 
         /// <summary>
@@ -1267,12 +1268,12 @@ namespace Keysight.Uxm.Platform.Boards
         public void DefineInputAoA(int aoaUl, int[] connectors, double freq)
         {
             // The frequency uses default culture formatting, not Decimals.
-            Instrument.Command(string.Format("INST:AOA:DEF ULAOA{0},({1}),{2}", aoaUl, Utils.ArrayToString(connectors), freq));
+            Instrument.Command(string.Format(CultureInfo.InvariantCulture, "INST:AOA:DEF ULAOA{0},({1}),{2}", aoaUl, Utils.ArrayToString(connectors), freq));
         }
 
         public void DefineOutputAoA(int aoaDl, int[] connectors, double freq)
         {
-            Instrument.Command(string.Format("INST:AOA:DEF DLAOA{0},({1}),{2}", aoaDl, Utils.ArrayToString(connectors), freq));
+            Instrument.Command(string.Format(CultureInfo.InvariantCulture, "INST:AOA:DEF DLAOA{0},({1}),{2}", aoaDl, Utils.ArrayToString(connectors), freq));
         }
 
         public void DeleteInputAoA(int aoaUl)

@@ -40,7 +40,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments
 
             foreach (var element in array)
             {
-                list.Add(element.ToString());
+                list.Add(Convert.ToString(element, CultureInfo.InvariantCulture));
             }
 
             return string.Join(",", list.ToArray());
