@@ -350,7 +350,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Fading
                 $"[Channel {Id}]" + Environment.NewLine +
                 $"Input = {InputStream}" + Environment.NewLine +
                 $"Output = {OutputStream}" + Environment.NewLine +
-                $"CirUpdateRate = {DopplerFrequency}" + Environment.NewLine +
+                FormattableString.Invariant($"CirUpdateRate = {DopplerFrequency}") + Environment.NewLine +
                 $"CirControlFile = {Path.GetFileName(ProfilePath)}" + Environment.NewLine;
         }
     }

@@ -336,8 +336,8 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
                 Size = (uint)myModel.Configuration.Size,
                 Type = myModel.Configuration.SeqType,
                 StepTransition = myModel.Configuration.Offset,
-                Powers = myPower.ConvertAll(x => double.Parse(x)).ToArray(),
-                RFFrequencies = myFrequency.ConvertAll(x => double.Parse(x)).ToArray()
+                Powers = myPower.ConvertAll(x => double.Parse(x, System.Globalization.CultureInfo.InvariantCulture)).ToArray(),
+                RFFrequencies = myFrequency.ConvertAll(x => double.Parse(x, System.Globalization.CultureInfo.InvariantCulture)).ToArray()
             };
         }
 

@@ -24,7 +24,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.SCPI.Common
         internal static string ListToString<T>(this IEnumerable<T> list)
         {
             if (list == null)return "()";
-            return "(" + string.Join(",", list) + ")";
+            return "(" + string.Join(",", list.Select(l => Convert.ToString(l, System.Globalization.CultureInfo.InvariantCulture))) + ")";
         }
 
         internal static string EnumListToString<T>(IEnumerable<T> list) where T : struct, IConvertible

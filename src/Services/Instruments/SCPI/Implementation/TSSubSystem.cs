@@ -1004,7 +1004,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.SCPI.Implementation
                 return SCPIUtils.EnumListToString(streams.Select(x => Utils.FromInternalIndex(x.Channel, max))) ?? "";
             }
 
-            return $"{SCPIUtils.EnumListToString(streams.Select(x => Utils.FromInternalIndex(x.Channel, max)))},{streams.First().Bandwidth / 1e6} MHz";
+            return FormattableString.Invariant($"{SCPIUtils.EnumListToString(streams.Select(x => Utils.FromInternalIndex(x.Channel, max)))},{streams.First().Bandwidth / 1e6} MHz");
         }
 
         /// <summary>

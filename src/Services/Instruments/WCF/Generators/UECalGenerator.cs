@@ -409,7 +409,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
                         string line;
                         while ((line = reader.ReadLine()) != null)
                         {
-                            gains.Add(Convert.ToDouble(line));
+                            gains.Add(Convert.ToDouble(line, System.Globalization.CultureInfo.InvariantCulture));
                         }
                     }
                 }                
