@@ -80,8 +80,7 @@ namespace Keysight.Uxm.Platform.Boards
 
         /// <summary>
         /// The reply is a comma list; empty entries are dropped, so "1e9,,2e9" gives two values and
-        /// an empty reply gives an empty array. double.Parse uses the current culture, so a
-        /// comma-decimal locale would misread the numbers.
+        /// an empty reply gives an empty array. double.Parse uses the invariant culture.
         /// </summary>
         public double[] GetSequenceFrequencies()
         {
@@ -282,8 +281,8 @@ namespace Keysight.Uxm.Platform.Boards
             Instrument.Command($"ANALYZ:SETup:TRIGger {type}");
         }
         /// <summary>
-        /// The level is formatted with the current culture, so a comma-decimal locale sends "1,5"
-        /// instead of "1.5".
+        /// The level is formatted with the invariant culture, so "1.5" is sent whatever the
+        /// locale.
         /// </summary>
         public void SetTriggerLevel(double level)
         {

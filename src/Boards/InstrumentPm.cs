@@ -49,8 +49,7 @@ namespace Keysight.Uxm.Platform.Boards
         public double MeasurePower(int channel)
         {
             var meas = Instrument.Query($"MEASure:POWer? {channel}");
-            // Only the first comma-separated field is parsed. double.Parse uses the current
-            // culture, so a "." decimal point may fail under a locale that uses a comma.
+            // Only the first comma-separated field is parsed, with the invariant culture.
             return double.Parse(meas.Split(',')[0], System.Globalization.CultureInfo.InvariantCulture);
         }
 

@@ -97,7 +97,7 @@ namespace Keysight.Uxm.Platform.Boards
 
         /// <summary>
         /// Empty entries in the comma reply are skipped, so an empty reply gives an empty array;
-        /// parsing follows the current culture.
+        /// parsing follows the invariant culture.
         /// </summary>
         public double[] GetSequenceFrequencies()
         {

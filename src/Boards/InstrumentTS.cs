@@ -638,7 +638,7 @@ namespace Keysight.Uxm.Platform.Boards
             if (!double.IsNaN(frequency))
             {
                 // NaN means "leave unchanged", so no command is sent. The frequency is formatted
-                // with the current culture, not Decimals.
+                // with the invariant culture, not Decimals.
                 Instrument.Command(string.Format(CultureInfo.InvariantCulture, "INP:UL{0}:RFFR {1}", cell, frequency));
             }
         }
@@ -650,7 +650,7 @@ namespace Keysight.Uxm.Platform.Boards
         /// <returns></returns>
         public double GetInputRfFrequency(int cell)
         {
-            // double.Parse uses the current culture, unlike Utils.StringToDouble used elsewhere.
+            // double.Parse with the invariant culture, not Utils.StringToDouble used elsewhere.
             return double.Parse(Instrument.Query(string.Format("INP:UL{0}:RFFR?", cell)), CultureInfo.InvariantCulture);
         }
 
@@ -1267,7 +1267,7 @@ namespace Keysight.Uxm.Platform.Boards
 
         public void DefineInputAoA(int aoaUl, int[] connectors, double freq)
         {
-            // The frequency uses default culture formatting, not Decimals.
+            // The frequency uses invariant culture formatting, not Decimals.
             Instrument.Command(string.Format(CultureInfo.InvariantCulture, "INST:AOA:DEF ULAOA{0},({1}),{2}", aoaUl, Utils.ArrayToString(connectors), freq));
         }
 

@@ -31,8 +31,8 @@ namespace Keysight.Uxm.Platform.Services.Instruments
         public static readonly string FadingFolder = AppSettings.GetString("FadingFolder");
 
         /// <summary>
-        /// Joins element ToString results with commas and no spaces. An empty sequence gives an
-        /// empty string, and a null element throws.
+        /// Joins the elements, formatted with the invariant culture, with commas and no spaces. An
+        /// empty sequence gives an empty string, and a null element gives an empty entry.
         /// </summary>
         internal static string ArrayToString<T>(IEnumerable<T> array)
         {

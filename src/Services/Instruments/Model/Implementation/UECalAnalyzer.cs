@@ -328,8 +328,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
             myPower.RemoveAll(x => string.IsNullOrWhiteSpace(x));
             myFrequency.RemoveAll(x => string.IsNullOrWhiteSpace(x));
 
-            // double.Parse uses the culture of the service thread, so the decimal separator in the
-            // file must match that culture.
+            // double.Parse uses the invariant culture, so the file's decimal separator is a point.
             return new SequenceData
             {
                 Duration = myModel.Configuration.Duration,
