@@ -1,3 +1,5 @@
+using System;
+using System.Globalization;
 using System.Linq;
 using System.Numerics;
 using System.ServiceModel;
@@ -57,6 +59,8 @@ namespace Instruments.Tests
                         "OUTP:GNG4:MAP?;:SOUR:GNG4:RFFR?;:SOUR:GNG4:FREQ?;:SOUR:GNG4:BWID?;:SOUR:GNG4:PSD?;:OUTP:GNG4:STAT?;:SOUR:GNG4:PSD:MAX?",
                         "SOUR:GNG4:PNO:TIME:TECH 3,4;TECH?",
                         "SOUR:COVM (1,0.5,0.5,1),(0,0.2,-0.2,0)", "SOUR:COVM?", "SYST:ERR?"));
+                // Twice the bandwidth at the same power: 3 dB less per hertz.
+                Assert.Equal(-123.01, Math.Round(double.Parse(service.Scpi("SOUR:GNG4:BWID 40;:SOUR:GNG4:PSD?").Single(), CultureInfo.InvariantCulture), 2));
                 Assert.Equal("0", service.Scpi("SYST:GNG:RES", "OUTP:GNG4:MAP?").Single());
                 Assert.False(events.Received.TryTake(out _, 1000));
             }

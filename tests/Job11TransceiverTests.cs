@@ -119,6 +119,21 @@ namespace Instruments.Tests
                 "0,\"No error\"",
                 "0,\"No error\"",
             }, replies);
+
+            // Deleting all cells removes the downlink and uplink ones alike.
+            Assert.Equal(new[] { "0,\"No error\"", "", "" },
+                service.Scpi("INST:DEF DL12,(20);INST:DEF CELL12,(12);INST:DEL ALL", "SYST:ERR?", "INST:DEF? DL12", "INST:DEF? CELL12"));
+        }
+
+        [Fact]
+        public void ResettingOneUnitKeepsTheOtherUnitsCells()
+        {
+            var ts = service.Wcf<ITs>();
+            ts.OutputCell_Define(OutputCellId.Cell2, new[] { OutputStreamId.Stream2 }, 20e6);
+            ts.OutputCell_Define(OutputCellId.Cell102, new[] { OutputStreamId.Stream102 }, 20e6);
+            ts.ResetUnitId(1);
+            Assert.Equal(new[] { OutputCellId.Cell2 }, ts.OutputCell_GetDefinedCells().Select(c => c.Id).ToArray());
+            ts.OutputCell_Delete(OutputCellId.Cell2);
         }
     }
 }

@@ -81,10 +81,12 @@ namespace Instruments.Tests
         {
             var replies = service.Scpi("CONF:CHAN:MAP 4,6;:CONF:CHAN:EIP 4,-20;:CONF:CHAN:RFFR 4,1.5e9;:CONF:CHAN:ENAB 4,300,RATE122880K",
                 "TRIG:DAQ4:SOUR TIM;TRIG:DAQ4:TIM:EVEN 9000;TRIG:DAQ4:DEL 3", "CAPT:INIT 4,1", "CAPT:FETC? 4",
-                "CAPT:INIT 102,1", "SYST:ERR?", "SYST:ERR?");
+                "CAPT:INIT 102,1", "SYST:ERR?", "SYST:ERR?", "CONF:CHAN:DIS 4;DIS? 4");
             Assert.StartsWith("StartTime: 9003, Rate: Rate122880k, IqFile: ", replies[0]);
             Assert.Contains("not enabled", replies[1]);
             Assert.Equal("0,\"No error\"", replies[2]);
+            // A disabled channel reads as disabled, though its sample count stays set.
+            Assert.Equal("1", replies[3]);
         }
 
         [Fact]
