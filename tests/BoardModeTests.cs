@@ -11,11 +11,11 @@ using Xunit;
 namespace Instruments.Tests
 {
     [Collection("board")]
-    public class Job23BoardModeTests
+    public class BoardModeTests
     {
         private readonly BoardService service;
 
-        public Job23BoardModeTests(BoardService service) { this.service = service; }
+        public BoardModeTests(BoardService service) { this.service = service; }
 
         // Each value is written by a board class over the HiSLIP client and read back from the board stand-in.
         [Fact]

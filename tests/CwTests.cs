@@ -26,11 +26,11 @@ namespace Instruments.Tests
     }
 
     [Collection("debug")]
-    public class Job06CwTests
+    public class CwTests
     {
         private readonly DebugService service;
 
-        public Job06CwTests(DebugService service) { this.service = service; }
+        public CwTests(DebugService service) { this.service = service; }
 
         [Fact]
         public void TonesAreMappedConfiguredSwitchedAndReportedOverWcfAndScpi()

@@ -5,13 +5,13 @@ using Xunit;
 
 namespace Instruments.Tests
 {
-    /// <summary>Jobs 11 and 12: the transceiver downlink and uplink, over ITs and the TS SCPI commands.</summary>
+    /// <summary>The transceiver downlink and uplink, over ITs and the TS SCPI commands.</summary>
     [Collection("debug")]
-    public class Job11TransceiverTests
+    public class TransceiverTests
     {
         private readonly DebugService service;
 
-        public Job11TransceiverTests(DebugService service) { this.service = service; }
+        public TransceiverTests(DebugService service) { this.service = service; }
 
         private class Events : IPlatformServiceEvents
         {

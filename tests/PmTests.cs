@@ -6,11 +6,11 @@ using Xunit;
 namespace Instruments.Tests
 {
     [Collection("debug")]
-    public class Job08PmTests
+    public class PmTests
     {
         private readonly DebugService service;
 
-        public Job08PmTests(DebugService service) { this.service = service; }
+        public PmTests(DebugService service) { this.service = service; }
 
         [Fact]
         public void PowerIsMappedConfiguredAndMeasuredOverWcfAndScpi()

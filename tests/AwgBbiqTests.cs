@@ -6,13 +6,13 @@ using Xunit;
 
 namespace Instruments.Tests
 {
-    /// <summary>Jobs 9 (AWG) and 10 (BBIQ) in debug mode.</summary>
+    /// <summary>AWG and BBIQ in debug mode.</summary>
     [Collection("debug")]
-    public class Job09AwgBbiqTests
+    public class AwgBbiqTests
     {
         private readonly DebugService service;
 
-        public Job09AwgBbiqTests(DebugService service) { this.service = service; }
+        public AwgBbiqTests(DebugService service) { this.service = service; }
 
         private static AwgSignal Signal(ChannelId channel, AwgMode mode, double frequency, PlayMode play) => new AwgSignal
         {

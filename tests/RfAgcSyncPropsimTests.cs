@@ -21,11 +21,11 @@ namespace Instruments.Tests
     }
 
     [Collection("debug")]
-    public class Job04RfAgcSyncPropsimTests
+    public class RfAgcSyncPropsimTests
     {
         private readonly DebugService service;
 
-        public Job04RfAgcSyncPropsimTests(DebugService service) { this.service = service; }
+        public RfAgcSyncPropsimTests(DebugService service) { this.service = service; }
 
         [Fact]
         public void RfReadsEipAppliesFlatnessAndInversionAndReportsConnectorState()
@@ -148,11 +148,11 @@ namespace Instruments.Tests
     }
 
     [Collection("board")]
-    public class Job05AgcBoardTests
+    public class AgcBoardTests
     {
         private readonly BoardService service;
 
-        public Job05AgcBoardTests(BoardService service) { this.service = service; }
+        public AgcBoardTests(BoardService service) { this.service = service; }
 
         [Fact]
         public void AgcActivatesUnitsAndResetsOnlyTheUnitOfTheCell()

@@ -12,13 +12,13 @@ using Domain = Keysight.InstrumentServices.Common.Domain;
 
 namespace Instruments.Tests
 {
-    /// <summary>Jobs 2, 3, 21, 22: connectors, heads and CIU, system control and components, status.</summary>
+    /// <summary>Connectors, heads and CIU, system control and components, status.</summary>
     [Collection("debug")]
-    public class Job02ControlStatusTests
+    public class ControlStatusTests
     {
         private readonly DebugService service;
 
-        public Job02ControlStatusTests(DebugService service) { this.service = service; }
+        public ControlStatusTests(DebugService service) { this.service = service; }
 
         [Fact]
         public void ConfigurationGivesExternalConnectorsAndSourcesByDirection()

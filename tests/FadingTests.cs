@@ -7,11 +7,11 @@ using Xunit;
 namespace Instruments.Tests
 {
     [Collection("debug")]
-    public class Job16FadingTests
+    public class FadingTests
     {
         private readonly DebugService service;
 
-        public Job16FadingTests(DebugService service) { this.service = service; }
+        public FadingTests(DebugService service) { this.service = service; }
 
         private const string Smu =
             "[Channel Group 0]\nChannels = 0,1\n[Channel 0]\nInput = 1\nOutput = 1\nCirUpdateRate = 5.5\nCirControlFile = EPA5_Low/p_0_c0.sim\n" +

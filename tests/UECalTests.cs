@@ -10,11 +10,11 @@ using SeqSamplingFrequency = Keysight.Uxm.Platform.Boards.Interfaces.SeqSampling
 namespace Instruments.Tests
 {
     [Collection("debug")]
-    public class Job20UECalTests
+    public class UECalTests
     {
         private readonly DebugService service;
 
-        public Job20UECalTests(DebugService service) { this.service = service; }
+        public UECalTests(DebugService service) { this.service = service; }
 
         /// <summary>Writes a sequence file into the program's UECal folder; gives its name.</summary>
         private string SequenceFile(string name, string connector, uint duration, params string[] powers)

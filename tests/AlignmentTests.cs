@@ -5,11 +5,11 @@ using Xunit;
 namespace Instruments.Tests
 {
     [Collection("debug")]
-    public class Job18AlignmentTests
+    public class AlignmentTests
     {
         private readonly DebugService service;
 
-        public Job18AlignmentTests(DebugService service) { this.service = service; }
+        public AlignmentTests(DebugService service) { this.service = service; }
 
         [Fact]
         public void AlignmentsGiveTargetsLoopbackGainsAndLo()

@@ -9,11 +9,11 @@ using Xunit;
 namespace Instruments.Tests
 {
     [Collection("debug")]
-    public class Job07GngTests
+    public class GngTests
     {
         private readonly DebugService service;
 
-        public Job07GngTests(DebugService service) { this.service = service; }
+        public GngTests(DebugService service) { this.service = service; }
 
         [Fact]
         public void NoiseIsMappedConfiguredSwitchedAndReportedOverWcfAndScpi()

@@ -25,11 +25,11 @@ namespace Instruments.Tests
     }
 
     [Collection("debug")]
-    public class Job14TtgTests
+    public class TtgTests
     {
         private readonly DebugService service;
 
-        public Job14TtgTests(DebugService service) { this.service = service; }
+        public TtgTests(DebugService service) { this.service = service; }
 
         [Fact]
         public void TriggersSwitchAndConnectorBlankingOverWcf()

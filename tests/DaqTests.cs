@@ -21,11 +21,11 @@ namespace Instruments.Tests
     }
 
     [Collection("debug")]
-    public class Job13DaqTests
+    public class DaqTests
     {
         private readonly DebugService service;
 
-        public Job13DaqTests(DebugService service) { this.service = service; }
+        public DaqTests(DebugService service) { this.service = service; }
 
         [Fact]
         public void ChannelsAreConfiguredTriggeredCapturedAndFetchedOverWcf()

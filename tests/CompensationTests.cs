@@ -8,11 +8,11 @@ using Xunit;
 namespace Instruments.Tests
 {
     [Collection("debug")]
-    public class Job17CompensationTests
+    public class CompensationTests
     {
         private readonly DebugService service;
 
-        public Job17CompensationTests(DebugService service) { this.service = service; }
+        public CompensationTests(DebugService service) { this.service = service; }
 
         [CallbackBehavior(ConcurrencyMode = ConcurrencyMode.Multiple, UseSynchronizationContext = false)]
         public class Events : IPlatformServiceEvents
