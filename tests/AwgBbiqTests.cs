@@ -81,7 +81,9 @@ namespace Instruments.Tests
             var timer = Assert.IsType<TimerTrigger>(awg.GetAwgTriggers(ChannelId.Channel2)).TimeCounter;
             Assert.Equal((5u, 300u), (timer.Packet.Value, timer.Sample.Value));
             Assert.Equal(123456789ul, Assert.IsType<TimerTrigger>(awg.GetAwgTriggers(ChannelId.Channel104)).TimeCounter.SystemCounter);
-            Assert.Equal(new[] { "OUTP", "TIM", "0,\"No error\"" }, service.Scpi("TRIG:AWG1:SOUR?", "TRIG:AWG1:SOUR TIM", "TRIG:AWG1:SOUR?", "SYST:ERR?"));
+            // Packet 3 above bit 31, sample 16 below.
+            Assert.Equal(new[] { "OUTP", "TIM", "12884901904", "0,\"No error\"" }, service.Scpi("TRIG:AWG1:SOUR?", "TRIG:AWG1:SOUR TIM", "TRIG:AWG1:SOUR?",
+                "TRIG:AWG1:TIM 12884901904,PACKSAMP", "TRIG:AWG1:TIM?", "SYST:ERR?"));
         }
 
         [Fact]

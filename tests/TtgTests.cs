@@ -86,8 +86,8 @@ namespace Instruments.Tests
                 // Unsubscribed, the client hears nothing of the triggers switched on below.
                 subscriber.UnsubscribesToTriggerGenerated();
 
-                Assert.Equal(new[] { "2000", "20", "10,960", "0" }, service.Scpi(
-                    "TTG:TRG2:TIM:PER 2000,0,1", "TTG:TRG2:TIM:PER? 0,1", "TTG:TRG3:PTO:DEL? 0,2",
+                Assert.Equal(new[] { "2000", "Packet: 3, Sample: 16", "20", "10,960", "0" }, service.Scpi(
+                    "TTG:TRG2:TIM:PER 2000,0,1", "TTG:TRG2:TIM:PER? 0,1", "TTG:TRG2:TIM:TIM PACKSAMP,12884901904,0,1", "TTG:TRG2:TIM:TIM? 0,1", "TTG:TRG3:PTO:DEL? 0,2",
                     "TTG:TRG4:TPER 10,960,0,2", "TTG:TRG4:TPER? 0,2", "SYST:TTG:RES 0", "TTG:TRG4:STAT? 0,1"));
                 // The mistake: a protocol delay asked of a timed trigger.
                 service.Scpi("TTG:TRG2:TIM:PER 2000,0,1", " TTG:TRG2:PTO:DEL? 0,1");

@@ -32,7 +32,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Interfaces.SCPI
         string TriggerPeriodQuery(int channel);
         void TriggerSourceCmd(int channel, TriggerSource mode);
         TriggerSource TriggerSourceQuery(int channel);
-        void TriggerTimerCmd(int channel, int counter, TrigTimerCounterType type);
+        void TriggerTimerCmd(int channel, long counter, TrigTimerCounterType type);
         string TriggerTimerQuery(int channel);
         void ModeCmd(int channel, AwgWorkingMode mode);
         AwgWorkingMode ModeQuery(int channel);

@@ -9,7 +9,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Interfaces.SCPI
         void BlankingStateCmd(int connector, int state);
         void GSignalODelayCmd(int trigger, int delay, int unit, int dcb);
         int GSignalODelayQuery(int trigger, int unit, int dcb);
-        void GSignalTimeCmd(int trigger, TrigTimerCounterType type, int time, int unit, int dcb);
+        void GSignalTimeCmd(int trigger, TrigTimerCounterType type, long time, int unit, int dcb);
         string GSignalTimeQuery(int trigger, int unit, int dcb);
         void GSignalPatternCmd(int trigger, string pattern, int unit, int dcb);
         string GSignalPatternQuery(int trigger, int unit, int dcb);
@@ -28,7 +28,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Interfaces.SCPI
         int TimedDelayQuery(int trigger, int unit, int dcb);
         void TimedPeriodCmd(int trigger, int period, int unit, int dcb);
         int TimedPeriodQuery(int trigger, int unit, int dcb);
-        void TimedTimeCmd(int trigger, TrigTimerCounterType type, int counter, int unit, int dcb);
+        void TimedTimeCmd(int trigger, TrigTimerCounterType type, long counter, int unit, int dcb);
         string TimedTimeQuery(int trigger, int unit, int dcb);
         void TimedWidthCmd(int trigger, int width, int unit, int dcb);
         int TimedWidthQuery(int trigger, int unit, int dcb);

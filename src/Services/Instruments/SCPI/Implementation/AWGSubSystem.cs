@@ -361,7 +361,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.SCPI.Implementation
         /// <param name="counter">The timer counter value.</param>
         /// <param name="type">The type of the timer counter to trigger.</param>
         [ScpiNodeMapping("TRIGger:AWG{0}:TIMer {1}, {2}")]
-        public void TriggerTimerCmd(int channel, int counter, TrigTimerCounterType type)
+        public void TriggerTimerCmd(int channel, long counter, TrigTimerCounterType type)
         {
             SCPIUtils.ValidateIndexArgument(channel, 8);
 
@@ -379,7 +379,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.SCPI.Implementation
             }
             else if (type == TrigTimerCounterType.SystemCounter)
             {
-                timeCounter.SystemCounter = (ulong)((uint)counter);
+                timeCounter.SystemCounter = (ulong)counter;
             }
             else if(type == TrigTimerCounterType.PsPartition)
             {

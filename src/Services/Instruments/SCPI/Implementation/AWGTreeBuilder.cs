@@ -123,9 +123,9 @@ namespace Keysight.Uxm.Platform.Services.Instruments.SCPI.Implementation
             var awg_index_elem = triggerIndex.NumericSuffix;
 
             triggerIndex.AddChild<int, TriggerSource>("SOURce", this.handler.TriggerSourceCmd, this.handler.TriggerSourceQuery, awg_index_elem);
-            // TIMer carries two values after the index, an int and a TrigTimerCounterType, so its
+            // TIMer carries two values after the index, a long and a TrigTimerCounterType, so its
             // handlers take three type arguments.
-            triggerIndex.AddChild<int, int, TrigTimerCounterType>("TIMer", this.handler.TriggerTimerCmd, this.handler.TriggerTimerQuery, awg_index_elem);
+            triggerIndex.AddChild<int, long, TrigTimerCounterType>("TIMer", this.handler.TriggerTimerCmd, this.handler.TriggerTimerQuery, awg_index_elem);
             // TPERiod likewise passes two ints after the index.
             triggerIndex.AddChild<int, int, int>("TPERiod", this.handler.TriggerPeriodCmd, this.handler.TriggerPeriodQuery, awg_index_elem);
         }

@@ -72,7 +72,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.SCPI.Implementation
 
         /// <inheritdoc cref="ITTGSubsystem.GSignalTimeCmd"/>
         [ScpiNodeMapping("TTG:TRG{0}:GSIGnal:TIMe {1}, {2}, {3}, {4}")]
-        public void GSignalTimeCmd(int trigger, TrigTimerCounterType type, int time, int unit, int dcb)
+        public void GSignalTimeCmd(int trigger, TrigTimerCounterType type, long time, int unit, int dcb)
         {
             // The packed value is split before the model is touched, so an unknown counter type
             // throws with nothing changed.
@@ -291,7 +291,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.SCPI.Implementation
 
         /// <inheritdoc cref="ITTGSubsystem.TimedTimeCmd"/>
         [ScpiNodeMapping("TTG:TRG{0}:TIMed:TIMe {1}, {2}, {3}, {4}")]
-        public void TimedTimeCmd(int trigger, TrigTimerCounterType type, int counter, int unit, int dcb)
+        public void TimedTimeCmd(int trigger, TrigTimerCounterType type, long counter, int unit, int dcb)
         {
             // The packed value is split before the model is touched, so an unknown counter type
             // throws with nothing changed.
@@ -439,12 +439,12 @@ namespace Keysight.Uxm.Platform.Services.Instruments.SCPI.Implementation
         }
 
         /// <summary>
-        /// Converts the SCPI type identify value and int value to a Time Counter class.
+        /// Converts the SCPI type identify value and long value to a Time Counter class.
         /// </summary>
         /// <param name="type"></param>
         /// <param name="counter"></param>
         /// <returns></returns>
-        private static TimeCounter ConvertToTimeCounter(TrigTimerCounterType type, int counter)
+        private static TimeCounter ConvertToTimeCounter(TrigTimerCounterType type, long counter)
         {
             var timeCounter = new TimeCounter();
             // PacketAndSample treats the value as packed, with the low 32 bits as sample and the
@@ -463,7 +463,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.SCPI.Implementation
             }
             else if (type == TrigTimerCounterType.SystemCounter)
             {
-                timeCounter.SystemCounter = (uint)counter;
+                timeCounter.SystemCounter = (ulong)counter;
             }
             else if (type == TrigTimerCounterType.Ps)
             {

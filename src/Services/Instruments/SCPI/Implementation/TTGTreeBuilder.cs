@@ -85,7 +85,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.SCPI.Implementation
             CreateTTGGenericCommand<int>(cwTtg, "PERiod", handler.TimedPeriodCmd, handler.TimedPeriodQuery, trgIndex);
 
             // TTG:TRG1:TIMed:TIMe
-            CreateTTGGenericCommand<TrigTimerCounterType, int>(cwTtg, "TIMe", handler.TimedTimeCmd, handler.TimedTimeQuery, trgIndex);
+            CreateTTGGenericCommand<TrigTimerCounterType, long>(cwTtg, "TIMe", handler.TimedTimeCmd, handler.TimedTimeQuery, trgIndex);
 
             // TTG:TRG1:PTOut
             cwTtg = cwTtgTrg.AddChild("PTOut");
@@ -115,7 +115,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.SCPI.Implementation
             CreateTTGGenericCommand<string>(cwTtg, "PATTern", handler.GSignalPatternCmd, handler.GSignalPatternQuery, trgIndex);
 
             // TTG:TRG1:GSIGnal:TIMe
-            CreateTTGGenericCommand<TrigTimerCounterType, int>(cwTtg, "TIMe", handler.GSignalTimeCmd, handler.GSignalTimeQuery, trgIndex);
+            CreateTTGGenericCommand<TrigTimerCounterType, long>(cwTtg, "TIMe", handler.GSignalTimeCmd, handler.GSignalTimeQuery, trgIndex);
 
             // SYSTem:TTG
             var cwSyst = commands.FindNode("SYSTem");
