@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Linq;
 using System.ServiceModel;
 using Keysight.Uxm.Platform.Services.Instruments.Model.Interface;
@@ -69,6 +70,18 @@ namespace Instruments.Tests
             Assert.False(events.Changes.TryTake(out change, 1000));
             Assert.Empty(external.PortDefinedCSetsGet(8));
             Assert.False(external.GetSystemState());
+        }
+
+        [Fact]
+        public void SetsOfAnIfPortAreLoadedAgainAtTheNextStart()
+        {
+            using (var own = new DebugService())
+            {
+                var data = new List<CorrectionData> { new CorrectionData { Frequency = 1e9, Gain = 2 } };
+                own.Wcf<IExternalCompensation>().CSetCorrectionDataSet((uint)ConnectorId.IF_1, CorrectionSet.CSET1, data);
+                own.Restart();
+                Assert.Equal(CorrectionSet.CSET1, own.Wcf<IExternalCompensation>().PortDefinedCSetsGet((uint)ConnectorId.IF_1).Single());
+            }
         }
 
         [Fact]

@@ -30,16 +30,32 @@ namespace Instruments.Tests
 
         // The started programs, for the check after each test.
         private static readonly List<ServiceFixture> Started = new List<ServiceFixture>();
-        private readonly Process process;
+        private readonly bool debugMode;
+        private Process process;
         private readonly StringBuilder output = new StringBuilder();
         public readonly string Folder;
-        public readonly int WcfPort;
-        public readonly int SocketPort;
+        public int WcfPort { get; private set; }
+        public int SocketPort { get; private set; }
 
         protected ServiceFixture(bool debugMode)
         {
+            this.debugMode = debugMode;
             Folder = Path.Combine(Path.GetTempPath(), "instruments-" + Guid.NewGuid().ToString("N"));
             CopyFolder(AppDomain.CurrentDomain.BaseDirectory, Folder);
+            Start();
+            lock (Started) Started.Add(this);
+        }
+
+        /// <summary>Stops the program and starts it again in its folder, on new ports.</summary>
+        public void Restart()
+        {
+            process.Kill();
+            process.WaitForExit();
+            Start();
+        }
+
+        private void Start()
+        {
             WcfPort = FreePortRange(HostOrder.Length);
             SocketPort = FreePortRange(2);
             var config = XDocument.Load(Path.Combine(Folder, "Instruments.exe.config"));
@@ -79,7 +95,6 @@ namespace Instruments.Tests
                 }
                 catch (SocketException) { Thread.Sleep(200); }
             }
-            lock (Started) Started.Add(this);
         }
 
         /// <summary>Throws with its output when the started program of this fixture type has stopped.</summary>

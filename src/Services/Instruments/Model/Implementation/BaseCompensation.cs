@@ -409,10 +409,10 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Implementation
 
         private void ReadPersistentData()
         {
-            // Only folders whose names end in P followed by a port number are loaded; the number
-            // must also be a key created by InititateMemory (1 to MAX_PORT - 1), otherwise the
-            // indexer assignment adds a new entry.
-            var dirNames = new Regex(string.Format(@"P([1-9]|[1-9][0-9]|1[0-9][0-9]|2[0-9][0-9]|100[0-9]|{0})$", MAX_PORT));
+            // Only folders whose names end in P followed by a port number from 1 to MAX_PORT are
+            // loaded. InititateMemory made keys 1 to MAX_PORT - 1; for MAX_PORT the indexer
+            // assignment adds a new entry.
+            var dirNames = new Regex(string.Format(@"P([1-9]|[1-9][0-9]|[1-9][0-9][0-9]|10[0-9][0-9]|{0})$", MAX_PORT));
             uint port;
             foreach (var dirPath in Directory.EnumerateDirectories(_persistentDataFolder).Where(dir => dirNames.IsMatch(dir)).ToArray())
             {
