@@ -757,14 +757,21 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.TTG
                 if (technology == FormatTechnology.Nr)
                 {
                     // A new instance is created only when there is none or it belongs to the other
-                    // technology. Otherwise the existing connection is reused.
+                    // technology, whose connection is then closed. Otherwise the existing
+                    // connection is reused.
                     if (FormatInstrument == null || FormatInstrument.Technology != FormatTechnology.Nr.ToString())
+                    {
+                        (FormatInstrument as IDisposable)?.Dispose();
                         FormatInstrument = new InstrumentPpmL1_NR(HiSlipInstrumentFactory.CreateSyncInstrument(address, 4880, "hislipNRL1", null));
+                    }
                 }
                 else if (technology == FormatTechnology.Lte)
                 {
                     if (FormatInstrument == null || FormatInstrument.Technology != FormatTechnology.Lte.ToString())
+                    {
+                        (FormatInstrument as IDisposable)?.Dispose();
                         FormatInstrument = new InstrumentPpmL1_LTE(HiSlipInstrumentFactory.CreateSyncInstrument(address, 4880, "hislipLTEL1", null));
+                    }
                 }
 
                 // This is reached only for NR and LTE. With any other technology and a null

@@ -108,9 +108,13 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
 		/// </summary>
 		public void Initiate(int channelId, FormatTechnology technology)
 		{		
-			// The format instrument must be connected before the DAQ channel is armed. It is then
-			// started after the DAQ, so the DAQ is already waiting when the format trigger fires.
-			CheckInstrumentConnection(technology);
+			// The format instrument must be connected before the DAQ channel is armed, else nothing
+			// is armed. It is then started after the DAQ, so the DAQ is already waiting when the
+			// format trigger fires.
+			if (!CheckInstrumentConnection(technology))
+			{
+				throw new ArgumentException($"Capture cannot be initiated because the {technology} format instrument is not connected");
+			}
 
 			Initiate(channelId);							
 			FormatInstrument.Initiate();		
@@ -121,29 +125,29 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
 		/// </summary>
 		public void Abort()
 		{
-			lock (fetchLock)
-			{ 
-				try
+			try
+			{
+				// Abort is sent through a clone of the instrument, so it can be issued while
+				// the main instance is blocked in a fetch or query.
+				var clone = (IInstrumentDaq2)Instrument.Clone();
+				clone.AbortCapture();
+				Logger.Info("Capture aborted in all channels");
+			}
+			catch (SCPIException e)
+			{
+				// An interrupted query is the expected result when an abort cuts a running
+				// fetch short, so it is swallowed. Other SCPI errors propagate.
+				if (e.Reason != SCPIDriverError.QueryInterrupted)
 				{
-					// Abort is sent through a clone of the instrument, so it can be issued while
-					// the main instance is blocked in a fetch or query.
-					var clone = (IInstrumentDaq2)Instrument.Clone();
-					clone.AbortCapture();
-					Logger.Info("Capture aborted in all channels");
+					throw;
 				}
-				catch (SCPIException e)
+			}
+			finally
+			{
+				// Cached results are dropped even if the abort fails, so the next fetch always
+				// reads fresh data. Only this waits for a running fetch; the abort above does not.
+				lock (fetchLock)
 				{
-					// An interrupted query is the expected result when an abort cuts a running
-					// fetch short, so it is swallowed. Other SCPI errors propagate.
-					if (e.Reason != SCPIDriverError.QueryInterrupted)
-					{
-						throw;
-					}
-				}
-				finally
-				{
-					// Cached results are dropped even if the abort fails, so the next fetch always
-					// reads fresh data.
 					DataFetched.Clear();
 				}
 			}
@@ -155,23 +159,23 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
 		/// <param name="channel">The channel to be asborted.</param>
 		public void Abort(int channel)
 		{
-			lock (fetchLock)
-			{ 
-				try
+			try
+			{
+				var channelCompensatedIndex = Utils.GetUXMCompensatedIndex(channel, 4);
+				var clone = (IInstrumentDaq2)Instrument.Clone();
+				clone.AbortCapture(new[] {channelCompensatedIndex});
+				Logger.Info($"Capture aborted in channel {channel}");
+			}
+			catch (SCPIException e)
+			{
+				if (e.Reason != SCPIDriverError.QueryInterrupted)
 				{
-					var channelCompensatedIndex = Utils.GetUXMCompensatedIndex(channel, 4);
-					var clone = (IInstrumentDaq2)Instrument.Clone();
-					clone.AbortCapture(new[] {channelCompensatedIndex});
-					Logger.Info($"Capture aborted in channel {channel}");
+					throw;
 				}
-				catch (SCPIException e)
-				{
-					if (e.Reason != SCPIDriverError.QueryInterrupted)
-					{
-						throw;
-					}
-				}
-				finally
+			}
+			finally
+			{
+				lock (fetchLock)
 				{
 					if (DataFetched.ContainsKey(channel))
 					{
@@ -403,9 +407,11 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
 				// it decides when the capture fires.
 				if (trigger is FormatTrigger)
 				{
-					// The returned connection result is not checked here. If connecting fails, the
-					// FormatInstrument calls below run on whatever instance is held, or on null.
-					CheckInstrumentConnection(((FormatTrigger)trigger).Technology);
+					// If connecting fails, nothing is configured and the trigger is rejected.
+					if (!CheckInstrumentConnection(((FormatTrigger)trigger).Technology))
+					{
+						throw new ArgumentException($"Format trigger cannot be configured because the {((FormatTrigger)trigger).Technology} format instrument is not connected");
+					}
 
 					var holdTrigger = new HoldTrigger
 					{
@@ -1079,9 +1085,11 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
 				if (technology == FormatTechnology.NR)
 				{					
 					// A new connection is created only when none exists or it serves the other
-					// technology, so switching between NR and LTE replaces the instance.
+					// technology, so switching between NR and LTE replaces the instance and closes
+					// the old connection.
 					if (FormatInstrument == null || FormatInstrument.Technology != FormatTechnology.NR.ToString())
 					{
+						(FormatInstrument as IDisposable)?.Dispose();
 						FormatInstrument = new InstrumentPpmL1_NR(HiSlipInstrumentFactory.CreateSyncInstrument(ipAddress, 4880, "hislipNRL1"));						
 					}
 				}
@@ -1089,6 +1097,7 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Generators
 				{
 					if (FormatInstrument == null || FormatInstrument.Technology != FormatTechnology.LTE.ToString())
 					{
+						(FormatInstrument as IDisposable)?.Dispose();
 						FormatInstrument = new InstrumentPpmL1_LTE(HiSlipInstrumentFactory.CreateSyncInstrument(ipAddress, 4880, "hislipLTEL1"));
 					}
 				}
