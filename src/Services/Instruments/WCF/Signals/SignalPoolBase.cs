@@ -289,15 +289,17 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Signals
 
             var result = true;
 
+            // How far each signal's achieved power lay outside its range on the previous pass.
+            var previousMiss = new Dictionary<Signal, double>();
+
             // Locks on the connector object, so configurations of the same connector from
             // different threads are serialised. That includes associated connectors configured
             // from ConfigureRf.
             lock (connector)
             {
                 // Runs until every signal type reaches its power range. Each pass moves a type's
-                // target power by 0.5 dB and sets the configuration again. Nothing limits the
-                // number of passes, so a target that can never land in range keeps this loop
-                // going.
+                // target power by 0.5 dB and sets the configuration again, as long as that brings
+                // the achieved power closer to the range.
                 while (!configurationStatus.Values.All(v => v))
                 {
                     // On these connectors there is no RF manager call. Source values are copied
@@ -327,12 +329,24 @@ namespace Keysight.Uxm.Platform.Services.Instruments.WCF.Signals
                         foreach (var signal in group)
                         {
                             Range<double> powerRange = this.GetPowerRange(signal);
+                            double miss = Math.Max(powerRange.From - achievedPower, achievedPower - powerRange.To);
+                            bool closer = !previousMiss.TryGetValue(signal, out var lastMiss) || miss < lastMiss;
+                            previousMiss[signal] = miss;
                             // Every signal in the group is tested against the same group average.
                             // Each signal uses its own range, so a type can be marked done even
                             // when another signal of that type is still stepping.
                             if (powerRange.IsIn(achievedPower))
                             {
                                 configurationStatus[signal.GetType()] = true;
+                            }
+                            else if (!closer)
+                            {
+                                // The last step did not bring the achieved power closer, so the
+                                // hardware cannot reach the range: stepping stops for this type and
+                                // the result is false.
+                                configurationStatus[signal.GetType()] = true;
+                                result = false;
+                                Logger.Warning($"Power {achievedPower:F4} dbm could not be brought into range at {connector} for {signal.GetType().Name}");
                             }
                             else if (achievedPower > powerRange.To)
                             {
