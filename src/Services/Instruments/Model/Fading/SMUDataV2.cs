@@ -196,7 +196,9 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Model.Fading
                 string fileName = $"{chGroup.Id - 1}_c{correlationList[i]}";
                 if (fileName != "STATIC.sim")
                 {
-                    Regex reg = new Regex(@".+?" + fileName);
+                    // A non-digit before and the extension after, so group 0 does not take a 10_c file
+                    // and correlation 1 does not take a c12 file.
+                    Regex reg = new Regex(@".+?\D" + fileName + @"\.");
                     var filePath = Directory.GetFiles(FadingFolderPath, "*.sim").
                         Where(path => reg.IsMatch(path)).
                         FirstOrDefault();
