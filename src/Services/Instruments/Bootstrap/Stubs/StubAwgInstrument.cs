@@ -314,12 +314,11 @@ namespace Keysight.Uxm.Platform.Services.Instruments.Bootstrap.Stubs
         }
 
         /// <summary>
-        /// Driven by the state dictionary, not by LoadSignal: returns true only while SetState has
-        /// never been called for the channel, and false after it has, whatever value was set.
+        /// True while a signal loaded by LoadSignal has not been unloaded.
         /// </summary>
         public bool isSignalLoaded(int channel)
         {
-            if (! this.state.ContainsKey(channel))
+            if (this.signalLoaded.ContainsKey(channel))
                 return true;
 
             return false;
